@@ -1,0 +1,51 @@
+namespace Selvania.Common
+{
+    using Selvania.Model;
+
+    /// <summary>
+    /// Maps a stored product row onto the Product model used for settlement.
+    /// </summary>
+    public static class Sv_Product_Ex
+    {
+        /// <summary>
+        /// This is a field-by-field copy; null images or set-meal contents stay null rather than
+        /// becoming text. ProductType is copied as stored, but settlement may later change it to 2
+        /// when set-meal contents are present.
+        /// </summary>
+        public static Product ToProduct(this sv_product product)
+        {
+            return new Product { 
+                UserId = product.user_id,
+                Name = product.sv_p_name,
+                Images = product.sv_p_images?.ToString(),
+                TotalWeightOfStock = product.sv_p_total_weight,
+                QuantityOfStock = product.sv_p_storage,
+                ProductNo = product.sv_p_artno,
+                BarCode = product.sv_p_barcode,
+                UnitPriceOfOriginal = product.sv_p_unitprice,
+                CategoryIdOfFirst = product.productcategory_id,
+                CategoryNameOfFirst = product.sv_pc_name,
+                CategoryIdOfSecond = product.productsubcategory_id,
+                CategoryNameOfSecond = product.sv_psc_name,
+                Specs = product.sv_p_specs,
+                ProductType = product.sv_product_type,
+                PackageGroupJson = product.sv_groupjson,
+                PackageProductsJson = product.combination_new?.ToString(),
+                UnitPriceOfMinimum = product.sv_p_minunitprice,
+                DiscountOfMinimum = product.sv_p_mindiscount,
+                UnitPriceOfMember = product.sv_p_memberprice,
+                PrinterId = product.sv_printer_id,
+                PrinterIp = product.sv_printer_ip,
+                PrinterPort = product.sv_printer_port,
+                ProductIntegral = product.sv_product_integral,
+                PricingMethod = (int) product.sv_pricing_method,
+                UnitPriceOfPack = product.sv_packing_charges,
+                IsMinqing = product.sv_is_select,
+                QuantityOfMinqing = product.sv_select_remaining,
+                NameOfUnit = product.sv_p_unit,
+                OnlineId = product.product_id,
+                CategoryType = product.producttype_id
+             };
+        }
+    }
+}

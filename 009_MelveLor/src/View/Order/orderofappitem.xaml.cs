@@ -1,0 +1,47 @@
+using Selvania.Model;
+using MelveLor.ViewModel.Order;
+using System.Windows.Controls;
+
+namespace MelveLor.View.Order
+{
+    ///<summary>
+    ///OrderOfAppItem.xaml 的交互逻辑
+    ///</summary>
+    public sealed partial class OrderOfAppItem : UserControl
+    {
+        /// <summary>
+        /// Created per tile with its order and attached to this control.
+        /// </summary>
+        private OrderOfAppItemController controller;
+
+        public OrderOfAppItem(OrderListExtendModel order)
+        {
+            InitializeComponent();
+
+            controller = new OrderOfAppItemController(order);
+            controller.Attach(this);
+        }
+
+        ///<summary>
+        ///
+        ///自身移出panel
+        ///
+        ///</summary>
+        public void Remove()
+        {
+            (this.Parent as Panel)?.Children.Remove(this);
+        }
+
+        ///<summary>
+        ///
+        ///更新信息
+        ///
+        ///</summary>
+        public void Update(OrderListExtendModel order)
+        {
+            // Lets the panel reuse an existing tile for a different order instead of creating a
+            // new control.
+            controller.Update(order);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+namespace Selvania.Model
+{
+    /// <summary>
+    /// 台位操作枚举
+    /// </summary>
+    public enum EnumOperateCateringTable
+    {
+        /// <summary>
+        /// 开台
+        /// </summary>
+        OpenCateringTable =0,
+        /// <summary>
+        /// 关台 
+        /// </summary>
+        CloseCateringTable =1,
+        /// <summary>
+        /// 点餐
+        /// </summary>
+        OrderCateringTable =2,
+        /// <summary>
+        /// 换台 
+        /// </summary>
+        ChangeCateringTable =3,
+        /// <summary>
+        /// 并台
+        /// </summary>
+        FightCateringTable =4,
+        /// <summary>
+        /// 来台
+        /// </summary>
+        AndCateringTable =5,
+    }
+}
