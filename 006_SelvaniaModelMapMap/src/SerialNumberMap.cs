@@ -1,5 +1,5 @@
 using NLite.Data.Mapping.Fluent;
-using Model;
+using Selvania.Model;
 
 namespace Selvania.Model.Map.Map
 {

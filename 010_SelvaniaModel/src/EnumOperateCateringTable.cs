@@ -29,5 +29,17 @@ namespace Selvania.Model
         /// 来台
         /// </summary>
         AndCateringTable =5,
+        /// <summary>
+        /// 开台（同 OpenCateringTable）
+        /// </summary>
+        OpenTable = OpenCateringTable,
+        /// <summary>
+        /// 清桌（同 CloseCateringTable）
+        /// </summary>
+        ClearTable = CloseCateringTable,
+        /// <summary>
+        /// 换台（同 ChangeCateringTable）
+        /// </summary>
+        ChangeTable = ChangeCateringTable,
     }
 }

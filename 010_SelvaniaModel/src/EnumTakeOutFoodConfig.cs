@@ -8,6 +8,10 @@ namespace Selvania.Model
         MeiTuan = 0,
         EleMe = 1,
         Baidu = 2,
-        AliKouBei = 3
+        AliKouBei = 3,
+        /// <summary>
+        /// 未指定平台
+        /// </summary>
+        Null = -1,
     }
 }

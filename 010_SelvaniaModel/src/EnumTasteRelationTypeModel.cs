@@ -5,6 +5,8 @@ namespace Selvania.Model
     /// </summary>
     public enum EnumTasteRelationTypeModel
     {
-        菜谱=0, 菜类 = 1, 菜品 = 2, 打包 = 3
+        菜谱=0, 菜类 = 1, 菜品 = 2, 打包 = 3,
+        IsBox = 打包,
+        PackagingCost = 打包,
     }
 }

@@ -25,6 +25,15 @@ namespace Selvania.Model
         商品数量 = 13,
         取单 = 14,
         收款 = 15,
-
+        会员登记 = 16,
+        搜索会员 = 17,
+        PAY_BY_CASH = 18,
+        PAY_BY_PREPAIDCARD = 19,
+        PAY_BY_WECHAT = 20,
+        PAY_BY_ALIPAY = 21,
+        OPEN_CASHBOX = 22,
+        PLACE_ORDER = 23,
+        SELECT_MEMBER = 24,
+        CONFIRMORDER_COUNT = 25,
     }
 }

@@ -88,7 +88,7 @@ namespace Selvania.Model
         public double qtotal { get; set; }
 
 
-        public List<global::Model.memberrechargerecordTimesCount> memberrechargerecordList { get; set; }
+        public List<memberrechargerecordTimesCount> memberrechargerecordList { get; set; }
 
         /// <summary>
         /// This is a field initialized to an empty list, unlike the list properties above, which

@@ -1,0 +1,7 @@
+// Stand-in for LiveCharts / LiveCharts.Wpf, written from its one caller (009 View/Controls/ProgressRound):
+// ChartValues<ObservableValue>, ObservableValue, PieChart (InnerRadius), Chart.DisableAnimations, and the
+// PieSeries / SeriesCollection a pie needs to show those values.
+using System.Reflection;
+
+[assembly: AssemblyTitle("LiveCharts.Wpf (stand-in)")]
+[assembly: AssemblyVersion("0.9.7.0")]

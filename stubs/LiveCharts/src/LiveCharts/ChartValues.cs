@@ -1,0 +1,107 @@
+// Stand-in for LiveCharts.ChartValues<T>.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Globalization;
+using LiveCharts.Defaults;
+
+namespace LiveCharts
+{
+    /// <summary>
+    /// An observable list of chart values. Items may be numbers or <see cref="ObservableValue"/>s; a change
+    /// of an ObservableValue's Value is reported like a change of the list.
+    /// </summary>
+    public class ChartValues<T> : ObservableCollection<T>, IChartValues
+    {
+        public ChartValues()
+        {
+        }
+
+        public ChartValues(IEnumerable<T> collection)
+            : base(collection)
+        {
+            foreach (var item in this)
+                this.Track(item);
+        }
+
+        public event EventHandler Changed;
+
+        public IList<double> GetPoints()
+        {
+            var points = new List<double>(this.Count);
+            foreach (var item in this)
+                points.Add(ToNumber(item));
+            return points;
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                // Clear gives no old items: drop every subscription and take the current items again.
+                foreach (var item in this.tracked)
+                    item.PropertyChanged -= this.OnItemPropertyChanged;
+                this.tracked.Clear();
+                foreach (var item in this)
+                    this.Track(item);
+            }
+            else
+            {
+                if (e.OldItems != null)
+                    foreach (var item in e.OldItems)
+                        this.Untrack(item);
+                if (e.NewItems != null)
+                    foreach (var item in e.NewItems)
+                        this.Track(item);
+            }
+            base.OnCollectionChanged(e);
+            this.RaiseChanged();
+        }
+
+        private readonly List<INotifyPropertyChanged> tracked = new List<INotifyPropertyChanged>();
+
+        private void Track(object item)
+        {
+            var observable = item as INotifyPropertyChanged;
+            if (observable == null)
+                return;
+            observable.PropertyChanged += this.OnItemPropertyChanged;
+            this.tracked.Add(observable);
+        }
+
+        private void Untrack(object item)
+        {
+            var observable = item as INotifyPropertyChanged;
+            if (observable == null)
+                return;
+            observable.PropertyChanged -= this.OnItemPropertyChanged;
+            this.tracked.Remove(observable);
+        }
+
+        private void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            this.RaiseChanged();
+        }
+
+        private void RaiseChanged()
+        {
+            var handler = this.Changed;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
+        }
+
+        private static double ToNumber(object item)
+        {
+            var observable = item as ObservableValue;
+            if (observable != null)
+                return observable.Value;
+            var convertible = item as IConvertible;
+            if (convertible != null)
+                return convertible.ToDouble(CultureInfo.InvariantCulture);
+            throw new InvalidOperationException(string.Format("A chart value of type {0} cannot be plotted.",
+                item == null ? "null" : item.GetType().Name));
+        }
+    }
+}

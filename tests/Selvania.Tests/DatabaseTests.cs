@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using Selvania.Model;
+using Selvania.Model.Map;
+using Xunit;
+
+namespace Selvania.Tests
+{
+    public class DatabaseTests
+    {
+        public DatabaseTests()
+        {
+            TestDb.Reset();
+        }
+
+        [Fact]
+        public void Database_AddReadUpdateDelete_AsTheProgramUsesIt()
+        {
+            using (var db = new Database())
+            {
+                Assert.Equal(1, db.Id("Product"));
+                db.Add(new Product { UserId = "u1", Name = "Tea", UnitPriceOfOriginal = 5, BarCode = "690" });
+                db.Add(new Product { UserId = "u1", Name = "Rice", UnitPriceOfOriginal = 3 });
+                db.Add(new Product { UserId = "u2", Name = "Noodle", UnitPriceOfOriginal = 8 });
+                Assert.Equal(4, db.Id("Product"));
+            }
+
+            using (var db = new Database())
+            {
+                var mine = db.Set<Product>().Where(q => q.UserId == "u1" && q.UnitPriceOfOriginal > 4).ToList();
+                var tea = Assert.Single(mine);
+                Assert.Equal("Tea", tea.Name);
+                Assert.Equal(1, tea.OfflineId);
+
+                tea.Name = "Green tea";
+                db.Update(tea);
+                Assert.Equal("Green tea", db.Set<Product>().First(q => q.OfflineId == 1).Name);
+
+                // Update and delete with a where: only the matching rows change.
+                var price = new Product { UserId = "u2", Name = "Noodle", UnitPriceOfOriginal = 9 };
+                db.Update(price, q => q.UserId == "u2");
+                Assert.Equal(9, db.Set<Product>().First(q => q.UserId == "u2").UnitPriceOfOriginal);
+                Assert.Equal("Rice", db.Set<Product>().First(q => q.OfflineId == 2).Name);
+
+                db.Delete(new Product(), q => q.UserId == "u1");
+                Assert.Equal(1, db.Set<Product>().Count());
+                db.Delete(db.Set<Product>().First());
+                Assert.Empty(db.Set<Product>().ToList());
+            }
+        }
+
+        [Fact]
+        public void Mapping_RoundTripsNullableDateBoolAndBytes_AndIgnoresUnmapped()
+        {
+            var time = new DateTime(2026, 3, 4, 5, 6, 7, 890);
+            using (var db = new Database())
+            {
+                db.Add(new LoginHistory { Account = "a", IsSave = true, LastLoginTime = time });
+                db.Add(new Product { Name = "p", UnitPriceOfMember = null, DiscountOfMinimum = 0.8, CanChooseSpec = true });
+                db.Add(new FileCache { Code = "c", Bytes = new byte[] { 1, 2, 3 } });
+            }
+            using (var db = new Database())
+            {
+                var h = db.Set<LoginHistory>().First();
+                Assert.True(h.IsSave);
+                Assert.False(h.IsAuto);
+                Assert.Equal(time, h.LastLoginTime);
+
+                var p = db.Set<Product>().First();
+                Assert.Null(p.UnitPriceOfMember);
+                Assert.Equal(0.8, p.DiscountOfMinimum);
+                Assert.False(p.CanChooseSpec);   // ignored by the map: not stored
+
+                Assert.Equal(new byte[] { 1, 2, 3 }, db.Set<FileCache>().First(q => q.Bytes != null).Bytes);
+            }
+        }
+
+        [Fact]
+        public void Schema_MatchesWhatSqliteStores()
+        {
+            // LoginService.UpdateDatabase drops a table whose stored CREATE text differs from sql.json.
+            var stored = (string)TestDb.Scalar("SELECT sql FROM sqlite_master WHERE name = 'SettleOfOrder'");
+            var shipped = Newtonsoft.Json.Linq.JArray.Parse(System.IO.File.ReadAllText("sql.json"))
+                .First(q => (string)q["name"] == "SettleOfOrder")["sql"].ToString();
+            Assert.Equal(shipped, stored);
+        }
+    }
+}
