@@ -22,7 +22,7 @@ namespace Selvania.Common
             return ParseJson<T>(ja);
         }
 
-        public static List<T> ParseJson<T>(JArray ja) where T : class, new()
+        public static List<T> ParseJson<T>(this JArray ja) where T : class, new()
         {
             var list = new List<T>();
             // Every element must be a JSON object. Any other element throws InvalidCastException,
@@ -34,7 +34,7 @@ namespace Selvania.Common
             return list;
         }
 
-        public static T ParseJsonStr<T>(string jsonStr) where T : class, new()
+        public static T ParseJsonStr<T>(this string jsonStr) where T : class, new()
         {
             var json = JObject.Parse(jsonStr);
             return ParseJson<T>(json);

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Selvania.Common.Extension;
 
 namespace Selvania.Common
 {
@@ -50,14 +51,14 @@ namespace Selvania.Common
                 // Gifted items and items with return status 2 are priced at zero, so their
                 // product_total is zero too.
                 if (p.sv_product_is_give || p.sv_return_status== 2) p.product_unitprice = 0;
-                p.product_total = p.product_unitprice * p.product_num;
+                p.product_total = p.product_unitprice * p.product_num.GetValueOrDefault();
 
                 // The list is always replaced, so flavours from an earlier call are not kept.
                 p.ProductTasteList = new List<OrderProductTasteModel>();
 
-                if (!string.IsNullOrEmpty(p.CateringChargingJson))
+                if (!string.IsNullOrEmpty(p.CateringChargingJson?.ToString()))
                 {
-                    List<CateringTasteModel> list = JsonConvert.DeserializeObject<List<CateringTasteModel>>(p.CateringChargingJson);
+                    List<CateringTasteModel> list = JsonConvert.DeserializeObject<List<CateringTasteModel>>(p.CateringChargingJson.ToString());
                     foreach (var taste in list)
                     {
                         // A box entry is a packing charge, not a flavour. It sets the packing
@@ -151,7 +152,7 @@ namespace Selvania.Common
 
             foreach (var reItem in order.prlist)
             {
-                var spg = reItem.ToSettleOfProduct(item);
+                var spg = reItem.ToSettleOfProduct(item, false);
                 // A product with no time or serial number of its own takes the order's.
                 if (spg.OrderTime == null) spg.OrderTime = item.OrderTime;
                 if (string.IsNullOrEmpty(spg.SerialNo)) spg.SerialNo = item.SerialNo;

@@ -2,6 +2,7 @@ using Selvania.Model;
 using Selvania.Model.Map;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Selvania.Common.Extension;
 using System;
 using System.Linq;
 using System.Windows;
@@ -459,14 +460,14 @@ namespace Selvania.Common
                     // The match is on an exact, case-sensitive code plus the current user. Only
                     // the first match is updated, and any further rows with the same code are left
                     // unchanged.
-                    var list = db.Set<PrintTemplate>().Where(q => "PreOrderSheet".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.UserInfo.user_id)).ToList();
+                    var list = db.Set<PrintTemplate>().Where(q => "PreOrderSheet".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.User.UserId)).ToList();
                     if (list.Count > 0)  //修改
                     {
                         PrintTemplate temp = list[0];
                         // The JObject with its tokens is stored, not the PageInfo itself, so the
                         // saved template always contains the placeholders.
                         temp.Template = JsonConvert.SerializeObject(jobj);
-                        temp.Modifier = Global.Setting.UserInfo.user_id;
+                        temp.Modifier = Global.Setting.User.UserId;
                         temp.ModifyDate = DateTime.Now;
                         // Success means at least one row was affected. Zero rows reports "保存失败"
                         // below, and no exception is thrown.
@@ -476,13 +477,13 @@ namespace Selvania.Common
                     {
                         PrintTemplate temp = new PrintTemplate
                         {
-                            UserId = Global.Setting.UserInfo.user_id,
+                            UserId = Global.Setting.User.UserId,
                             Code = "PreOrderSheet",
                             Name = "预结单",
                             Template = JsonConvert.SerializeObject(jobj),
-                            Creator = Global.Setting.UserInfo.user_id,
+                            Creator = Global.Setting.User.UserId,
                             CreatedDate = DateTime.Now,
-                            Modifier = Global.Setting.UserInfo.user_id,
+                            Modifier = Global.Setting.User.UserId,
                             ModifyDate = DateTime.Now,
                             IsEnabled = true,
                             PrintMode = 2
@@ -566,12 +567,12 @@ namespace Selvania.Common
                 #endregion
                 using (DataBase db = new DataBase())
                 {
-                    var list = db.Set<PrintTemplate>().Where(q => "PrintFk3".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.UserInfo.user_id)).ToList();
+                    var list = db.Set<PrintTemplate>().Where(q => "PrintFk3".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.User.UserId)).ToList();
                     if (list.Count > 0)  //修改
                     {
                         PrintTemplate temp = list[0];
                         temp.Template = JsonConvert.SerializeObject(jobj);
-                        temp.Modifier = Global.Setting.UserInfo.user_id;
+                        temp.Modifier = Global.Setting.User.UserId;
                         temp.ModifyDate = DateTime.Now;
                         result.IsSucc = db.Update(temp) > 0;
                     }
@@ -579,13 +580,13 @@ namespace Selvania.Common
                     {
                         PrintTemplate temp = new PrintTemplate
                         {
-                            UserId = Global.Setting.UserInfo.user_id,
+                            UserId = Global.Setting.User.UserId,
                             Code = "PrintFk3",
                             Name = "结账单",
                             Template = JsonConvert.SerializeObject(jobj),
-                            Creator = Global.Setting.UserInfo.user_id,
+                            Creator = Global.Setting.User.UserId,
                             CreatedDate = DateTime.Now,
-                            Modifier = Global.Setting.UserInfo.user_id,
+                            Modifier = Global.Setting.User.UserId,
                             ModifyDate = DateTime.Now,
                             IsEnabled = true,
                             PrintMode = 2
@@ -654,12 +655,12 @@ namespace Selvania.Common
                 #endregion
                 using (DataBase db = new DataBase())
                 {
-                    var list = db.Set<PrintTemplate>().Where(q => "SingleStation".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.UserInfo.user_id)).ToList();
+                    var list = db.Set<PrintTemplate>().Where(q => "SingleStation".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.User.UserId)).ToList();
                     if (list.Count > 0)  //修改
                     {
                         PrintTemplate temp = list[0];
                         temp.Template = JsonConvert.SerializeObject(jobj);
-                        temp.Modifier = Global.Setting.UserInfo.user_id;
+                        temp.Modifier = Global.Setting.User.UserId;
                         temp.ModifyDate = DateTime.Now;
                         result.IsSucc = db.Update(temp) > 0;
                     }
@@ -667,13 +668,13 @@ namespace Selvania.Common
                     {
                         PrintTemplate temp = new PrintTemplate
                         {
-                            UserId = Global.Setting.UserInfo.user_id,
+                            UserId = Global.Setting.User.UserId,
                             Code = "SingleStation",
                             Name = "宾客单",
                             Template = JsonConvert.SerializeObject(jobj),
-                            Creator = Global.Setting.UserInfo.user_id,
+                            Creator = Global.Setting.User.UserId,
                             CreatedDate = DateTime.Now,
-                            Modifier = Global.Setting.UserInfo.user_id,
+                            Modifier = Global.Setting.User.UserId,
                             ModifyDate = DateTime.Now,
                             IsEnabled = true,
                             PrintMode = 2
@@ -755,12 +756,12 @@ namespace Selvania.Common
                 #endregion
                 using (DataBase db = new DataBase())
                 {
-                    var list = db.Set<PrintTemplate>().Where(q => "AlwaysSingle".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.UserInfo.user_id)).ToList();
+                    var list = db.Set<PrintTemplate>().Where(q => "AlwaysSingle".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.User.UserId)).ToList();
                     if (list.Count > 0)  //修改
                     {
                         PrintTemplate temp = list[0];
                         temp.Template = JsonConvert.SerializeObject(jobj);
-                        temp.Modifier = Global.Setting.UserInfo.user_id;
+                        temp.Modifier = Global.Setting.User.UserId;
                         temp.ModifyDate = DateTime.Now;
                         result.IsSucc = db.Update(temp) > 0;
                     }
@@ -768,13 +769,13 @@ namespace Selvania.Common
                     {
                         PrintTemplate temp = new PrintTemplate
                         {
-                            UserId = Global.Setting.UserInfo.user_id,
+                            UserId = Global.Setting.User.UserId,
                             Code = "AlwaysSingle",
                             Name = "小票总单",
                             Template = JsonConvert.SerializeObject(jobj),
-                            Creator = Global.Setting.UserInfo.user_id,
+                            Creator = Global.Setting.User.UserId,
                             CreatedDate = DateTime.Now,
-                            Modifier = Global.Setting.UserInfo.user_id,
+                            Modifier = Global.Setting.User.UserId,
                             ModifyDate = DateTime.Now,
                             IsEnabled = true,
                             PrintMode = 2
@@ -851,12 +852,12 @@ namespace Selvania.Common
                 #endregion
                 using (DataBase db = new DataBase())
                 {
-                    var list = db.Set<PrintTemplate>().Where(q => "TakeOutFk".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.UserInfo.user_id)).ToList();
+                    var list = db.Set<PrintTemplate>().Where(q => "TakeOutFk".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.User.UserId)).ToList();
                     if (list.Count > 0)  //修改
                     {
                         PrintTemplate temp = list[0];
                         temp.Template = JsonConvert.SerializeObject(jobj);
-                        temp.Modifier = Global.Setting.UserInfo.user_id;
+                        temp.Modifier = Global.Setting.User.UserId;
                         temp.ModifyDate = DateTime.Now;
                         result.IsSucc = db.Update(temp) > 0;
                     }
@@ -864,13 +865,13 @@ namespace Selvania.Common
                     {
                         PrintTemplate temp = new PrintTemplate
                         {
-                            UserId = Global.Setting.UserInfo.user_id,
+                            UserId = Global.Setting.User.UserId,
                             Code = "TakeOutFk",
                             Name = "外卖单",
                             Template = JsonConvert.SerializeObject(jobj),
-                            Creator = Global.Setting.UserInfo.user_id,
+                            Creator = Global.Setting.User.UserId,
                             CreatedDate = DateTime.Now,
-                            Modifier = Global.Setting.UserInfo.user_id,
+                            Modifier = Global.Setting.User.UserId,
                             ModifyDate = DateTime.Now,
                             IsEnabled = true,
                             PrintMode = 2
@@ -942,12 +943,12 @@ namespace Selvania.Common
                 #endregion
                 using (DataBase db = new DataBase())
                 {
-                    var list = db.Set<PrintTemplate>().Where(q => "DistributionFk".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.UserInfo.user_id)).ToList();
+                    var list = db.Set<PrintTemplate>().Where(q => "DistributionFk".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.User.UserId)).ToList();
                     if (list.Count > 0)  //修改
                     {
                         PrintTemplate temp = list[0];
                         temp.Template = JsonConvert.SerializeObject(jobj);
-                        temp.Modifier = Global.Setting.UserInfo.user_id;
+                        temp.Modifier = Global.Setting.User.UserId;
                         temp.ModifyDate = DateTime.Now;
                         result.IsSucc = db.Update(temp) > 0;
                     }
@@ -955,13 +956,13 @@ namespace Selvania.Common
                     {
                         PrintTemplate temp = new PrintTemplate
                         {
-                            UserId = Global.Setting.UserInfo.user_id,
+                            UserId = Global.Setting.User.UserId,
                             Code = "DistributionFk",
                             Name = "配送单",
                             Template = JsonConvert.SerializeObject(jobj),
-                            Creator = Global.Setting.UserInfo.user_id,
+                            Creator = Global.Setting.User.UserId,
                             CreatedDate = DateTime.Now,
-                            Modifier = Global.Setting.UserInfo.user_id,
+                            Modifier = Global.Setting.User.UserId,
                             ModifyDate = DateTime.Now,
                             IsEnabled = true,
                             PrintMode = 2
@@ -1048,12 +1049,12 @@ namespace Selvania.Common
                 #endregion
                 using (DataBase db = new DataBase())
                 {
-                    var list = db.Set<PrintTemplate>().Where(q => "DailyStatement".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.UserInfo.user_id)).ToList();
+                    var list = db.Set<PrintTemplate>().Where(q => "DailyStatement".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.User.UserId)).ToList();
                     if (list.Count > 0)  //修改
                     {
                         PrintTemplate temp = list[0];
                         temp.Template = JsonConvert.SerializeObject(jobj);
-                        temp.Modifier = Global.Setting.UserInfo.user_id;
+                        temp.Modifier = Global.Setting.User.UserId;
                         temp.ModifyDate = DateTime.Now;
                         result.IsSucc = db.Update(temp) > 0;
                     }
@@ -1061,13 +1062,13 @@ namespace Selvania.Common
                     {
                         PrintTemplate temp = new PrintTemplate
                         {
-                            UserId = Global.Setting.UserInfo.user_id,
+                            UserId = Global.Setting.User.UserId,
                             Code = "DailyStatement",
                             Name = "日报表",
                             Template = JsonConvert.SerializeObject(jobj),
-                            Creator = Global.Setting.UserInfo.user_id,
+                            Creator = Global.Setting.User.UserId,
                             CreatedDate = DateTime.Now,
-                            Modifier = Global.Setting.UserInfo.user_id,
+                            Modifier = Global.Setting.User.UserId,
                             ModifyDate = DateTime.Now,
                             IsEnabled = true,
                             PrintMode = 2
@@ -1131,12 +1132,12 @@ namespace Selvania.Common
                 #endregion
                 using (DataBase db = new DataBase())
                 {
-                    var list = db.Set<PrintTemplate>().Where(q => "TopUp".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.UserInfo.user_id)).ToList();
+                    var list = db.Set<PrintTemplate>().Where(q => "TopUp".Equals(q.Code, StringComparison.Ordinal) && q.UserId.Equals(Global.Setting.User.UserId)).ToList();
                     if (list.Count > 0)  //修改
                     {
                         PrintTemplate temp = list[0];
                         temp.Template = JsonConvert.SerializeObject(jobj);
-                        temp.Modifier = Global.Setting.UserInfo.user_id;
+                        temp.Modifier = Global.Setting.User.UserId;
                         temp.ModifyDate = DateTime.Now;
                         result.IsSucc = db.Update(temp) > 0;
                     }
@@ -1144,13 +1145,13 @@ namespace Selvania.Common
                     {
                         PrintTemplate temp = new PrintTemplate
                         {
-                            UserId = Global.Setting.UserInfo.user_id,
+                            UserId = Global.Setting.User.UserId,
                             Code = "TopUp",
                             Name = "充值小票",
                             Template = JsonConvert.SerializeObject(jobj),
-                            Creator = Global.Setting.UserInfo.user_id,
+                            Creator = Global.Setting.User.UserId,
                             CreatedDate = DateTime.Now,
-                            Modifier = Global.Setting.UserInfo.user_id,
+                            Modifier = Global.Setting.User.UserId,
                             ModifyDate = DateTime.Now,
                             IsEnabled = true,
                             PrintMode = 2

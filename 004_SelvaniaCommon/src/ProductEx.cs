@@ -1,6 +1,5 @@
 using System;
 using Selvania.Model;
-using Model.Product;
 
 namespace Selvania.Common
 {

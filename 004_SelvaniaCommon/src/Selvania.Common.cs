@@ -1,5 +1,4 @@
 using Selvania.Model;
-using Model.Product;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -3,6 +3,7 @@ using System.Net;
 using Selvania.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Selvania.Common.Extension;
 
 namespace Selvania.Common
 {

@@ -32,7 +32,7 @@ namespace Selvania.Common
             {
                 case (int)MemberRechargeItemType.MR_DESC_RECHARGE:
                     data.DealType = "充值";
-                    data.IntegralOfGive = (decimal)record.sv_detail_value;
+                    data.IntegralOfGive = (double)record.sv_detail_value;
                     data.AmountOfGive = record.sv_mrr_present;
                     // A top-up adds paid and gifted money: 100 available, 50 paid and 10 gifted
                     // gives 160.
@@ -46,7 +46,7 @@ namespace Selvania.Common
                     break;
                 case (int)MemberRechargeItemType.MR_DESC_OPENCARD:
                     data.DealType = "开卡充值";
-                    data.IntegralOfGive = (decimal)record.sv_detail_value;
+                    data.IntegralOfGive = (double)record.sv_detail_value;
                     data.AmountOfGive = record.sv_mrr_present;
                     data.AmountOfAfter = member.sv_mw_availableamount + record.sv_mrr_money + record.sv_mrr_present;
                     data.PaymentMethod = record.sv_mrr_payment;
@@ -62,7 +62,7 @@ namespace Selvania.Common
             {
                 case (int)MemberRechargeItemType.MR_DESC_RECHARGE:
                 case (int)MemberRechargeItemType.MR_DESC_OPENCARD:
-                    data.IntegralOfGive = (decimal)record.sv_detail_value;
+                    data.IntegralOfGive = (double)record.sv_detail_value;
                     data.AmountOfGive = record.sv_mrr_present;
                     data.AmountOfAfter = member.sv_mw_availableamount + record.sv_mrr_money + record.sv_mrr_present;
                     data.PaymentMethod = record.sv_mrr_payment;

@@ -1,5 +1,3 @@
-using Model;
-using Model.Product;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Selvania.Model;

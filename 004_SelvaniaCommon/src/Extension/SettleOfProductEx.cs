@@ -276,7 +276,7 @@ namespace Selvania.Common.Extension
             // The value is rounded to 4 places.
             result.product_discount_new = result.product_discount = Math.Round(isPlaceOrder ? product.Discount * 10 : product.Discount, 4);
             // Quantity fills both weight and count, so weighed goods keep their fractional amount.
-            result.sv_p_weight = result.product_num = product.QuantityOfBuy.ToObject<Double>();
+            result.product_num = result.sv_p_weight = product.QuantityOfBuy.ToObject<Double>();
             result.isBarCode = product.IsByBarCode;
             result.new_add = product.IsNew;
             result.order_stutia = product.Status;
