@@ -327,9 +327,9 @@ namespace Selvania.Model
         public string sv_psc_name { get; set; }
         public string sv_p_specs { get; set; }
         public int sv_product_type { get; set; }
-        public double sv_p_minunitprice { get; set; }
-        public double sv_p_mindiscount { get; set; }
-        public double sv_p_memberprice { get; set; }
+        public double? sv_p_minunitprice { get; set; }
+        public double? sv_p_mindiscount { get; set; }
+        public double? sv_p_memberprice { get; set; }
         public long sv_printer_id { get; set; }
         public string sv_printer_ip { get; set; }
         public string sv_printer_port { get; set; }

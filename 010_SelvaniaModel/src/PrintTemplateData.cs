@@ -125,7 +125,7 @@ namespace Selvania.Model
         public List<string> Taste { get; set; }
         public double TotalPrice { get; set; }
         public double UnitPrice { get; set; }
-        public double UnitPriceOfMember { get; set; }
+        public double? UnitPriceOfMember { get; set; }
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ namespace Selvania.Model
         public int StatusOfPayment { get; set; }
         public int StatusOfDelivery { get; set; }
         public int StatusOfPrint { get; set; }
-        public DateTime OrderTime { get; set; }
+        public DateTime? OrderTime { get; set; }
         public DateTime SettleTime { get; set; }
         /// <summary>
         /// 商品明细（JSON），与 Products 对应
@@ -79,7 +79,7 @@ namespace Selvania.Model
         public long TableId { get; set; }
         public string TableName { get; set; }
         public int NumberOfPeople { get; set; }
-        public DateTime TableOpenTime { get; set; }
+        public DateTime? TableOpenTime { get; set; }
         /// <summary>
         /// 结账后不清桌
         /// </summary>
@@ -125,8 +125,8 @@ namespace Selvania.Model
         /// </summary>
         public double QuantityOfBuy { get { return this.quantityOfBuy; } set { this.Set(ref this.quantityOfBuy, value, q => q.QuantityOfBuy); } }
 
-        private int discount;
-        public int Discount { get { return this.discount; } set { this.Set(ref this.discount, value, q => q.Discount); } }
+        private double discount;
+        public double Discount { get { return this.discount; } set { this.Set(ref this.discount, value, q => q.Discount); } }
 
         private double discountOfMember;
         public double DiscountOfMember { get { return this.discountOfMember; } set { this.Set(ref this.discountOfMember, value, q => q.DiscountOfMember); } }
