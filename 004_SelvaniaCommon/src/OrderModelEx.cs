@@ -181,7 +181,7 @@ namespace Selvania.Common
                 {
                     // Set-meal parts are listed with a "--" prefix, and each part's tastes follow
                     // it as their own lines.
-                    var arr = JsonConvert.DeserializeObject<List<sv_combination_barcode>>(prod.sv_combination_new);
+                    var arr = JsonConvert.DeserializeObject<List<global::Model.Product.sv_combination_barcode>>(prod.sv_combination_new);
 
                     foreach (var cb in arr)
                     {

@@ -1,5 +1,6 @@
 using System;
 using Selvania.Model;
+using Model.Product;
 
 namespace Selvania.Common
 {

@@ -1,4 +1,5 @@
 using Selvania.Model;
+using Model.Product;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

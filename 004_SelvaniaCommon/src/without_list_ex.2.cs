@@ -1,3 +1,5 @@
+using Model;
+using Model.Product;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Selvania.Model;
