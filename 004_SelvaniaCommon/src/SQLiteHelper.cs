@@ -112,6 +112,7 @@ namespace Selvania.Common
             catch (Exception ex)
             {
                 AppLogger.Error(string.Format("数据库错误，错误信息：{0}", ex.Message), ex);
+                resp.IsSucc = false;
                 if (trans != null)
                     trans.Rollback();
                 resp.Msg = "数据库错误";

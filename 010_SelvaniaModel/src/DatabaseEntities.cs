@@ -454,32 +454,44 @@ namespace Selvania.Model
         [JsonIgnore]
         public List<string> MemberCallNames
         {
-            get { return ParseJson<string>(this.MemberCallNamesJson); }
+            // A list set by the reader (e.g. offline login) wins; otherwise it is parsed from the JSON.
+            get { return this.memberCallNames ?? ParseJson<string>(this.MemberCallNamesJson); }
+            set { this.memberCallNames = value; }
         }
+        private List<string> memberCallNames;
         /// <summary>
         /// 会员等级，由 MemberLevelsJson 解析
         /// </summary>
         [JsonIgnore]
         public List<sv_memberlevel> MemberLevels
         {
-            get { return ParseJson<sv_memberlevel>(this.MemberLevelsJson); }
+            // A list set by the reader (e.g. offline login) wins; otherwise it is parsed from the JSON.
+            get { return this.memberLevels ?? ParseJson<sv_memberlevel>(this.MemberLevelsJson); }
+            set { this.memberLevels = value; }
         }
+        private List<sv_memberlevel> memberLevels;
         /// <summary>
         /// 会员分组，由 MemberGroupsJson 解析
         /// </summary>
         [JsonIgnore]
         public List<sv_membergroup> MemberGroups
         {
-            get { return ParseJson<sv_membergroup>(this.MemberGroupsJson); }
+            // A list set by the reader (e.g. offline login) wins; otherwise it is parsed from the JSON.
+            get { return this.memberGroups ?? ParseJson<sv_membergroup>(this.MemberGroupsJson); }
+            set { this.memberGroups = value; }
         }
+        private List<sv_membergroup> memberGroups;
         /// <summary>
         /// 会员标签，由 MemberTagsJson 解析
         /// </summary>
         [JsonIgnore]
         public List<MemberTag> MemberTags
         {
-            get { return ParseJson<MemberTag>(this.MemberTagsJson); }
+            // A list set by the reader (e.g. offline login) wins; otherwise it is parsed from the JSON.
+            get { return this.memberTags ?? ParseJson<MemberTag>(this.MemberTagsJson); }
+            set { this.memberTags = value; }
         }
+        private List<MemberTag> memberTags;
 
         private static List<T> ParseJson<T>(string json)
         {

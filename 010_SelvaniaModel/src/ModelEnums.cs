@@ -60,7 +60,7 @@ namespace Selvania.Model
     public enum EnumSettleReturnStatusOfOrderProduct
     {
         正常 = 0,
-        退菜 = 1,
+        退菜 = 2,
     }
 
     /// <summary>

@@ -125,14 +125,16 @@ namespace Selvania.Model
         /// </summary>
         public double QuantityOfBuy { get { return this.quantityOfBuy; } set { this.Set(ref this.quantityOfBuy, value, q => q.QuantityOfBuy); } }
 
-        private double discount;
-        public double Discount { get { return this.discount; } set { this.Set(ref this.discount, value, q => q.Discount); } }
+        /// <summary>
+        /// 折扣（乘数，如 0.85）：商品折扣乘以会员折扣
+        /// </summary>
+        public double Discount { get { return this.DiscountOfProduct * this.DiscountOfMember; } }
 
-        private double discountOfMember;
-        public double DiscountOfMember { get { return this.discountOfMember; } set { this.Set(ref this.discountOfMember, value, q => q.DiscountOfMember); } }
+        private double discountOfMember = 1;
+        public double DiscountOfMember { get { return this.discountOfMember; } set { if (this.Set(ref this.discountOfMember, value, q => q.DiscountOfMember)) this.OnPropertyChanged("Discount"); } }
 
-        private double discountOfProduct;
-        public double DiscountOfProduct { get { return this.discountOfProduct; } set { this.Set(ref this.discountOfProduct, value, q => q.DiscountOfProduct); } }
+        private double discountOfProduct = 1;
+        public double DiscountOfProduct { get { return this.discountOfProduct; } set { if (this.Set(ref this.discountOfProduct, value, q => q.DiscountOfProduct)) this.OnPropertyChanged("Discount"); } }
 
         private int groupId;
         public int GroupId { get { return this.groupId; } set { this.Set(ref this.groupId, value, q => q.GroupId); } }
@@ -179,13 +181,13 @@ namespace Selvania.Model
         private double originalPriceOfProduct;
         public double OriginalPriceOfProduct { get { return this.originalPriceOfProduct; } set { this.Set(ref this.originalPriceOfProduct, value, q => q.OriginalPriceOfProduct); } }
 
-        private List<PackageProductGroup> packageProductGroups;
+        private List<PackageProductGroup> packageProductGroups = new List<PackageProductGroup>();
         /// <summary>
         /// 套餐分组
         /// </summary>
         public List<PackageProductGroup> PackageProductGroups { get { return this.packageProductGroups; } set { this.Set(ref this.packageProductGroups, value, q => q.PackageProductGroups); } }
 
-        private List<SettleOfProduct> packageProducts;
+        private List<SettleOfProduct> packageProducts = new List<SettleOfProduct>();
         /// <summary>
         /// 套餐子商品
         /// </summary>
@@ -248,8 +250,10 @@ namespace Selvania.Model
         private double unitPriceOfProduct;
         public double UnitPriceOfProduct { get { return this.unitPriceOfProduct; } set { this.Set(ref this.unitPriceOfProduct, value, q => q.UnitPriceOfProduct); } }
 
-        private double unitPriceOfSales;
-        public double UnitPriceOfSales { get { return this.unitPriceOfSales; } set { this.Set(ref this.unitPriceOfSales, value, q => q.UnitPriceOfSales); } }
+        /// <summary>
+        /// 销售单价：商品单价 + 口味单价 + 加价单价
+        /// </summary>
+        public double UnitPriceOfSales { get { return this.UnitPriceOfProduct + this.UnitPriceOfTaste + this.UnitPriceOfAddPrice; } }
 
         private double unitPriceOfTaste;
         public double UnitPriceOfTaste { get { return this.unitPriceOfTaste; } set { this.Set(ref this.unitPriceOfTaste, value, q => q.UnitPriceOfTaste); } }

@@ -25,6 +25,11 @@ namespace Selvania.Interfaces
         /// The flyout of the main window.
         /// </summary>
         IFlyout Flyout { get; }
+
+        /// <summary>
+        /// Shows a page as the main content.
+        /// </summary>
+        void SetContent(object content);
     }
 
     /// <summary>
