@@ -1,7 +1,6 @@
 using Selvania.Common;
 using Selvania.Common.Extension;
-using Selvania.Common.Extension.Json;
-using Selvania.Common.Global;
+using static Selvania.Common.Global;
 using Selvania.Model;
 using Selvania.Model.Map;
 using Newtonsoft.Json;
@@ -84,7 +83,7 @@ namespace Selvania.DAL
                 // pagesize=0 is sent with no paging parameters. When no clerk has an online id,
                 // seller is interpolated from null and goes out empty, not as 0.
                 string urlPath = $"/intelligent/GetIntelligentSalesList?type={type}&key={token}&beginDate={beginDate}&endDate={endDate}&pagesize=0" +
-                    $"&seller={(Setting.Salesclerk.OnlineId > 0 ? Setting.Salesclerk.OnlineId.ToString() : null)}";
+                    $"&seller={(Global.Setting.Salesclerk.OnlineId > 0 ? Global.Setting.Salesclerk.OnlineId.ToString() : null)}";
                 HttpHelper http = new HttpHelper();
                 ResultInfo<CheckResult> httpResult = http.HttpGet<CheckResult>(urlPath);
 
@@ -133,7 +132,7 @@ namespace Selvania.DAL
                 // The day argument is sent under the type key. categoryids goes in unencoded, so
                 // any separator it carries reaches the server exactly as the caller built it.
                 string urlPath = $"/intelligent/GetProductCategoryAnalysis?type={day}&key={token}&date_start={date_start}&date_end={date_end}&categoryids={categoryids}" +
-                      $"&operateId={(Setting.Salesclerk.OnlineId > 0 ? Setting.Salesclerk.OnlineId.ToString() : null)}";
+                      $"&operateId={(Global.Setting.Salesclerk.OnlineId > 0 ? Global.Setting.Salesclerk.OnlineId.ToString() : null)}";
                 HttpHelper http = new HttpHelper();
                 ResultInfo<CheckResult> httpResult = http.HttpGet<CheckResult>(urlPath);
 
@@ -225,7 +224,7 @@ namespace Selvania.DAL
                 // The token comes from Setting.Token, so the token argument has no effect on the
                 // request. Null optional values are sent as empty keys. day renders empty when
                 // null, and isAntiSettlement renders as True or False.
-                string urlPath = $"/Intelligent/GetIntelligentSalesLists?key={Setting.Token}&type={type}&payname={payname}&day={day}&seachMemberStr={seachMemberStr}" +
+                string urlPath = $"/Intelligent/GetIntelligentSalesLists?key={Global.Setting.Token}&type={type}&payname={payname}&day={day}&seachMemberStr={seachMemberStr}" +
                 $"&liushui={serial}&date={beginDate}&date2={endDate}&storeid={storeid}&seller={seller}&product={product}&page={page}&pagesize={pagesize}" +
                 $"&memberId={memberId}&isexport={isexport}&orderSource={orderSource}&isAntiSettlement={isAntiSettlement}";
                 HttpHelper http = new HttpHelper();

@@ -1,6 +1,6 @@
 using Selvania.Common;
 using Selvania.Common.Extension;
-using Selvania.Common.Global;
+using static Selvania.Common.Global;
 using Selvania.Model;
 using Selvania.Model.Map;
 using Newtonsoft.Json;
@@ -626,7 +626,7 @@ namespace Selvania.DAL
                 result.IsSucc = true;
                 ThreadHelper.QueueUserWorkItem((SettleOfOrder state) => {
                     state.ProductsJson = JsonConvert.SerializeObject(state.Products);
-                    DataHelper.UpdateDatabase(state, q => q.UserId == Setting.User.UserId && (q.WithoutListId == 0 || q.WithoutListId == state.WithoutListId) && q.TableId == state.TableId);
+                    DataHelper.UpdateDatabase(state, q => q.UserId == Global.Setting.User.UserId && (q.WithoutListId == 0 || q.WithoutListId == state.WithoutListId) && q.TableId == state.TableId);
                 },result.Data);
                 return result;
             }
@@ -650,7 +650,7 @@ namespace Selvania.DAL
             {
                 using (var db = new Database())
                 {
-                    var query = db.Set<SettleOfOrder>().Where(q => q.UserId == Setting.User.UserId && (table.Status == (int)TableStatus.待结账 ? q.IsAntiSettlement && q.IsDeleted : (!q.IsAntiSettlement && (table.OnlineId == 0 ? q.WithoutListId == table.WithoutListId : q.TableId == table.OnlineId))));
+                    var query = db.Set<SettleOfOrder>().Where(q => q.UserId == Global.Setting.User.UserId && (table.Status == (int)TableStatus.待结账 ? q.IsAntiSettlement && q.IsDeleted : (!q.IsAntiSettlement && (table.OnlineId == 0 ? q.WithoutListId == table.WithoutListId : q.TableId == table.OnlineId))));
                     result.Data = query.FirstOrDefault();
                 }
                 if (result.Data == null)
@@ -690,7 +690,7 @@ namespace Selvania.DAL
                     if (without_list_ids.Count > 0)
                         sb.Append($" AND WithoutListId Not In ({string.Join(",", without_list_ids)})");
                     var sql = sb.ToString();
-                    var ret = SQLiteHelper.ExecuteNonQuery(sql, CommandType.Text, new[] { new SQLiteParameter("@UserId", Setting.User.UserId) });
+                    var ret = SQLiteHelper.ExecuteNonQuery(sql, CommandType.Text, new[] { new SQLiteParameter("@UserId", Global.Setting.User.UserId) });
                     if (ret.IsSucc)
                         result.IsSucc = true;
                     else
@@ -717,7 +717,7 @@ namespace Selvania.DAL
             {
                 using (var db = new Database())
                 {
-                    result.Data = db.Set<SettleOfOrder>().Where(q => q.UserId == Setting.User.UserId && q.IsAntiSettlement && q.IsDeleted).ToList();
+                    result.Data = db.Set<SettleOfOrder>().Where(q => q.UserId == Global.Setting.User.UserId && q.IsAntiSettlement && q.IsDeleted).ToList();
                 }
                 foreach (var item in result.Data)
                 {

@@ -1,7 +1,6 @@
 using Selvania.Common;
 using Selvania.Common.Extension;
-using Selvania.Common.Extension.Json;
-using Selvania.Common.Global;
+using static Selvania.Common.Global;
 using Selvania.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -11,13 +11,15 @@ using System.Windows.Input;
 
 namespace Selvania.Retail.Easy.ViewModels.Home
 {
-    internal sealed class AppIndexController : ViewModelBase<IAppIndex>
+    public sealed class AppIndexController : ViewModelBase<IAppIndex>, IAppIndexViewModel
     {
         private string selectedName;
 
         private int selectedIndex;
 
         public ICommand DisplayCommand { get; private set; }
+
+        void IAppIndexViewModel.Attach(IAppIndex view) => Attach(view);
 
         protected override void InitCommand()
         {

@@ -556,6 +556,6 @@ namespace MelveLor.View.Counter
         /// <summary>
         /// 获取当前会员
         /// </summary>
-        public Member Member => controller.Member;
+        public Selvania.Model.Member Member => controller.Member;
     }
 }

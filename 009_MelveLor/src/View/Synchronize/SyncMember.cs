@@ -9,6 +9,7 @@ using System.Linq;
 
 namespace MelveLor.View.Synchronize
 {
+    using Member = Selvania.Model.Member;
     /// <summary>
     /// 会员数据同步，【耦合】
     /// </summary>

@@ -35,7 +35,7 @@ namespace MelveLor.View.Synchronize
                 // worker can run before or alongside it.
                 DispatcherHelper.BeginInvoke(a => { UpdateGlobal(a, true); }, result.Data);
                 UpdateDatabase(result.Data,true);
-            });
+            }, ThreadHelper.DefaultLock);
             return null;
         }
 

@@ -1,0 +1,29 @@
+using Selvania.Common.Command;
+using Selvania.Model;
+
+namespace MelveLor.ViewModel.Home
+{
+    /// <summary>
+    /// 副屏订单列表
+    /// </summary>
+    public sealed class SecondaryScreenLeftController : ViewModelBase<object>
+    {
+        private SettleOfOrder order;
+        /// <summary>
+        /// 当前订单，null 时不显示
+        /// </summary>
+        public SettleOfOrder Order { get { return order; } set { Set(ref order, value, () => Order); } }
+
+        public void LoadOrder(SettleOfOrder order)
+        {
+            // The same instance is set again after the cart changes, so the bindings refresh.
+            this.order = null;
+            Order = order;
+        }
+
+        public void Reset()
+        {
+            Order = null;
+        }
+    }
+}

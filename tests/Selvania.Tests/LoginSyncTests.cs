@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using MelveLor.ViewModel.Controls;
+using MelveLor.ViewModel.Login;
+using MelveLor.ViewModel.Synchronize;
+using Selvania.Common;
+using Selvania.DAL;
+using Selvania.Model;
+using Xunit;
+
+namespace Selvania.Tests
+{
+    /// <summary>
+    /// The login and sync jobs of 009 as AppLoginController and SyncMainController run them, against the API
+    /// stand-in (stubs/ApiServer, in-process) and the test database; plus the lock-screen check and the
+    /// dialog rules.
+    /// </summary>
+    public class LoginSyncTests
+    {
+        private const string Account = "13800000000";
+        private const string Password = "123456";
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        private static ApiServer.Server StartServer()
+        {
+            var server = new ApiServer.Server();
+            server.Start(FreePort());
+            Global.ServerUrl = server.BaseUrl.TrimEnd('/');
+            Global.IsOffline = false;
+            return server;
+        }
+
+        private static ResultInfo<bool> Synchronize()
+        {
+            return new SyncMainController().Synchronize(true, true, null, a => a());
+        }
+
+        [Fact]
+        public void Login_Online_ThenSync_ThenOffline_WrongPasswordRefused()
+        {
+            TestDb.Reset();
+            var server = StartServer();
+            try
+            {
+                // Wrong password: the server refuses, nothing is filled.
+                var wrong = new AppLoginController(false).Login(Account, "bad-password");
+                Assert.False(wrong.IsSucc);
+                Assert.False(string.IsNullOrEmpty(wrong.Msg));
+
+                var login = new AppLoginController(false) { IsSave = true };
+                var result = login.Login(Account, Password);
+                Assert.True(result.IsSucc, result.Msg);
+                Assert.False(string.IsNullOrEmpty(Global.Setting.Token));
+                Assert.Equal("10001", Global.Setting.User.UserId);
+                Assert.Equal(EncryptHelper.GetMd5String(Password), Global.Setting.Login.Md5Password);
+                Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM LoginHistory WHERE Account = '" + Account + "' AND UserId = '10001'")));
+
+                // The sync job right after login: user, configs, employees, printers, products, tastes.
+                var sync = Synchronize();
+                Assert.True(sync.IsSucc, sync.Msg);
+                Assert.NotEmpty(Global.Setting.Products);
+                Assert.NotEmpty(Global.Setting.ProductCategories);
+                Assert.True(Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM Product")) > 0);
+                Assert.True(Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM ProductCategory")) > 0);
+                Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM \"User\"")));
+                Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM Shop")));
+
+                // Offline: the saved history and the local user open it; a wrong password does not.
+                Global.IsOffline = true;
+                Global.Setting.Token = null;
+                Assert.False(new AppLoginController(false).Login(Account, "bad-password").IsSucc);
+                var offline = new AppLoginController(false).Login(Account, Password);
+                Assert.True(offline.IsSucc, offline.Msg);
+                Assert.Null(Global.Setting.Token);
+                Assert.Equal("10001", Global.Setting.User.UserId);
+                Assert.NotNull(Global.Setting.User.Shop);
+
+                // Offline sync reads the local copies.
+                Global.Setting.Products = new List<Product>();
+                var local = new SyncMainController().Synchronize(false, true, null, a => a());
+                Assert.True(local.IsSucc, local.Msg);
+                Assert.NotEmpty(Global.Setting.Products);
+            }
+            finally
+            {
+                Global.IsOffline = false;
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void Sync_UploadsOfflineSettle()
+        {
+            TestDb.Reset();
+            var server = StartServer();
+            try
+            {
+                Assert.True(new AppLoginController(false).Login(Account, Password).IsSucc);
+                Assert.True(Synchronize().IsSucc);
+
+                // A settle made offline is queued ...
+                Global.IsOffline = true;
+                var product = Global.Setting.Products[0];
+                var order = new SettleOfOrder { UserId = Global.Setting.User.UserId, PaymentTypeA = "现金", PaymentMoneyA = product.UnitPriceOfOriginal, AmountOfReceivable = product.UnitPriceOfOriginal, AmountOfPaid = product.UnitPriceOfOriginal, SettleTime = DateTime.Now, OrderTime = DateTime.Now };
+                order.Products.Add(new SettleOfProduct { OnlineId = product.OnlineId, Product = product , QuantityOfBuy = 1 });
+                var settled = ProductService.SettleOffline(order);
+                Assert.True(settled.IsSucc, settled.Msg);
+                Assert.True(Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM HttpQueue")) > 0);
+
+                // ... and uploaded by the next online sync.
+                Global.IsOffline = false;
+                Assert.True(new AppLoginController(false).Login(Account, Password).IsSucc);
+                var upload = Synchronize();
+                Assert.True(upload.IsSucc, upload.Msg);
+                Assert.Equal(0L, Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM HttpQueue")));
+            }
+            finally
+            {
+                Global.IsOffline = false;
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void LockScreen_ChecksLockPasswordOrLoginPassword()
+        {
+            var controller = new LockScreenController();
+            Global.Setting.Login = new LoginHistory { Account = "a", Md5Password = EncryptHelper.GetMd5String("login-pwd") };
+            Assert.True(controller.Unlock("login-pwd").IsSucc);
+            Assert.False(controller.Unlock("other").IsSucc);
+            Assert.False(controller.Unlock("").IsSucc);
+
+            Global.Setting.Login.PasswordOfLockScreen = "8888";
+            Assert.True(controller.Unlock("8888").IsSucc);
+            Assert.False(controller.Unlock("login-pwd").IsSucc);
+        }
+
+        [Fact]
+        public void Dialogs_NumberRules()
+        {
+            Assert.False(InputNumberController.Check("abc", null).IsSucc);
+            Assert.False(InputNumberController.Check("", null).IsSucc);
+            Assert.Equal(12.5, InputNumberController.Check("12.5", null).Data);
+            var positive = InputNumberController.Check("0", v => new ResultInfo<bool> { IsSucc = v > 0, Msg = "请输入大于0的金额" });
+            Assert.False(positive.IsSucc);
+            Assert.Equal("请输入大于0的金额", positive.Msg);
+
+            var keypad = new NumberKeypadController();
+            Assert.Equal("5", keypad.Press("0", "5"));
+            Assert.Equal("0.", keypad.Press("", "."));
+            Assert.Null(keypad.Press("1.2", "."));
+            Assert.Equal("1.", keypad.Press("1.2", "back"));
+            Assert.Equal("", keypad.Press("1.2", "clear"));
+            Assert.Null(keypad.Press("1", "x"));
+        }
+
+        [Fact]
+        public void Dialogs_PasswordRules()
+        {
+            Assert.False(InputPasswordController.Check("", null).IsSucc);
+            Assert.True(InputPasswordController.Check("x", null).IsSucc);
+
+            Assert.False(SetPasswordController.Check("", "", null).IsSucc);
+            Assert.False(SetPasswordController.Check("123456", "654321", null).IsSucc);
+            Assert.True(SetPasswordController.Check("123456", "123456", null).IsSucc);
+            Assert.False(SetPasswordController.Check("123", "123", p => new ResultInfo<bool> { IsSucc = p.Length >= 6, Msg = "至少6位数" }).IsSucc);
+
+            Assert.False(ChangePasswordController.Check("", "new1", "new1", null).IsSucc);
+            Assert.False(ChangePasswordController.Check("old", "", "", null).IsSucc);
+            Assert.False(ChangePasswordController.Check("old", "new1", "new2", null).IsSucc);
+            Assert.False(ChangePasswordController.Check("same", "same", "same", null).IsSucc);
+            Assert.True(ChangePasswordController.Check("old", "new1", "new1", null).IsSucc);
+        }
+
+        [Fact]
+        public void ChangePassword_GoesToServer_ThenNewPasswordLogsIn()
+        {
+            TestDb.Reset();
+            var server = StartServer();
+            try
+            {
+                Assert.True(new AppLoginController(false).Login(Account, Password).IsSucc);
+                Assert.False(ChangePasswordController.ChangeLoginPassword("wrong-old", "abcdef").IsSucc);
+                var changed = ChangePasswordController.ChangeLoginPassword(Password, "abcdef");
+                Assert.True(changed.IsSucc, changed.Msg);
+                Assert.False(new AppLoginController(false).Login(Account, Password).IsSucc);
+                Assert.True(new AppLoginController(false).Login(Account, "abcdef").IsSucc);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
