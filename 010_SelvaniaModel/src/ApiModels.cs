@@ -291,6 +291,10 @@ namespace Selvania.Model
     /// </summary>
     public class sv_memberrechargerecord
     {
+        /// <summary>
+        /// 充值的会员Id
+        /// </summary>
+        public long member_id { get; set; }
         public string memberuserName { get; set; }
         public double sv_detail_value { get; set; }
         public DateTime sv_mrr_date { get; set; }

@@ -225,4 +225,14 @@ namespace Selvania.Model
         POS = 0,
         Server = 1,
     }
+
+    /// <summary>
+    /// 打印机用途，值与打印记录的PrintMode相同
+    /// </summary>
+    public enum PrinterModule
+    {
+        Label = 0,
+        Kitchen = 1,
+        Counter = 2,
+    }
 }

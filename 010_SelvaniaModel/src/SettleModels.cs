@@ -91,7 +91,7 @@ namespace Selvania.Model
         /// <summary>
         /// 打印用的提示
         /// </summary>
-        public List<string> Tips { get; set; }
+        public List<string> Tips { get; set; } = new List<string>();
 
         /// <summary>
         /// 商品明细

@@ -23,22 +23,9 @@ namespace Selvania.Tests
         private const string Account = "13800000000";
         private const string Password = "123456";
 
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         private static ApiServer.Server StartServer()
         {
-            var server = new ApiServer.Server();
-            server.Start(FreePort());
-            Global.ServerUrl = server.BaseUrl.TrimEnd('/');
-            Global.IsOffline = false;
-            return server;
+            return TestServer.Start();
         }
 
         private static ResultInfo<bool> Synchronize()

@@ -125,14 +125,37 @@ namespace ApiServer
 
         /// <summary>
         /// The userInfo (sv_userinfo) of the login: the seeded user and shop fields, with the
-        /// current sv_userconfig (holding the serial number) and the module configs as stored now.
+        /// current sv_userconfig under "userconfig" (holding the serial number) and the module
+        /// configs as stored now under "UserModuleConfigs", in the client's UserModuleConfigOnline shape.
         /// </summary>
         public static JObject UserInfo(Store store)
         {
             var info = Json.Copy(store.UserInfo);
-            info["sv_userconfig"] = UserConfigNow(store);
-            info["sv_user_module_config"] = new JArray(store.ModuleConfigs.Select(Json.Copy));
+            info["userconfig"] = UserConfigNow(store);
+            info["UserModuleConfigs"] = new JArray(store.ModuleConfigs.Select(c => ModuleConfigOnline(store, c)));
             return info;
+        }
+
+        /// <summary>
+        /// A stored UserModuleConfigdetailModel as the client's UserModuleConfigOnline: the value
+        /// travels as text (a JSON value that is not a string as its JSON text).
+        /// </summary>
+        private static JObject ModuleConfigOnline(Store store, JObject c)
+        {
+            var value = c["sv_detail_value"];
+            return new JObject
+            {
+                { "OnlineId", Json.Long(c, "sv_user_configdetail_id") },
+                { "UserId", store.ShopUserId },
+                { "GroupId", Json.Long(c, "sv_user_module_config_id") },
+                { "GroupCode", Json.Str(c, "sv_user_module_code") },
+                { "ConfigId", Json.Long(c, "sv_user_config_id") },
+                { "ConfigCode", Json.Str(c, "sv_user_config_code") },
+                { "Value", value == null || value.Type == JTokenType.Null ? JValue.CreateNull()
+                    : new JValue(value.Type == JTokenType.String ? (string)value : value.ToString(Newtonsoft.Json.Formatting.None)) },
+                { "IsEnabled", Json.Bool(c, "sv_detail_is_enable") },
+                { "Remarks", Json.Str(c, "sv_remark") }
+            };
         }
 
         /// <summary>sv_userconfig with the current order serial number in sv_uc_serialnumber.</summary>

@@ -85,10 +85,11 @@ namespace ApiServer
             {
                 var body = req.Json();
                 if (body == null) return Reply.Fail("消息不能为空");
+                // sms_smslist.apptype is a number on the client: 1 marks a WeChat notice.
                 store.Sms.Add(new JObject
                 {
                     { "sms_smslist_id", store.NextId("sms") }, { "user_id", store.ShopUserId }, { "member_id", req.Q("member_id") },
-                    { "sms_smslist_text", body.ToString(Newtonsoft.Json.Formatting.None) }, { "sms_smslistdate", Json.Now() }, { "apptype", "wechat" }
+                    { "sms_smslist_text", body.ToString(Newtonsoft.Json.Formatting.None) }, { "sms_smslistdate", Json.Now() }, { "apptype", 1 }
                 });
                 return Reply.Ok(true);
             });

@@ -368,8 +368,9 @@ namespace ApiServer
         {
             table["sv_table_using_state"] = 0;
             table["sv_table_use_number"] = 0;
-            table["sv_table_begindate"] = JValue.CreateNull();
-            table["sv_table_opendate"] = JValue.CreateNull();
+            // A free table has no times: the keys go (CateringTableModel holds them as DateTime, so a null fails it).
+            table.Remove("sv_table_begindate");
+            table.Remove("sv_table_opendate");
         }
 
         /// <summary>After a bill leaves a table: the table is cleared when no bill is left on it.</summary>
@@ -450,8 +451,8 @@ namespace ApiServer
                     {
                         target["sv_table_using_state"] = Math.Max(Json.Long(table, "sv_table_using_state"), 1);
                         target["sv_table_use_number"] = Json.Long(table, "sv_table_use_number");
-                        target["sv_table_opendate"] = table["sv_table_opendate"]?.DeepClone();
-                        target["sv_table_begindate"] = table["sv_table_begindate"]?.DeepClone();
+                        foreach (var key in new[] { "sv_table_opendate", "sv_table_begindate" })
+                            if (table[key] != null && table[key].Type != JTokenType.Null) target[key] = table[key].DeepClone();
                     }
                     ClearTable(table);
                     return Reply.Ok(true);

@@ -65,7 +65,8 @@ namespace ApiServer
             {
                 var type = req.QInt("takeOutFoodType", -1);
                 var search = req.Q("seachStr");
-                var rows = store.TakeOutOrders.Where(o => (type < 0 || Json.Long(o, "sv_order_source") == type) &&
+                var status = req.QInt("meiTuanStatus", -1);
+                var rows = store.TakeOutOrders.Where(o => (type < 0 || Json.Long(o, "sv_order_source") == type) && (status < 0 || Json.Long(o, "meituan_status") == status) &&
                                                           (search.Length == 0 || Json.Str(o, "order_id").Contains(search) || Json.Str(o, "recipient_name").Contains(search) || Json.Str(o, "recipient_phone").Contains(search)))
                                               .ToList();
                 var page = Json.Page(rows, req.QInt("pageIndex", 1), req.QInt("pageSize", 20));
@@ -94,6 +95,12 @@ namespace ApiServer
             Platform(server, "CancelDispatchByOrderId", "dispatch_cancelled", null);
         }
 
+        /// <summary>takeout_state to EnumMeiTuanStatus: 4 confirmed, 6 out for delivery, 9 cancelled, 10 refunded.</summary>
+        private static readonly System.Collections.Generic.Dictionary<string, int> MeiTuanStatus = new System.Collections.Generic.Dictionary<string, int>
+        {
+            { "confirmed", 4 }, { "refund_rejected", 4 }, { "dispatched", 6 }, { "delivering", 6 }, { "cancelled", 9 }, { "refunded", 10 }
+        };
+
         private static JObject TakeOut(Store store, string orderId)
         {
             return store.TakeOutOrders.FirstOrDefault(o => Json.Str(o, "order_id") == orderId);
@@ -109,6 +116,9 @@ namespace ApiServer
                 if (o == null) return Reply.Fail("订单不存在");
                 if (Json.Str(o, "takeout_state") == "cancelled" && state != "cancelled") return Reply.Fail("订单已取消");
                 if (state != null) o["takeout_state"] = state;
+                // The client reads the platform state as meituan_status (EnumMeiTuanStatus).
+                int status;
+                if (state != null && MeiTuanStatus.TryGetValue(state, out status)) o["meituan_status"] = status;
                 foreach (var k in (keep ?? new string[0]).Where(k => k != null && req.Query.ContainsKey(k))) o[k] = req.Q(k);
                 return Reply.Ok(true);
             });
