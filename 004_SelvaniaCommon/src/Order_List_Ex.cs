@@ -162,5 +162,53 @@ namespace Selvania.Common
             return item;
         }
 
+        /// <summary>
+        /// 销售报表的订单转为 <see cref="SettleOfOrder"/>（会员消费记录、补打小票）
+        /// </summary>
+        public static SettleOfOrder ToSettleOfOrder(this OrderModel order)
+        {
+            var item = new SettleOfOrder
+            {
+                OrderId = order.sv_order_list_id,
+                WithoutListId = order.sv_without_list_id,
+                SerialNo = order.order_running_id,
+                OrderTime = order.order_datetime,
+                SettleTime = order.order_datetime,
+                AmountOfReceivable = Math.Max(order.order_receivable, order.sv_order_total_money),
+                AmountOfPaid = order.order_money + order.order_money2,
+                PaymentTypeA = order.order_payment,
+                PaymentMoneyA = order.order_money,
+                PaymentTypeB = order.order_payment2,
+                PaymentMoneyB = order.order_money2,
+                Change = Math.Max(order.order_change, order.sv_give_change),
+                Integral = order.order_integral,
+                MemberId = order.user_cardno.ToObject<long>(),
+                MemberName = order.sv_mr_name,
+                MemberPhone = order.sv_mr_mobile,
+                MemberCardNo = order.sv_mr_cardno,
+                DiscountOfMember = order.sv_member_discount > 0 ? order.sv_member_discount : 1,
+                AmountOfCoupon = order.sv_coupon_amount,
+                DiscountOfCoupon = order.sv_coupon_discount > 0 ? order.sv_coupon_discount : 1,
+                TableName = order.sv_catering_grade,
+                NumberOfPeople = order.sv_person_num,
+                Creator = order.order_operator,
+                Remarks = order.sv_remarks,
+                UserId = order.user_id
+            };
+            if (order.prlist == null) return item;
+            foreach (var line in order.prlist)
+            {
+                item.Products.Add(new SettleOfProduct
+                {
+                    Product = new Product { Name = line.product_name },
+                    QuantityOfBuy = line.product_num,
+                    UnitPriceOfOriginal = line.product_unitprice,
+                    UnitPriceOfProduct = line.product_num != 0 ? line.product_total / line.product_num : line.product_unitprice,
+                    SerialNo = item.SerialNo,
+                    OrderTime = item.OrderTime
+                });
+            }
+            return item;
+        }
     }
 }

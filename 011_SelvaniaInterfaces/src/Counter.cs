@@ -29,6 +29,11 @@ namespace Selvania.Interfaces
         /// Clears the cart.
         /// </summary>
         void Reset();
+
+        /// <summary>
+        /// Called by the settlement after the order is settled.
+        /// </summary>
+        void Settled();
     }
 
     /// <summary>

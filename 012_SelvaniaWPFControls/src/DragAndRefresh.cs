@@ -5,13 +5,16 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace Selvania.WPF.Controls
 {
     /// <summary>
     /// 分页列表容器：下拉到顶刷新，滚动到底加载更多；子项放在 <see cref="Display"/> 中
+    /// （XAML 中写在控件内的元素也加入 Display）
     /// </summary>
+    [ContentProperty(nameof(Items))]
     public class DragAndRefresh : UserControl
     {
         //下拉超过此距离松开即刷新
@@ -86,6 +89,14 @@ namespace Selvania.WPF.Controls
         public Panel Display
         {
             get { return this.display; }
+        }
+
+        /// <summary>
+        /// Display 的子项，供 XAML 放入列表（如 ItemsControl）
+        /// </summary>
+        public UIElementCollection Items
+        {
+            get { return this.display.Children; }
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using Selvania.Frame.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace Selvania.Common.Command
@@ -74,6 +75,18 @@ namespace Selvania.Common.Command
                 return false;
             field = value;
             this.OnPropertyChanged(GetPropertyName(property));
+            return true;
+        }
+
+        /// <summary>
+        /// 同上，属性名取调用的属性
+        /// </summary>
+        protected bool Set<TProp>(ref TProp field, TProp value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<TProp>.Default.Equals(field, value))
+                return false;
+            field = value;
+            this.OnPropertyChanged(propertyName);
             return true;
         }
 

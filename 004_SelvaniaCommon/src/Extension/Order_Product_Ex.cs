@@ -197,6 +197,7 @@ namespace Selvania.Common.Extension
             {
                 q.TotalOfTaste = unitPriceOfTaste * q.QuantityOfBuy;
                 q.TotalOfProduct = q.UnitPriceOfProduct * q.QuantityOfBuy;
+                q.TotalOfSales = q.TotalOfProduct + q.TotalOfTaste + q.TotalOfAddPrice;
             }
             // Order time comes from the order date, then the creation date; when both are unset
             // the existing value stays.

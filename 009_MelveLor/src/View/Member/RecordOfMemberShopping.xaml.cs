@@ -61,7 +61,7 @@ namespace MelveLor.View.Member
             {
                 // The member is matched by OnlineId passed as text.
                 var orderListResult =
-                    IntelligentService.GetIntelligentSalesList(Global.Setting.Token, memberIdentify: Controller.Member.OnlineId.ToString(), pageIndex: 1, pageSize: PageSize);
+                    IntelligentService.GetIntelligentSalesList(Global.Setting.Token, memberId: Controller.Member.OnlineId.ToString(), page: 1, pagesize: PageSize);
                 if (!orderListResult.IsSucc)
                 {
                     resultInfo.Msg = orderListResult.Msg;
@@ -119,7 +119,7 @@ namespace MelveLor.View.Member
             try
             {
                 var orderListResult =
-                    IntelligentService.GetIntelligentSalesList(Global.Setting.Token, memberIdentify: Controller.Member.OnlineId.ToString(), pageIndex: this.PageIndexOfNext, pageSize: PageSize);
+                    IntelligentService.GetIntelligentSalesList(Global.Setting.Token, memberId: Controller.Member.OnlineId.ToString(), page: this.PageIndexOfNext, pagesize: PageSize);
                 if (!orderListResult.IsSucc)
                 {
                     resultInfo.Msg = orderListResult.Msg;

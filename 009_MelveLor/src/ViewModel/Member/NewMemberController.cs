@@ -500,7 +500,7 @@ namespace MelveLor.ViewModel.Member
             }
             else
             {
-                Member.MemberGroupId = this.MemberGroup.membergroup_id;
+                Member.MemberGroupId = (int)this.MemberGroup.membergroup_id;
                 Member.MemberGroupName = MemberGroup.sv_mg_name;
             }
         }

@@ -1,4 +1,3 @@
-using MelveLor.Frame.Win;
 using MelveLor.View.Order;
 using Selvania.Common;
 using Selvania.Common.Command;

@@ -42,49 +42,49 @@ namespace MelveLor.ViewModel.More.SystemManagement
         public List<string> ComList
         {
             get { return comList; }
-            set { Set(ref comList, value, q => q.ComList); }
+            set { this.Set(ref comList, value, q => q.ComList); }
         }
 
         public bool SwitchOfScales
         {
             get { return switchOfScales; }
-            set { Set(ref switchOfScales, value, q => q.SwitchOfScales); }
+            set { this.Set(ref switchOfScales, value, q => q.SwitchOfScales); }
         }
 
         public bool SwitchOfAutoReadWhileStable
         {
             get { return switchOfAutoReadWhileStable; }
-            set { Set(ref switchOfAutoReadWhileStable, value, q => q.SwitchOfAutoReadWhileStable); }
+            set { this.Set(ref switchOfAutoReadWhileStable, value, q => q.SwitchOfAutoReadWhileStable); }
         }
 
         public List<string> ScalesTypes
         {
             get { return scalesTypes; }
-            set { Set(ref scalesTypes, value, q => q.ScalesTypes); }
+            set { this.Set(ref scalesTypes, value, q => q.ScalesTypes); }
         }
 
         public int ScalesType
         {
             get { return scalesType; }
-            set { Set(ref scalesType, value, q => q.ScalesType); }
+            set { this.Set(ref scalesType, value, q => q.ScalesType); }
         }
 
         public int ComOfScales
         {
             get { return comOfScales; }
-            set { Set(ref comOfScales, value, q => q.ComOfScales); }
+            set { this.Set(ref comOfScales, value, q => q.ComOfScales); }
         }
 
         public int BaudOfScales
         {
             get { return baudOfScales; }
-            set { Set(ref baudOfScales, value, q => q.BaudOfScales); }
+            set { this.Set(ref baudOfScales, value, q => q.BaudOfScales); }
         }
 
         public bool SwitchOfWeightAutoRead
         {
             get { return switchOfWeightAutoRead; }
-            set { Set(ref switchOfWeightAutoRead, value, q => q.SwitchOfWeightAutoRead); }
+            set { this.Set(ref switchOfWeightAutoRead, value, q => q.SwitchOfWeightAutoRead); }
         }
         #endregion
 

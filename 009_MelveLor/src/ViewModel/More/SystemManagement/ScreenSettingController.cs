@@ -40,13 +40,13 @@ namespace MelveLor.ViewModel.More.SystemManagement
         public bool SwitchOfSecondScreen
         {
             get { return switchOfSecondScreen; }
-            set { Set(ref switchOfSecondScreen, value, q => q.SwitchOfSecondScreen); }
+            set { this.Set(ref switchOfSecondScreen, value, q => q.SwitchOfSecondScreen); }
         }
 
         public List<ImageSource> ImagesOfSecondScreen
         {
             get { return imagesOfSecondScreen; }
-            set { Set(ref imagesOfSecondScreen, value, q => q.ImagesOfSecondScreen); }
+            set { this.Set(ref imagesOfSecondScreen, value, q => q.ImagesOfSecondScreen); }
         }
 
         private bool hasImages;

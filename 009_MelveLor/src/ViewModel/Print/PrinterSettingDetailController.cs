@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Input;
+using Newtonsoft.Json;
+using Selvania.Common;
+using Selvania.Common.Command;
+using Selvania.Frame.Mvvm;
+using Selvania.Model;
+using Selvania.Model.Map;
+
+namespace MelveLor.ViewModel.Operation
+{
+    /// <summary>
+    /// 打印机详情：名称、IP、端口、启用与勾选的模板，保存到本地配置
+    /// </summary>
+    internal sealed class PrinterSettingDetailController : ViewModelBase<object>
+    {
+        private readonly PrinterConfig printer;
+        private string name;
+        private string printerIp;
+        private int port;
+        private bool isEnabled;
+
+        public PrinterSettingDetailController(PrinterConfig printer)
+        {
+            this.printer = printer;
+            name = printer.Name;
+            printerIp = printer.PrinterIp;
+            port = printer.Port > 0 ? printer.Port : 9100;
+            isEnabled = printer.IsEnabled;
+            // 编辑的是副本，取消时打印机不变
+            Templates = (printer.Templates ?? new List<PrintTemplateInfo>())
+                .Select(q => new PrintTemplateInfo { Code = q.Code, Name = q.Name, Copies = q.Copies, IsSelected = q.IsSelected }).ToList();
+        }
+
+        public ICommand SaveCommand { get; private set; }
+
+        public ICommand CloseCommand { get; private set; }
+
+        public Action Closed { get; set; }
+
+        public Action Saved { get; set; }
+
+        public List<PrintTemplateInfo> Templates { get; private set; }
+
+        public string Name { get { return name; } set { this.Set(ref name, value, q => q.Name); } }
+
+        public string PrinterIp { get { return printerIp; } set { this.Set(ref printerIp, value, q => q.PrinterIp); } }
+
+        public int Port { get { return port; } set { this.Set(ref port, value, q => q.Port); } }
+
+        public bool IsEnabled { get { return isEnabled; } set { this.Set(ref isEnabled, value, q => q.IsEnabled); } }
+
+        protected override void InitCommand()
+        {
+            base.InitCommand();
+            SaveCommand = new DelegateCommand(obj => SaveExecute());
+            CloseCommand = new DelegateCommand(obj => Closed?.Invoke());
+        }
+
+        private void SaveExecute()
+        {
+            if (string.IsNullOrWhiteSpace(Name) || string.IsNullOrWhiteSpace(PrinterIp))
+            {
+                PromptHelper.Show("请输入打印机名称和IP", 1000);
+                return;
+            }
+            try
+            {
+                printer.Name = Name.Trim();
+                printer.PrinterIp = PrinterIp.Trim();
+                printer.Port = Port;
+                printer.IsEnabled = IsEnabled;
+                printer.Templates = Templates;
+                printer.TemplatesJson = JsonConvert.SerializeObject(Templates);
+                printer.UserId = Global.Setting.User.UserId;
+                printer.ModifyDate = DateTime.Now;
+                using (var db = new Database())
+                {
+                    if (printer.OfflineId > 0) db.Update(printer);
+                    else db.Add(printer);
+                }
+                if (!Global.Setting.PrinterConfigs.Contains(printer))
+                    Global.Setting.PrinterConfigs.Add(printer);
+                Saved?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Error(ex.Message, ex);
+                PromptHelper.Show("保存打印机失败", 1000);
+            }
+        }
+    }
+}

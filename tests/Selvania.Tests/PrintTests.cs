@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using MelveLor.Utils;
+using Newtonsoft.Json.Linq;
+using Selvania.Common;
+using Selvania.Common.Extension;
+using Selvania.Model;
+using Selvania.Model.Map;
+using Xunit;
+
+namespace Selvania.Tests
+{
+    /// <summary>
+    /// Step 7 printing: the print data the jobs build (guest slip, label, kitchen tickets, recharge ticket),
+    /// the bundled templates the fill reads, the network printer over TCP, and a saved template read back.
+    /// The fill itself (*TemplateDataEx.ToTemplate*) returns a WPF-typed PageInfo and reads Application
+    /// resources, which Mono lacks, so each test stops before it.
+    /// </summary>
+    public class PrintTests
+    {
+        public PrintTests()
+        {
+            TestDb.Reset();
+            Global.Setting.User = new User { UserId = "u1" };
+            Global.Setting.IsCatering = true;
+            Global.Setting.CategoryDiscounts = new List<CategoryDiscount>();
+        }
+
+        static JObject Template(string name)
+        {
+            return JObject.Parse(File.ReadAllText(Path.Combine("PrintTemplate", name + ".json"), Encoding.UTF8));
+        }
+
+        static SettleOfOrder SettledOrder()
+        {
+            var order = new SettleOfOrder
+            {
+                UserId = "u1", SerialNo = "S1", SerialNoDaily = "D1", TableName = "A1", ShopName = "Test Shop",
+                OrderTime = DateTime.Now, SettleTime = DateTime.Now, AmountOfReceivable = 50, AmountOfPaid = 50,
+                PaymentTypeA = "现金", PaymentMoneyA = 50
+            };
+            order.Products.Add(new Product { OnlineId = 7, Name = "Rice", UnitPriceOfOriginal = 20, PrinterId = 3, PrinterIp = "127.0.0.1", PrinterPort = "9100" }.ToSettleOfProduct(2));
+            order.Products.Add(new Product { OnlineId = 8, Name = "Tea", UnitPriceOfOriginal = 10, PrinterId = 4, PrinterIp = "127.0.0.2", PrinterPort = "9100" }.ToSettleOfProduct(1));
+            return order;
+        }
+
+        [Fact]
+        public void GuestSlip_FromSettledOrder_WithTheBillTemplateAsSaved()
+        {
+            var data = SettledOrder().ToPrinterTemplateDataFromOrderList(new Shop { Phone = "123" });
+            Assert.Equal("Test Shop", data.ShopName);
+            Assert.Equal(new[] { "Rice", "Tea" }, data.GoodsList.Select(q => q.Name).ToArray());
+            Assert.Equal(40, data.GoodsList[0].TotalPrice, 6);
+            Assert.Equal(50, data.PaidIn, 6);
+            Assert.Equal(50, data.OriginalPrice, 6);
+            Assert.False(string.IsNullOrEmpty(data.PaymentMethod));
+            Assert.NotNull(data.Tips);
+
+            // The template as the program saves it (PageInfoEx.SaveBillTemplate: Code PrintFk3, the page JSON).
+            using (var db = new Database())
+                db.Add(new PrintTemplate { UserId = "u1", Code = "PrintFk3", Name = "结账单", Template = Template("结账单").ToString(), IsEnabled = true });
+            string saved;
+            using (var db = new Database())
+                saved = db.Set<PrintTemplate>().Where(q => "PrintFk3".Equals(q.Code, StringComparison.Ordinal) && q.UserId == "u1").ToList()[0].Template;
+            // The blocks the Extension/ PrinterTemplateDataEx fill addresses: shop 0, goods 4 (rows 3 and 4), count 6, other 8.
+            var blocks = JObject.Parse(saved)["Blocks"];
+            Assert.Contains("{ShopName}", blocks[0].ToString());
+            Assert.Contains("{GoodsName}", blocks[4]["Blocks"][3].ToString());
+            Assert.Contains("{Coupon}", blocks[4]["Blocks"][4].ToString());
+            Assert.Contains("{PaymentMethod}", blocks[6]["Blocks"][2].ToString());
+            Assert.Contains("{PaidIn}", blocks[6]["Blocks"][3].ToString());
+            Assert.Contains("{Note}", blocks[8]["Blocks"][4].ToString());
+        }
+
+        [Fact]
+        public void Label_FromProduct_AndKitchenTickets_GroupedByPrinter()
+        {
+            var label = new Product { Name = "Milk Tea", UnitPriceOfOriginal = 18, BarCode = "6900000000001" }.ToLabelTemplateData();
+            Assert.Equal("Milk Tea", label.Title);
+            Assert.Equal(18, label.UnitPrice, 6);
+            Assert.Equal("6900000000001", label.Barcode);
+            var keys = ((JObject)Template("标签A")["Blocks"]).Properties().Select(q => q.Name).ToList();
+            Assert.Equal(new[] { "Title", "UnitPrice", "Barcode", "BarcodeImage", "Specs" }, keys);
+
+            var tickets = SettledOrder().ToPrinterTemplateDataGroupByPrintId();
+            Assert.Equal(new long[] { 3, 4 }, tickets.Select(q => q.PrinterId).OrderBy(q => q).ToArray());
+            Assert.Equal("Rice", tickets.Single(q => q.PrinterId == 3).GoodsList.Single().Name);
+            Assert.Equal("127.0.0.2", tickets.Single(q => q.PrinterId == 4).PrinterIp);
+            var kitchen = Template("厨打单")["Blocks"];
+            Assert.Contains("{GoodsName}", kitchen[2]["Blocks"][3].ToString());
+        }
+
+        [Fact]
+        public void RechargeTicket_FromMember()
+        {
+            var data = new Member { ShopName = "Test Shop", Name = "Li", CardNo = "C1", AmountOfRecharge = 100, BalanceBefore = 20, BalanceAfter = 120 }.ToMemberTemplateData();
+            Assert.Equal("Li", data.Name);
+            Assert.Equal(100, data.Amount, 6);
+            Assert.Equal(120, data.AmountOfAfter, 6);
+            var blocks = Template("充值小票")["Blocks"];
+            Assert.Contains("{AmountOfAfter}", blocks[2].ToString());
+            Assert.Contains("{PaymentMethod}", blocks[2]["Blocks"][6].ToString());
+        }
+
+        [Fact]
+        public void NetPrinter_SendsToTheReceiptPrinter_AndAFailedPrintIsRecorded()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var received = Task.Run(() =>
+            {
+                var all = new List<byte>();
+                for (int i = 0; i < 2; i++)
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        var buffer = new byte[1024];
+                        int n;
+                        while ((n = stream.Read(buffer, 0, buffer.Length)) > 0) all.AddRange(buffer.Take(n));
+                    }
+                return all.ToArray();
+            });
+            var printer = new NetPrinter { Timeout = 2000 };
+            var ok = new PrintRecord { UserId = "u1", Code = "AddFood", PrinterIp = "127.0.0.1", PrinterPort = port.ToString(), Copies = 2, IsEnabled = true, CreatedDate = DateTime.Now };
+            using (var db = new Database()) db.Add(ok);
+            Assert.True(printer.Print(ok, Encoding.ASCII.GetBytes("TICKET")));
+            Assert.True(received.Wait(5000));
+            listener.Stop();
+            Assert.Equal("TICKETTICKET", Encoding.ASCII.GetString(received.Result));
+            Assert.Equal(2, ok.Success);
+            Assert.Empty(printer.RecordsInPrint);
+
+            // Nothing listens on the port now: the connection is refused and the record says so.
+            var failed = new PrintRecord { UserId = "u1", Code = "AddFood", PrinterIp = "127.0.0.1", PrinterPort = port.ToString(), Copies = 1, IsEnabled = true, CreatedDate = DateTime.Now };
+            using (var db = new Database()) db.Add(failed);
+            Assert.False(printer.Print(failed, Encoding.ASCII.GetBytes("X")));
+            using (var db = new Database())
+            {
+                var row = db.Set<PrintRecord>().Where(q => q.OfflineId == failed.OfflineId).ToList().Single();
+                Assert.Equal(1, row.Error);
+                Assert.Equal(0, row.Success);
+            }
+        }
+
+        [Fact]
+        public void EditedLabelTemplate_IsSaved_AndReadBack()
+        {
+            var page = Newtonsoft.Json.JsonConvert.DeserializeObject<PageInfoOfLabel>(Template("店内标签").ToString());
+            page.Blocks.Add("Custom1", new BlockInfoOfLabel { Text = "Thank you" });
+            var result = page.SaveTemplate(PrinterTemplateType.LabelFk1);
+            Assert.True(result.IsSucc, result.Msg);
+            using (var db = new Database())
+            {
+                var row = db.Set<PrintTemplate>().Where(q => q.Code == "LabelFk1" && q.UserId == "u1").ToList().Single();
+                var saved = JObject.Parse(row.Template)["Blocks"];
+                Assert.Equal("Thank you", (string)saved["Custom1"]["Text"]);
+                Assert.Equal("单号：{OrderNo}", (string)saved["OrderNo"]["Text"]);
+            }
+        }
+    }
+}
