@@ -18,7 +18,6 @@ using Selvania.Common;
 using Selvania.Model;
 using Selvania.Interfaces;
 using Selvania.Common.Command;
-using Selvania.Catering.FastFood.Models;
 using Selvania.Catering.FastFood.Views.Counter;
 using Selvania.Catering.FastFood.Views;
 

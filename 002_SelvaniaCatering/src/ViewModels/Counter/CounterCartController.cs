@@ -1,7 +1,7 @@
 using Selvania.Catering.Views.Counter;
 using Selvania.Common;
 using Selvania.Common.Extension;
-using Selvania.Common.Global;
+using static Selvania.Common.Global;
 using Selvania.DAL;
 using Selvania.Frame.Mvvm;
 using Selvania.Interfaces;

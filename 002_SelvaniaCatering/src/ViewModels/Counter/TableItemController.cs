@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Selvania.Common.Command;
 using Selvania.Frame.Mvvm;
 using Selvania.Model;
-using Selvania.ViewModels;
 using System.Windows.Media;
 using Selvania.Common;
 

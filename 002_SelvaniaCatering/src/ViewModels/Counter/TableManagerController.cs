@@ -4,9 +4,7 @@ using Selvania.Common.Command;
 using System.Windows.Input;
 using Selvania.Frame.Mvvm;
 using Selvania.Model;
-using Selvania.ViewModels;
 using Selvania.Common;
-using Selvania.Message;
 
 namespace Selvania.Catering.ViewModels.Counter
 {

@@ -4,10 +4,7 @@ using Selvania.Common.Command;
 using System.Windows.Input;
 using Selvania.Frame.Mvvm;
 using Selvania.Model;
-using Selvania.ViewModels;
 using Selvania.Common;
-using Selvania.Message;
-using Selvania.Catering.BLL;
 
 namespace Selvania.Catering.ViewModels.Counter
 {
