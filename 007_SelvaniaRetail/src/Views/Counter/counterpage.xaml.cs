@@ -33,6 +33,20 @@ namespace Selvania.Retail.Views.Counter
             get { return controller.Order; }
         }
 
+        public CateringTable Table => null;
+
+        public void LoadTable(CateringTable table)
+        {
+        }
+
+        /// <summary>
+        /// 结账完成，开新单
+        /// </summary>
+        public void Settled()
+        {
+            LoadOrder();
+        }
+
         /// <summary>
         /// 加载订单
         /// </summary>
@@ -188,7 +202,7 @@ namespace Selvania.Retail.Views.Counter
             }
 
             var discount = _product.GetDiscount(settle.Member);
-            var product = _product.ToSettleOfProduct(discount: discount == null ? 1 : discount.Value);
+            var product = _product.ToSettleOfProduct(discountOfMember: discount == null ? 1 : discount.Value);
             product.IsNew = true;
             product.IsByBarCode = !string.IsNullOrEmpty(search);
             var isBarCodeOfWeight = !string.IsNullOrEmpty(search) && search.Length == 13 && search.Substring(2, 5) == _product.ProductNo;

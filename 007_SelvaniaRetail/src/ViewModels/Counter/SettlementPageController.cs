@@ -1,0 +1,354 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Drawing.Printing;
+using System.Linq;
+using System.Threading;
+using System.Windows.Input;
+using System.Windows.Threading;
+using Selvania.Common;
+using Selvania.Common.Command;
+using Selvania.Common.Extension;
+using Selvania.DAL;
+using Selvania.Frame.Mvvm;
+using Selvania.Interfaces;
+using Selvania.Model;
+
+namespace Selvania.Retail.ViewModels.Counter
+{
+    /// <summary>
+    /// 结算控制器
+    /// 支付方式、会员、结账（在线/离线）、打印
+    /// </summary>
+    public sealed class SettlementPageController : ViewModelBase<ISettle>, ISettleViewModel
+    {
+        #region 字段
+
+        private SettleOfOrder order;//订单
+        private Member member;//会员
+        private double amountOfReceivable;//应收
+        private string paymentTypeA;//支付方式
+        private double paymentMoneyA;//实收
+        private double change;//找零
+
+        #endregion
+
+        #region 命令
+
+        public ICommand PayCommand { get; private set; }
+        public ICommand PaymentCommand { get; private set; }
+        public ICommand SearchCommand { get; private set; }
+        public ICommand CashBoxCommand { get; private set; }
+        public ICommand SettleCommand { get; private set; }
+        public ICommand NoMemberCommand { get; private set; }
+
+        protected override void InitCommand()
+        {
+            base.InitCommand();
+
+            this.PayCommand = new DelegateCommand(PayExecute, obj => this.Order != null);
+            this.PaymentCommand = new DelegateCommand(PaymentExecute);
+            this.SearchCommand = new DelegateCommand(obj => SearchExecute());
+            this.CashBoxCommand = new DelegateCommand(obj => CashBoxExecute());
+            this.SettleCommand = new DelegateCommand(obj => SettleExecute(), obj => this.Order != null);
+            this.NoMemberCommand = new DelegateCommand(obj => this.Member = null);
+        }
+
+        /// <summary>
+        /// 选择支付方式并按当前实收结账
+        /// </summary>
+        private void PayExecute(object obj)
+        {
+            this.PaymentExecute(obj);
+            this.SettleExecute();
+        }
+
+        /// <summary>
+        /// 选择支付方式
+        /// </summary>
+        private void PaymentExecute(object obj)
+        {
+            var name = obj as string;
+            if (string.IsNullOrEmpty(name)) return;
+            this.PaymentTypeA = name;
+            //非现金不找零，实收即应收
+            if (name != "现金") this.ChangedPaymentMoneyA(this.AmountOfReceivable);
+        }
+
+        /// <summary>
+        /// 查询会员（卡号/手机号）
+        /// </summary>
+        private void SearchExecute()
+        {
+            var input = Global.Ioc<IInputText>();
+            input.Label = "会员卡号/手机号";
+            input.Confirmed = search =>
+            {
+                var result = MemberService.GetMemberList(Global.Setting.Token, 1, 1, search);
+                if (!result.IsSucc)
+                {
+                    PromptHelper.Show(result.Msg, 1000);
+                    return;
+                }
+                var found = result.Data.Item2.FirstOrDefault();
+                if (found == null)
+                {
+                    PromptHelper.Show("未找到会员", 1000);
+                    return;
+                }
+                this.Member = found;
+            };
+            input.Show();
+        }
+
+        /// <summary>
+        /// 打开钱箱
+        /// </summary>
+        private void CashBoxExecute()
+        {
+            PrintDocument pd = new PrintDocument();
+            pd.PrintController = new StandardPrintController();
+            pd.Print();
+        }
+
+        /// <summary>
+        /// 结账
+        /// </summary>
+        private void SettleExecute()
+        {
+            var check = this.CheckSettle();
+            if (!check.IsSucc)
+            {
+                PromptHelper.Show(check.Msg, 1000);
+                return;
+            }
+
+            var loading = Global.Ioc<ILoading>();
+            loading.Text = "正在结账...";
+            loading.Show();
+
+            ThreadHelper.CreateThread(state =>
+            {
+                var result = this.Settle(state);
+                DispatcherHelper.Invoke(new Action<ResultInfo<string>, SettleOfOrder>((a, b) =>
+                {
+                    loading.Close();
+                    if (!a.IsSucc)
+                    {
+                        if (!loading.IsCanceled) PromptHelper.Show(a.Msg);
+                        return;
+                    }
+                    PromptHelper.Show("结账成功", 1000);
+                    this.CompletedOfSettle(b);
+                }), result, state, DispatcherPriority.Normal);
+            }, this.Order, ThreadPriority.Normal);
+        }
+
+        #endregion
+
+        #region 公共方法
+
+        public void Attach(ISettle view)
+        {
+            base.Attach<ISettle>(view);
+        }
+
+        public void LoadOrder(SettleOfOrder order)
+        {
+            this.Order = order;
+            this.Calculate();
+        }
+
+        public void Reset()
+        {
+            this.Order = null;
+            this.Member = null;
+            this.AmountOfReceivable = 0;
+            this.PaymentMoneyA = 0;
+            this.Change = 0;
+        }
+
+        /// <summary>
+        /// 打开结算界面时重新计算应收
+        /// </summary>
+        public void BeginSettle()
+        {
+            this.Calculate();
+        }
+
+        /// <summary>
+        /// 关闭结算界面
+        /// </summary>
+        public void EndSettle()
+        {
+            this.Change = 0;
+        }
+
+        /// <summary>
+        /// 修改实收金额（现金找零）
+        /// </summary>
+        public void ChangedPaymentMoneyA(double pay)
+        {
+            this.PaymentMoneyA = pay;
+            this.Change = this.PaymentTypeA == "现金" && pay > this.AmountOfReceivable ? Math.Round(pay - this.AmountOfReceivable, 2) : 0;
+        }
+
+        #endregion
+
+        #region 私有方法
+
+        /// <summary>
+        /// 计算应收：退菜不计
+        /// </summary>
+        private void Calculate()
+        {
+            if (this.Order == null) return;
+            this.AmountOfReceivable = Math.Round(this.Order.Products.Where(q => q.StatusOfReturn != 2).Sum(q => q.TotalOfSales), 2);
+            if (string.IsNullOrEmpty(this.PaymentTypeA)) this.PaymentTypeA = "现金";
+            this.ChangedPaymentMoneyA(this.AmountOfReceivable);
+        }
+
+        /// <summary>
+        /// 结账前检查
+        /// </summary>
+        private ResultInfo<bool> CheckSettle()
+        {
+            var result = new ResultInfo<bool>();
+            if (this.Order == null || this.Order.Products.Count == 0)
+            {
+                result.Msg = "请选择商品！";
+                return result;
+            }
+            if (this.PaymentTypeA == "储值卡")
+            {
+                if (this.Member == null)
+                {
+                    result.Msg = "请先选择会员";
+                    return result;
+                }
+                if (this.Member.Balance < this.AmountOfReceivable)
+                {
+                    result.Msg = "储值卡余额不足";
+                    return result;
+                }
+            }
+            if (this.PaymentMoneyA < this.AmountOfReceivable)
+            {
+                result.Msg = "实收金额不足";
+                return result;
+            }
+            result.IsSucc = true;
+            return result;
+        }
+
+        /// <summary>
+        /// 填写订单的结算信息并结账（在线或离线）
+        /// </summary>
+        private ResultInfo<string> Settle(SettleOfOrder state)
+        {
+            var result = new ResultInfo<string>();
+            if (string.IsNullOrEmpty(state.SerialNo))
+            {
+                var serial = Global.IsOffline ? ProductService.GetSerialNoOffline() : ProductService.GetSerialNo(Global.Setting.Token);
+                if (!serial.IsSucc)
+                {
+                    result.Msg = serial.Msg;
+                    return result;
+                }
+                state.SerialNo = serial.Data;
+            }
+
+            state.AmountOfReceivable = this.AmountOfReceivable;
+            state.AmountOfPaid = this.AmountOfReceivable;
+            state.PaymentTypeA = this.PaymentTypeA;
+            state.PaymentMoneyA = this.PaymentMoneyA - this.Change;
+            state.Change = this.Change;
+            state.SettleTime = DateTime.Now;
+            if (state.OrderTime == null) state.OrderTime = state.SettleTime;
+            if (this.Member != null)
+            {
+                state.MemberId = this.Member.OnlineId;
+                state.MemberName = this.Member.Name;
+                state.MemberCardNo = this.Member.CardNo;
+                state.MemberPhone = this.Member.Phone;
+            }
+
+            return Global.IsOffline ? ProductService.SettleOffline(state) : ProductService.Settle(Global.Setting.Token, state);
+        }
+
+        /// <summary>
+        /// 结账完成：扣库存、打印，交给收银页（会员余额、积分与新开一单由 ICounter.Settled 处理）
+        /// </summary>
+        private void CompletedOfSettle(SettleOfOrder order_settle)
+        {
+            foreach (var p in order_settle.Products)
+            {
+                Global.Ioc<IInventoryManager>().SetInventoryOfSettle(p);
+            }
+
+            if (Global.Ioc<ILocalConfigManager>().IsEnabled("Print", "PrintWhenSettle", true))
+            {
+                var data = order_settle.ToPrinterTemplateDataFromWithoutList(Global.Setting.User.Shop);
+                data.Title = order_settle.IsAntiSettlement ? "反结账单" : "结账单";
+                var builder = Global.Ioc<IPrintBuilder>();
+                builder.PrinterTemplateData = data;
+                builder.PrinterTemplateType = PrinterTemplateType.Settle;
+                builder.Print();
+            }
+
+            this.AssociatedObject?.Close();
+            Global.Ioc<ICounter>().Settled();
+        }
+
+        #endregion
+
+        #region 属性
+
+        /// <summary>
+        /// 支付方式（由结算界面填充）
+        /// </summary>
+        public ObservableCollection<PaymentInfo> PaymentMethods
+        {
+            // 首次使用时创建（PaymentInfo 带图片，只在有界面时用到）
+            get { return this.paymentMethods ?? (this.paymentMethods = new ObservableCollection<PaymentInfo>()); }
+        }
+        private ObservableCollection<PaymentInfo> paymentMethods;
+
+        public SettleOfOrder Order
+        {
+            get { return this.order; }
+            private set { this.Set(ref this.order, value, q => q.Order); }
+        }
+
+        public Member Member
+        {
+            get { return this.member; }
+            private set { this.Set(ref this.member, value, q => q.Member); }
+        }
+
+        public double AmountOfReceivable
+        {
+            get { return this.amountOfReceivable; }
+            private set { this.Set(ref this.amountOfReceivable, value, q => q.AmountOfReceivable); }
+        }
+
+        public string PaymentTypeA
+        {
+            get { return this.paymentTypeA; }
+            private set { this.Set(ref this.paymentTypeA, value, q => q.PaymentTypeA); }
+        }
+
+        public double PaymentMoneyA
+        {
+            get { return this.paymentMoneyA; }
+            private set { this.Set(ref this.paymentMoneyA, value, q => q.PaymentMoneyA); }
+        }
+
+        public double Change
+        {
+            get { return this.change; }
+            private set { this.Set(ref this.change, value, q => q.Change); }
+        }
+
+        #endregion
+    }
+}
