@@ -142,9 +142,9 @@ namespace Selvania.Model
         /// </summary>
         public const int WithoutList = 6;
         /// <summary>
-        /// 反结账后已下单
+        /// 反结账后已下单（002 桌台购物车按 6 判断）
         /// </summary>
-        public const int AntiSettlementPotted = 5;
+        public const int AntiSettlementPotted = 6;
         /// <summary>
         /// 待结账（反结账的单）
         /// </summary>

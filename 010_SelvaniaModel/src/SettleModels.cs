@@ -99,6 +99,16 @@ namespace Selvania.Model
         public ObservableCollection<SettleOfProduct> Products { get; set; } = new ObservableCollection<SettleOfProduct>();
 
         /// <summary>
+        /// 复制订单（商品明细为新的空集合，由调用方加入要下单/打印的菜品）
+        /// </summary>
+        public SettleOfOrder Copy()
+        {
+            var order = (SettleOfOrder)this.MemberwiseClone();
+            order.Products = new ObservableCollection<SettleOfProduct>();
+            return order;
+        }
+
+        /// <summary>
         /// 整单优惠金额：应收减实收
         /// </summary>
         [JsonIgnore]

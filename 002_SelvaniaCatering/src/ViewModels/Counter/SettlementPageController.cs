@@ -299,7 +299,17 @@ namespace Selvania.Catering.ViewModels.Counter
 
             this.AssociatedObject?.Close();
             this.Reset();
-            Global.Ioc<ICounter>().Settled();
+            var counter = Global.Ioc<ICounter>();
+            var table = counter.Table;
+            counter.Settled();
+            //正餐：结账后桌台空出，回到餐台
+            if (table != null)
+            {
+                counter.Reset();
+                Global.Ioc<IAppSocket>().SendSocket("common_by_shop_refresh_desk_server");
+                Global.Ioc<ITableManager>().Reload();
+                Global.Ioc<IAppIndex>().SelectMenu("餐台");
+            }
         }
 
         #endregion
