@@ -176,7 +176,13 @@ namespace MelveLor.ViewModel.Login
             {
                 IsFirstTime = true,
                 IsJustLogin = true,
-                Completed = () => main.SetContent(Global.Ioc<IAppIndex>())
+                Completed = () =>
+                {
+                    // IsDinner (login) and IsEasy (sync) are known now: the mode's counter and home page
+                    // are bound before the home page is first resolved.
+                    AppStart.BindMode(Global.Kernel, Global.Setting);
+                    main.SetContent(Global.Ioc<IAppIndex>());
+                }
             }.Show();
         }
 
@@ -246,7 +252,8 @@ namespace MelveLor.ViewModel.Login
             history.UserId = user.UserId;
 
             Global.Setting.IsCatering = Global.IndustryType == IndustryType.cache_name_catering || Global.IndustryType == IndustryType.cache_name_catering_neutral;
-            Global.Setting.IsDinner = Global.Setting.IsCatering && sync.GetUserConfigIsEnable("Catering_Is_Ceremonial_Eat", "Catering_Is_Ceremonial_Eat", false);
+            // ShopInfoController writes the mode as the config's value: "0" 正餐, "1" 快餐 (none: 快餐).
+            Global.Setting.IsDinner = Global.Setting.IsCatering && sync.GetUserConfigValue("Catering_Is_Ceremonial_Eat", "Catering_Is_Ceremonial_Eat") == "0";
 
             var saved = LoginService.UpdateLoginHistory(history);
             if (!saved.IsSucc) AppLogger.Error("保存登录历史失败：" + saved.Msg, null, false);
