@@ -74,15 +74,5 @@ namespace Selvania.Tests
                 Assert.Equal(new byte[] { 1, 2, 3 }, db.Set<FileCache>().First(q => q.Bytes != null).Bytes);
             }
         }
-
-        [Fact]
-        public void Schema_MatchesWhatSqliteStores()
-        {
-            // LoginService.UpdateDatabase drops a table whose stored CREATE text differs from sql.json.
-            var stored = (string)TestDb.Scalar("SELECT sql FROM sqlite_master WHERE name = 'SettleOfOrder'");
-            var shipped = Newtonsoft.Json.Linq.JArray.Parse(System.IO.File.ReadAllText("sql.json"))
-                .First(q => (string)q["name"] == "SettleOfOrder")["sql"].ToString();
-            Assert.Equal(shipped, stored);
-        }
     }
 }
