@@ -90,7 +90,10 @@ namespace Selvania.Tests
 
         static object Call(object target, string method, params object[] args)
         {
-            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+            // The retail settlement derives from the catering one: its private steps are found on the base type.
+            var type = target.GetType();
+            while (type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null) type = type.BaseType;
+            return type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
         }
 
         /// <summary>Runs a step that ends in a WPF call (PromptHelper, DispatcherHelper), which Mono cannot load.</summary>

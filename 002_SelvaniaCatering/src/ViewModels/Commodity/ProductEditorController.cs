@@ -16,7 +16,7 @@ namespace Selvania.Catering.ViewModels.Commodity
     /// <summary>
     /// 商品编辑控制器（新增、修改）
     /// </summary>
-    public sealed class ProductEditorController : ViewModelBase<IProductEditorModule>, IProductEditorViewModel
+    public class ProductEditorController : ViewModelBase<IProductEditorModule>, IProductEditorViewModel
     {
         #region 属性
 
@@ -48,7 +48,15 @@ namespace Selvania.Catering.ViewModels.Commodity
         /// </summary>
         public string Title
         {
-            get { return Product == null || Product.OnlineId == 0 ? "新增菜品" : "修改菜品"; }
+            get { return Product == null || Product.OnlineId == 0 ? "新增" + ProductWord : "修改" + ProductWord; }
+        }
+
+        /// <summary>
+        /// 商品的叫法（餐饮：菜品）
+        /// </summary>
+        protected virtual string ProductWord
+        {
+            get { return "菜品"; }
         }
 
         #endregion
@@ -75,12 +83,12 @@ namespace Selvania.Catering.ViewModels.Commodity
         {
             if (string.IsNullOrWhiteSpace(Product.Name))
             {
-                PromptHelper.Show("请输入菜品名称", 1000);
+                PromptHelper.Show("请输入" + ProductWord + "名称", 1000);
                 return;
             }
             if (Product.CategoryIdOfFirst <= 0)
             {
-                PromptHelper.Show("请选择菜品分类", 1000);
+                PromptHelper.Show("请选择" + ProductWord + "分类", 1000);
                 return;
             }
             var category = Setting.ProductCategories.FirstOrDefault(q => q.OnlineId == Product.CategoryIdOfFirst);

@@ -9,7 +9,7 @@ namespace Selvania.Catering.ViewModels.Commodity
     /// <summary>
     /// 商品项控制器
     /// </summary>
-    public sealed class ProductItemController : ViewModelBase<IProductItem>, IProductItemViewModel
+    public class ProductItemController : ViewModelBase<IProductItem>, IProductItemViewModel
     {
         private Product _product;
         /// <summary>

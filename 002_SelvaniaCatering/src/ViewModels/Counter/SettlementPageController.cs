@@ -19,7 +19,7 @@ namespace Selvania.Catering.ViewModels.Counter
     /// 结算控制器
     /// 支付方式、会员、结账（在线/离线）、打印
     /// </summary>
-    public sealed class SettlementPageController : ViewModelBase<ISettle>, ISettleViewModel
+    public class SettlementPageController : ViewModelBase<ISettle>, ISettleViewModel
     {
         #region 字段
 
@@ -285,8 +285,6 @@ namespace Selvania.Catering.ViewModels.Counter
                 Global.Ioc<IInventoryManager>().SetInventoryOfSettle(p);
             }
 
-            if (this.Member != null && this.PaymentTypeA == "储值卡") this.Member.Balance -= order_settle.PaymentMoneyA;
-
             if (Global.Ioc<ILocalConfigManager>().IsEnabled("Print", "PrintWhenSettle", true))
             {
                 var data = order_settle.ToPrinterTemplateDataFromWithoutList(Global.Setting.User.Shop);
@@ -298,6 +296,16 @@ namespace Selvania.Catering.ViewModels.Counter
             }
 
             this.AssociatedObject?.Close();
+            this.OnSettled(order_settle);
+        }
+
+        /// <summary>
+        /// 结账后：扣会员储值、通知收银台；正餐的桌台空出，回到餐台
+        /// </summary>
+        protected virtual void OnSettled(SettleOfOrder order_settle)
+        {
+            if (this.Member != null && this.PaymentTypeA == "储值卡") this.Member.Balance -= order_settle.PaymentMoneyA;
+
             this.Reset();
             var counter = Global.Ioc<ICounter>();
             var table = counter.Table;

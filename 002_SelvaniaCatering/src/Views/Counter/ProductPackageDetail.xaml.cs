@@ -13,7 +13,7 @@ namespace Selvania.Catering.Views.Counter
     /// ProductPackageDetail.xaml 的交互逻辑
     /// 修改购物车中套餐的构成
     /// </summary>
-    public sealed partial class ProductPackageDetail : UserControl, IProductPackageDetail
+    public partial class ProductPackageDetail : UserControl, IProductPackageDetail
     {
         public ProductPackageDetail()
         {

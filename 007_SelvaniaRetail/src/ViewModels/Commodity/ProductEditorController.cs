@@ -1,118 +1,13 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Windows.Input;
-using System.Windows.Threading;
-using Selvania.Common;
-using Selvania.Common.Command;
-using Selvania.DAL;
-using Selvania.Frame.Mvvm;
-using Selvania.Interfaces;
-using Selvania.Model;
-
 namespace Selvania.Retail.ViewModels.Commodity
 {
     /// <summary>
-    /// 商品编辑控制器（新增、修改）
+    /// 商品编辑控制器（新增、修改），同餐饮的，叫法为商品
     /// </summary>
-    public sealed class ProductEditorController : ViewModelBase<IProductEditorModule>, IProductEditorViewModel
+    public sealed class ProductEditorController : Selvania.Catering.ViewModels.Commodity.ProductEditorController
     {
-        #region 属性
-
-        /// <summary>
-        /// 保存指令
-        /// </summary>
-        public ICommand SaveCommand { get; private set; }
-
-        /// <summary>
-        /// 一级分类
-        /// </summary>
-        public List<ProductCategory> Categorys
+        protected override string ProductWord
         {
-            get { return Setting.ProductCategories.Where(q => q.ParentId == 0 && !q.IsDeleted).ToList(); }
+            get { return "商品"; }
         }
-
-        private Product _product;
-        /// <summary>
-        /// 编辑中的商品
-        /// </summary>
-        public Product Product
-        {
-            get { return _product; }
-            set { this.Set(ref _product, value, q => q.Product); }
-        }
-
-        /// <summary>
-        /// 标题
-        /// </summary>
-        public string Title
-        {
-            get { return Product == null || Product.OnlineId == 0 ? "新增商品" : "修改商品"; }
-        }
-
-        #endregion
-
-        #region 方法
-
-        protected override void InitCommand()
-        {
-            base.InitCommand();
-
-            SaveCommand = new DelegateCommand(SaveExecute);
-        }
-
-        /// <summary>
-        /// 加载要编辑的商品
-        /// </summary>
-        public void LoadProduct(Product product)
-        {
-            Product = product ?? new Product();
-            this.OnPropertyChanged("Title");
-        }
-
-        private void SaveExecute(object obj)
-        {
-            if (string.IsNullOrWhiteSpace(Product.Name))
-            {
-                PromptHelper.Show("请输入商品名称", 1000);
-                return;
-            }
-            if (Product.CategoryIdOfFirst <= 0)
-            {
-                PromptHelper.Show("请选择商品分类", 1000);
-                return;
-            }
-            var category = Setting.ProductCategories.FirstOrDefault(q => q.OnlineId == Product.CategoryIdOfFirst);
-            if (category != null) Product.CategoryNameOfFirst = category.Name;
-
-            var loading = Global.Ioc<ILoading>();
-            loading.Text = "正在保存...";
-            loading.Show();
-
-            ThreadHelper.CreateThread(delegate (Product state)
-            {
-                var result = ProductService.AddProductNew(Global.Setting.Token, state);
-
-                DispatcherHelper.BeginInvoke(delegate (ResultInfo<bool> a, Product b)
-                {
-                    loading.Close();
-
-                    if (!a.IsSucc)
-                    {
-                        if (!loading.IsCanceled) PromptHelper.Show(a.Msg, 1000);
-                        return;
-                    }
-
-                    PromptHelper.Show("保存成功", 1000);
-
-                    // 本地商品同步修改
-                    if (!Setting.Products.Contains(b)) Setting.Products.Add(b);
-                    if (AssociatedObject.Saved != null) AssociatedObject.Saved(b);
-                }, result, state, DispatcherPriority.Normal);
-            }, Product, ThreadPriority.Normal);
-        }
-
-        #endregion
     }
 }

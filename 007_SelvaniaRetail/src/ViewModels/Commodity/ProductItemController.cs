@@ -1,40 +1,9 @@
-using System.Linq;
-using Selvania.Common.Command;
-using Selvania.Frame.Mvvm;
-using Selvania.Interfaces;
-using Selvania.Model;
-
 namespace Selvania.Retail.ViewModels.Commodity
 {
     /// <summary>
-    /// 商品项控制器
+    /// 商品项控制器（同餐饮的）
     /// </summary>
-    public sealed class ProductItemController : ViewModelBase<IProductItem>, IProductItemViewModel
+    public sealed class ProductItemController : Selvania.Catering.ViewModels.Commodity.ProductItemController
     {
-        private Product _product;
-        /// <summary>
-        /// 商品
-        /// </summary>
-        public Product Product
-        {
-            get { return _product; }
-            set
-            {
-                if (this.Set(ref _product, value, q => q.Product)) this.OnPropertyChanged("CategoryName");
-            }
-        }
-
-        /// <summary>
-        /// 分类名称
-        /// </summary>
-        public string CategoryName
-        {
-            get
-            {
-                if (Product == null) return null;
-                var category = Setting.ProductCategories.FirstOrDefault(q => q.OnlineId == Product.CategoryIdOfFirst);
-                return category == null ? Product.CategoryNameOfFirst : category.Name;
-            }
-        }
     }
 }
