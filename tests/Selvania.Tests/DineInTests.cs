@@ -132,6 +132,9 @@ namespace Selvania.Tests
             {
                 var bill = OrderService.GetGuandanmModelByTableId(Global.Setting.Token, table.OnlineId, table.WithoutListId);
                 Assert.True(bill.IsSucc, bill.Msg);
+                // The bill is cached locally on a worker thread that serializes its Products; the cashier's
+                // next dish comes later than that.
+                Background.Wait();
                 foreach (var product in bill.Data.Products) product.IsNew = false;
                 table.Order = bill.Data;
                 table.WithoutListId = bill.Data.WithoutListId;
