@@ -46,12 +46,11 @@ namespace MelveLor
         }
 
         /// <summary>
-        /// 简易零售：简易收银台与其首页
+        /// 简易零售：简易收银台与其首页控制器（首页 RetailModule 已绑定 008 的 AppIndex）
         /// </summary>
         private static void BindEasy(StandardKernel kernel)
         {
             kernel.Rebind<ICounter>().To<Selvania.Retail.Easy.Views.Counter.CounterPage>().InSingletonScope();
-            kernel.Rebind<IAppIndex>().To<Selvania.Retail.Easy.Views.Home.AppIndex>().InSingletonScope();
             kernel.Rebind<IAppIndexViewModel>().To<Selvania.Retail.Easy.ViewModels.Home.AppIndexController>().InSingletonScope();
         }
     }

@@ -5,7 +5,7 @@ using Selvania.Retail.ViewModels.Counter;
 using Selvania.Retail.Views.Bill;
 using Selvania.Retail.Views.Commodity;
 using Selvania.Retail.Views.Counter;
-using Selvania.Retail.Views.Home;
+using Selvania.Retail.Easy.Views.Home;
 using Selvania.Retail.Views.More;
 using Selvania.Retail.Views.Order;
 using Ninject.Modules;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using Selvania.Retail.ViewModels.Commodity;
+using Selvania.Catering.ViewModels.Commodity;
 using Selvania.Common;
 using Selvania.Interfaces;
 using Selvania.Model;
