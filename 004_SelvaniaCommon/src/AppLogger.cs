@@ -133,11 +133,11 @@ namespace Selvania.Common
                         resultInfo.Msg = "已存在内容相同的日记";
                         return resultInfo;
                     }
+                    // Database.Id gives the id the insert is about to take, so it is read before
+                    // the insert; UpdateLog marks the row uploaded by it.
+                    log.OfflineId = database.Id("ErrorLog");
                     if (database.Add(log) > 0)
                     {
-                        // OfflineId is set only after a successful insert. UpdateLog reports it
-                        // back.
-                        log.OfflineId = database.Id("ErrorLog");
                         resultInfo.IsSucc = true;
                     }
                     else resultInfo.Msg = "保存失败";
@@ -193,7 +193,7 @@ namespace Selvania.Common
             ResultInfo<bool> resultInfo = new ResultInfo<bool>();
             try
             {
-                var url = "http://log.example/api/values/WpfLog";
+                var url = Global.LogUrl + "/api/values/WpfLog";
                 // msg carries the whole log as a JSON string, with properties at their default
                 // values left out.
                 JObject jobject = new JObject { { "uid", log.UserId }, { "msg", JsonConvert.SerializeObject(log, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }) } };

@@ -34,6 +34,7 @@ namespace Selvania.Common
             ImagesUrl = ConfigurationManager.AppSettings["_g_res_images_url"];
             ServerUrl= ConfigurationManager.AppSettings["serverUrl"];
             SocketUrl = ConfigurationManager.AppSettings["socketIP"];
+            LogUrl = ConfigurationManager.AppSettings["logUrl"];
             Version = Assembly.GetEntryAssembly().GetName().Version;
             // The timer belongs to the dispatcher of the thread that first touches Global. It
             // ticks every second from startup, so users only attach Tick handlers.
@@ -54,6 +55,10 @@ namespace Selvania.Common
         /// 业务服务器地址
         /// </summary>
         public static string ServerUrl { get; set; }
+        /// <summary>
+        /// 错误日志上传服务器地址
+        /// </summary>
+        public static string LogUrl { get; set; }
         /// <summary>
         /// 文件交换器地址
         /// </summary>

@@ -312,7 +312,10 @@ namespace Selvania.Model
         public string Account { get; set; }
         public string Name { get; set; }
         public string PermissionJson { get; set; }
-        public Permission Permission { get; set; }
+        /// <summary>
+        /// 权限：登录未带店员权限时（店主）保持默认的全部权限
+        /// </summary>
+        public Permission Permission { get; set; } = Permission.GrantAll();
     }
 
     /// <summary>

@@ -428,6 +428,18 @@ namespace Selvania.Model
         public SalesclerkOfCommodity SalesclerkOfCommodity { get; set; } = new SalesclerkOfCommodity();
         public SalesclerkOfAnalysis SalesclerkOfAnalysis { get; set; } = new SalesclerkOfAnalysis();
         public SalesclerkOfSystemManage SalesclerkOfSystemManage { get; set; } = new SalesclerkOfSystemManage();
+
+        /// <summary>
+        /// 全部权限（店主的默认权限）
+        /// </summary>
+        public static Permission GrantAll()
+        {
+            var permission = new Permission();
+            foreach (var part in typeof(Permission).GetProperties())
+                foreach (var flag in part.PropertyType.GetProperties())
+                    if (flag.PropertyType == typeof(bool)) flag.SetValue(part.GetValue(permission), true);
+            return permission;
+        }
     }
 
     /// <summary>

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using MelveLor.ViewModel.Login;
 using Selvania.Common;
@@ -12,17 +13,20 @@ using Xunit;
 namespace Selvania.Tests
 {
     /// <summary>
-    /// The API stand-in (stubs/ApiServer) in-process on the loopback port that App.config names in
-    /// serverUrl and _g_res_images_url, fresh for each test, with the client pointed at it.
+    /// The API stand-in (stubs/ApiServer) in-process on a free loopback port, fresh for each test,
+    /// with the client pointed at it.
     /// </summary>
     static class TestServer
     {
         public static ApiServer.Server Start()
         {
-            var url = new Uri(ConfigurationManager.AppSettings["serverUrl"]);
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
             var server = new ApiServer.Server();
-            server.Start(url.Port);
-            Global.ServerUrl = ConfigurationManager.AppSettings["serverUrl"];
+            server.Start(port);
+            Global.ServerUrl = Global.LogUrl = server.BaseUrl.TrimEnd('/');
             Global.IsOffline = false;
             Global.HasNet = true;
             return server;
@@ -56,27 +60,6 @@ namespace Selvania.Tests
         {
             Global.HasNet = true;
             server.Stop();
-        }
-
-        [Fact]
-        public void Login_UserShopConfigsArrive_WrongPasswordRefusedWithServerText()
-        {
-            var md5 = EncryptHelper.GetMd5String(TestServer.Password);
-            var ok = LoginService.Userlogin(TestServer.Account, md5);
-            Assert.True(ok.IsSucc, ok.Msg);
-            var user = ok.Data.Item2;
-            Assert.False(string.IsNullOrEmpty(ok.Data.Item1));
-            Assert.Equal(TestServer.Account, user.Account);
-            Assert.Equal("张三", user.Shop.OwnerName);
-            Assert.Equal(new DateTime(2030, 12, 31, 23, 59, 59), user.Shop.ExpirationTimeOfVersion);
-            Assert.Equal(1001, user.UserConfig.SerialNumber);
-            Assert.Equal(2, user.UserConfig.MemberLevels.Count);
-            Assert.Contains("斤", user.UserConfig.UnitsJson);
-            Assert.Contains(user.UserModuleConfigs, c => c.GroupCode == "EveryDaySerialNumber" && c.ConfigId == 11 && c.Value.Contains("qianzhui"));
-
-            var wrong = LoginService.Userlogin(TestServer.Account, EncryptHelper.GetMd5String("bad"));
-            Assert.False(wrong.IsSucc);
-            Assert.Contains("密码错误", wrong.Msg);
         }
 
         [Fact]
@@ -314,6 +297,20 @@ namespace Selvania.Tests
             var r = new HttpHelper().HttpGet<CheckResult>("/no/such/call?key=" + Token);
             Assert.False(r.IsSucc);
             Assert.False(Global.HasNet);
+        }
+
+        [Fact]
+        public void ErrorLogUpload_KeptByServer_NetworkStaysOn()
+        {
+            // The two steps AppLogger.Error queues for an error to upload.
+            var log = new ErrorLog { UserId = "10001", CreatedDate = DateTime.Now, ModifyDate = DateTime.Now, Title = "t", Msg = "upload-" + Guid.NewGuid(), Type = 1 };
+            log.HashCode = log.Msg.GetHashCode();
+            var saved = AppLogger.SaveLog(log);
+            Assert.True(saved.IsSucc, saved.Msg);
+            var sent = AppLogger.UpdateLog(log);
+            Assert.True(sent.IsSucc, sent.Msg);
+            Assert.True(Global.HasNet);
+            Assert.Contains(server.Store.ErrorLogs, l => ((string)l["msg"]).Contains(log.Msg));
         }
 
         [Fact]

@@ -52,8 +52,6 @@ namespace Selvania.Tests
             DiTableManager.Reloads = 0;
 
             Global.Setting.IsDinner = true;
-            Global.Setting.Salesclerk = new Salesclerk { Name = "店长", Permission = new Permission() };
-            Global.Setting.Salesclerk.Permission.SalesclerkOfFront.CanPlaceOrder = true;
             Global.Setting.Products = new List<Product>
             {
                 new Product { OnlineId = 1, Name = "宫保鸡丁", UnitPriceOfOriginal = 28, QuantityOfStock = 100 },
@@ -68,6 +66,7 @@ namespace Selvania.Tests
             Assert.True(login.IsSucc, login.Msg);
             Global.Setting.Token = login.Data.Item1;
             Global.Setting.User = login.Data.Item2;
+            Global.Setting.Salesclerk = login.Data.Item3;
             if (Global.Setting.User.Shop == null) Global.Setting.User.Shop = new Shop { Name = "测试店" };
         }
 

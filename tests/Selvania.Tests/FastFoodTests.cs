@@ -67,9 +67,6 @@ namespace Selvania.Tests
 
             Global.Setting.IsDinner = false;
             Global.Setting.IgnoreStock = false;
-            Global.Setting.Salesclerk = new Salesclerk { Name = "店长", Permission = new Permission() };
-            Global.Setting.Salesclerk.Permission.SalesclerkOfFront.CanChangeProductNumber = true;
-            Global.Setting.Salesclerk.Permission.SalesclerkOfFront.CanPlaceOrder = true;
             if (Global.Setting.User == null || Global.Setting.User.Shop == null)
                 Global.Setting.User = new User { UserId = "10001", CodeName = "店长", Shop = new Shop { Name = "测试店" } };
             Global.Setting.Products = new List<Product>
@@ -166,6 +163,7 @@ namespace Selvania.Tests
             Assert.True(login.IsSucc, login.Msg);
             Global.Setting.Token = login.Data.Item1;
             Global.Setting.User = login.Data.Item2;
+            Global.Setting.Salesclerk = login.Data.Item3;
             if (Global.Setting.User.Shop == null) Global.Setting.User.Shop = new Shop { Name = "测试店" };
             return server;
         }
@@ -239,6 +237,7 @@ namespace Selvania.Tests
         [Fact]
         public void Cart_QuantityChangeThrough003Controllers_BlockedByStock()
         {
+            StartAndLogin().Stop();
             // A spec product as ProductDetail confirms it: the chosen spec and its price.
             var juice = Line(3);
             juice.Tastes = new List<Taste> { Global.Setting.Tastes[3][0] };

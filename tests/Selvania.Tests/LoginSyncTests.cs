@@ -40,16 +40,19 @@ namespace Selvania.Tests
             var server = StartServer();
             try
             {
-                // Wrong password: the server refuses, nothing is filled.
+                // Wrong password: the server refuses with its code 10001, shown by its LoginEnum name.
                 var wrong = new AppLoginController(false).Login(Account, "bad-password");
                 Assert.False(wrong.IsSucc);
-                Assert.False(string.IsNullOrEmpty(wrong.Msg));
+                Assert.Equal("登陆错误[密码错误]", wrong.Msg);
 
                 var login = new AppLoginController(false) { IsSave = true };
                 var result = login.Login(Account, Password);
                 Assert.True(result.IsSucc, result.Msg);
                 Assert.False(string.IsNullOrEmpty(Global.Setting.Token));
                 Assert.Equal("10001", Global.Setting.User.UserId);
+                Assert.Equal("张三", Global.Setting.User.Shop.OwnerName);
+                Assert.Equal(1001, Global.Setting.User.UserConfig.SerialNumber);
+                Assert.True(Global.Setting.Salesclerk.Permission.SalesclerkOfFront.CanAntiSettlement);   // the owner has every permission
                 Assert.Equal(EncryptHelper.GetMd5String(Password), Global.Setting.Login.Md5Password);
                 Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM LoginHistory WHERE Account = '" + Account + "' AND UserId = '10001'")));
 
@@ -78,6 +81,42 @@ namespace Selvania.Tests
                 var local = new SyncMainController().Synchronize(false, true, null, a => a());
                 Assert.True(local.IsSucc, local.Msg);
                 Assert.NotEmpty(Global.Setting.Products);
+            }
+            finally
+            {
+                Global.IsOffline = false;
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void Login_ClerkOnlineThenOffline_OwnerStillOffline()
+        {
+            TestDb.Reset();
+            var server = StartServer();
+            try
+            {
+                Assert.True(new AppLoginController(false).Login(Account, Password).IsSucc);
+                Assert.True(Synchronize().IsSucc);
+                for (var i = 0; i < 2; i++)
+                {
+                    var clerk = new AppLoginController(false).Login("13900000001", "654321");
+                    Assert.True(clerk.IsSucc, clerk.Msg);
+                    Assert.True(Synchronize().IsSucc);
+                }
+                // The manual sync (更多 → 同步) logs in again and saves the user it gets.
+                Assert.True(new SyncMainController().Synchronize(false, false, null, a => a()).IsSucc);
+                Assert.False(Global.Setting.Salesclerk.Permission.SalesclerkOfFront.CanChangeReceive);
+                Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM Salesclerk")));
+
+                Global.IsOffline = true;
+                Assert.False(new AppLoginController(false).Login("13900000001", Password).IsSucc);
+                var offline = new AppLoginController(false).Login("13900000001", "654321");
+                Assert.True(offline.IsSucc, offline.Msg);
+                Assert.Equal("李四", Global.Setting.Salesclerk.Name);
+                Assert.False(Global.Setting.Salesclerk.Permission.SalesclerkOfFront.CanChangeReceive);
+                var owner = new AppLoginController(false).Login(Account, Password);
+                Assert.True(owner.IsSucc, owner.Msg);
             }
             finally
             {

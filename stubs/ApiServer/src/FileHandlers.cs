@@ -35,6 +35,12 @@ namespace ApiServer
                 store.Images["/" + path] = bytes;
                 return Reply.Json(new JValue(path));
             });
+            // The error-log upload (AppLogger, on the logUrl base): kept as sent, answered true.
+            server.Map("/api/values/WpfLog", req =>
+            {
+                store.ErrorLogs.Add(req.JsonObject());
+                return Reply.Json(new JValue(true));
+            });
         }
 
         /// <summary>GET /images/...: a stored upload or export, else 404.</summary>

@@ -56,6 +56,8 @@ namespace ApiServer
         public List<JObject> Bills = new List<JObject>();
         /// <summary>Settled orders (order_list).</summary>
         public List<JObject> Orders = new List<JObject>();
+        /// <summary>Error logs uploaded by the tills ({uid, msg}).</summary>
+        public List<JObject> ErrorLogs = new List<JObject>();
         /// <summary>Kitchen/receipt print queues: {queue: add|return|mobile|paidwaiting, printed, order}.</summary>
         public List<JObject> PrintQueue = new List<JObject>();
         /// <summary>Take-out platform orders (OrderListExtendModel) and their state.</summary>

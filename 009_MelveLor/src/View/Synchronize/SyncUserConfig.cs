@@ -94,6 +94,9 @@ namespace MelveLor.View.Synchronize
             // UpdateDatabase later reads Global.Setting.Salesclerk.
             Global.Setting.Token = r.Data.Item1;
             Global.Setting.Salesclerk = r.Data.Item3;
+            // As at login, the user row is kept under the account that logged in, for offline login.
+            r.Data.Item2.Account = Global.Setting.Login.Account;
+            r.Data.Item2.Md5Password = Global.Setting.Login.Md5Password;
 
             result.Data = r.Data.Item2;
             result.IsSucc = true;

@@ -247,8 +247,9 @@ namespace MelveLor.ViewModel.Login
             }
 
             var user = Global.Setting.User;
-            if (string.IsNullOrEmpty(user.Account)) user.Account = account;
-            if (string.IsNullOrEmpty(user.Md5Password)) user.Md5Password = md5;
+            // 用户行按登录的账号保存（店员与店主各一行），离线登录按它查找
+            user.Account = account;
+            user.Md5Password = md5;
             history.UserId = user.UserId;
 
             Global.Setting.IsCatering = Global.IndustryType == IndustryType.cache_name_catering || Global.IndustryType == IndustryType.cache_name_catering_neutral;
