@@ -30,6 +30,26 @@ namespace Selvania.Interfaces
         /// Shows a page as the main content.
         /// </summary>
         void SetContent(object content);
+
+        /// <summary>
+        /// Slides the on-screen keyboard out.
+        /// </summary>
+        void HideKeyboard();
+
+        /// <summary>
+        /// Slides the on-screen keyboard in, above or below depending on where the click was.
+        /// </summary>
+        void ShowKeyboard(MouseEventArgs e);
+
+        /// <summary>
+        /// Hides the keyboard and stops showing it when a text box is clicked.
+        /// </summary>
+        void CloseKeyboard();
+
+        /// <summary>
+        /// Shows the keyboard whenever a text box is clicked.
+        /// </summary>
+        void OpenKeyboard();
     }
 
     /// <summary>

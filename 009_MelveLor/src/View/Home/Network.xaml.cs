@@ -32,11 +32,11 @@ namespace MelveLor.View.Home
         public long RoundtripTime { get; set; }
 
         /// <summary>
-        /// -1 连不上服务器，0 较慢，1 良好
+        /// -1 连不上服务器，0 较慢，1 良好（由 HasNet 与 RoundtripTime 得出，主窗口在请求失败时置 HasNet 为 false）
         /// </summary>
         public int Status
         {
-            get { return this.status; }
+            get { return ToStatus(this.HasNet, this.RoundtripTime); }
         }
 
         /// <summary>
@@ -66,9 +66,10 @@ namespace MelveLor.View.Home
 
             DispatcherHelper.Invoke(() =>
             {
-                this.HasNet = reached;
+                // 在线时请求失败（主窗口置 HasNet 为 false）后 ping 通也不算恢复，等到请求再次成功（Global.HasNet）
+                this.HasNet = reached && (this.HasNet || Global.HasNet || Global.IsOffline);
                 this.RoundtripTime = time;
-                var next = ToStatus(reached, time);
+                var next = this.Status;
                 var changed = next != this.status;
                 this.status = next;
                 this.ShowStatus();

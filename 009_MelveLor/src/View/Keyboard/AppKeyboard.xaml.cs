@@ -1,3 +1,4 @@
+using Selvania.Common;
 using Selvania.Interfaces;
 using Selvania.WPF.Controls;
 using System.Windows;
@@ -45,7 +46,7 @@ namespace MelveLor.View.Keyboard
         /// </summary>
         public void Open()
         {
-            this.Visibility = Visibility.Visible;
+            Global.Ioc<IAppMain>().OpenKeyboard();
         }
     }
 }

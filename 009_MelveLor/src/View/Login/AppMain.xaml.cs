@@ -469,6 +469,7 @@ namespace MelveLor.View.Login
         {
             this.confirm = null;
             Global.IsOffline = false;
+            RefreshLoginMode();
             if (display.Content is AppLogin)
             {
                 PromptHelper.Show("", 1000);
@@ -492,6 +493,7 @@ namespace MelveLor.View.Login
             this.confirm = null;
             Global.IsOffline = true;
             Global.Setting.Token = null;
+            RefreshLoginMode();
             for (int i = grid_display.Children.Count - 1; i > 0; i--)
             {
                 if (grid_display.Children[i] is AppLogin)
@@ -501,6 +503,14 @@ namespace MelveLor.View.Login
                 }
             }
             PromptHelper.Show("当前模式：离线" + Environment.NewLine + "（温馨提示：请不要在其他设备操作！）", 1000);
+        }
+
+        /// <summary>
+        /// 登录页的“当前模式：离线”随 Global.IsOffline 显示
+        /// </summary>
+        void RefreshLoginMode()
+        {
+            ((display.Content as AppLogin)?.DataContext as ViewModel.Login.AppLoginController)?.OnPropertyChanged("IsOffline");
         }
 
         void DisplayFlyIn()
