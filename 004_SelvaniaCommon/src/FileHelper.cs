@@ -86,9 +86,8 @@ namespace Selvania.Common
         #region Extension
         public static string GetFileMD5(this FileInfo file)
         {
-            // The algorithm is HashAlgorithm.Create()'s default, not picked by name. The output is
-            // hyphen-separated uppercase hex pairs, e.g. "0A-1B-…".
-            HashAlgorithm provider = HashAlgorithm.Create();
+            // The output is hyphen-separated uppercase hex pairs, e.g. "0A-1B-…".
+            HashAlgorithm provider = MD5.Create();
             byte[] hashBytes = null;
             using (FileStream f = file.OpenRead()) {
                 hashBytes = provider.ComputeHash(f);

@@ -402,6 +402,14 @@ namespace Selvania.Model
     /// </summary>
     public class UpdateLogs
     {
+        /// <summary>
+        /// 类型（新增、修复、优化）
+        /// </summary>
+        public string Type { get; set; }
+        /// <summary>
+        /// 内容
+        /// </summary>
+        public string Content { get; set; }
     }
 
     /// <summary>

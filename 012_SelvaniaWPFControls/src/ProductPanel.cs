@@ -168,10 +168,10 @@ namespace Selvania.WPF.Controls
             this.RenderProduct(start);
         }
 
-        //商品列表更新后刷新
+        //商品列表或无图模式更新后刷新
         private void OnSettingPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName != "Products") return;
+            if (e.PropertyName != "Products" && e.PropertyName != "SwitchOfWithoutImage") return;
             this.Dispatcher.BeginInvoke(new Action(this.Refresh));
         }
     }

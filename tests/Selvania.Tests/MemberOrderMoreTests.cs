@@ -1,15 +1,20 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using MelveLor.ViewModel.Bill;
+using MelveLor.ViewModel.Counter;
 using MelveLor.ViewModel.Login;
 using MelveLor.ViewModel.Member;
 using MelveLor.ViewModel.Synchronize;
 using Selvania.Common;
 using Selvania.DAL;
+using Selvania.Interfaces;
 using Selvania.Model;
+using Selvania.Model.Map;
 using Xunit;
 
 namespace Selvania.Tests
@@ -189,5 +194,91 @@ namespace Selvania.Tests
             }
             finally { server.Stop(); }
         }
+        [Fact]
+        public void Update_FindsNewerVersion_DownloadsWithMd5_KeepsRecords()
+        {
+            var server = Login();
+            try
+            {
+                // 检查更新 (UpdateMainController.DetectVersion): the stand-in offers 1.1.0.0 above this 1.0.0.0.
+                var check = (ResultInfo<Tuple<UpdateRecord, List<DownloadRecord>>>)Melvelor.GetType("MelveLor.ViewModel.More.Update.AboutController", true)
+                    .GetMethod("GetLatestVersion").Invoke(null, null);
+                Assert.True(check.IsSucc, check.Msg);
+                Assert.Equal("1.1.0.0", check.Data.Item1.Version);
+                Assert.Contains(check.Data.Item1.Logs, q => q.Type == "修复");
+                // 下载中心: the file the download engine fetches passes its MD5 check (DownloadPageController.OnDownloadFileCompleted).
+                var file = check.Data.Item2.Single();
+                using (var web = new WebClient()) web.DownloadFile(file.Url, file.FilePath);
+                Assert.Equal(file.Hash, FileHelper.GetFileMD5(new FileInfo(file.FilePath)));
+                // 更新记录 (UpdateRecordPageController.BeginLoadRecord) reads the stored versions' logs.
+                using (var db = new Database())
+                {
+                    var records = db.Set<UpdateRecord>().Where(q => !q.IsIgnore && q.UserId == Global.Setting.User.UserId).ToList();
+                    Assert.Equal(new[] { "1.0.0.0", "1.1.0.0" }, records.Select(q => q.Version).OrderBy(q => q));
+                    Assert.Equal("收银、会员、订单与打印", Newtonsoft.Json.JsonConvert.DeserializeObject<List<UpdateLogs>>(records.Single(q => q.Version == "1.0.0.0").LogsJson).Single().Content);
+                }
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void Weighing_ReadsStableWeight_OnlyWhenSwitchedOn()
+        {
+            Global.Kernel.Rebind<IScalesReader>().To<StableScale>();
+            Global.Kernel.Rebind<ILocalConfigManager>().To<WeightConfig>();
+            foreach (var on in new[] { false, true })
+            {
+                WeightConfig.AutoReadWhileStable = on;
+                var controller = new ProductWeightingController();
+                Call(controller, "LoadedExecute", (object)null);
+                var timer = (System.Windows.Threading.DispatcherTimer)controller.GetType().GetField("timer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+                Assert.Equal(on, timer != null);
+                if (timer == null) continue;
+                timer.Stop();
+                Call(controller, "ReadWhenStable");
+                Call(controller, "ReadWhenStable");
+                Assert.Equal("1.250", controller.Weight);
+            }
+        }
+
+        static void Call(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+        }
+
+        /// <summary>The settings views send and offer what their controllers handle (read from the XAML sources).</summary>
+        [Fact]
+        public void SettingsViews_GuestDisplayKinds_DiningModeForCatering_MonthlyForAdvanced()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Selvania.sln"))) dir = dir.Parent;
+            Func<string, System.Xml.Linq.XElement[]> buttons = name => System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "009_MelveLor/src/View/More", name))
+                .Descendants().Where(q => q.Name.LocalName == "Button").ToArray();
+            // GuestDisplaySettingController.TestOfGuestDisplay handles the kinds 1-4.
+            Assert.Equal(new[] { "1", "2", "3", "4" }, buttons("SystemManagement/SystemManagementMain.xaml")
+                .Where(q => (string)q.Attribute("Command") == "{Binding TestCommand}" && q.Attribute("CommandParameter") != null).Select(q => (string)q.Attribute("CommandParameter")));
+            // 正餐/快餐 only where the industry is catering.
+            var mode = buttons("ShopInfo.xaml").First(q => (string)q.Attribute("Command") == "{Binding ModeCommand}").Parent;
+            Assert.Contains("Path=IsCatering", (string)mode.Attribute("Visibility"));
+            // 按月 only for VersionType 4, the one RenewalFeeController prices by month.
+            var monthly = buttons("RenewalFee.xaml").Single(q => (string)q.Attribute("Content") == "按月");
+            Assert.Equal("Collapsed", monthly.Descendants().Single(q => (string)q.Attribute("Property") == "Visibility" && q.Parent.Name.LocalName == "Style").Attribute("Value").Value);
+            Assert.Equal("4", (string)monthly.Descendants().Single(q => q.Name.LocalName == "DataTrigger").Attribute("Value"));
+        }
+    }
+
+    public class StableScale : IScalesReader
+    {
+        public double Weight { get { return 1.25; } }
+        public int Status { get { return 1; } }
+        public void Start() { }
+        public void Stop() { }
+    }
+
+    public class WeightConfig : ILocalConfigManager
+    {
+        public static bool AutoReadWhileStable;
+        public bool IsEnabled(string groupCode, string configCode, bool defaultValue = false) { return configCode == "AutoReadWhileStable" ? AutoReadWhileStable : defaultValue; }
+        public ResultInfo<bool> UpdateIsEnabled(string groupCode, string configCode, bool isEnabled) { return new ResultInfo<bool> { IsSucc = true, Data = isEnabled }; }
     }
 }

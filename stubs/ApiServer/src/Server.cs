@@ -42,6 +42,7 @@ namespace ApiServer
             ReportHandlers.Register(this);
             PrintHandlers.Register(this);
             FileHandlers.Register(this);
+            UpdateHandlers.Register(this);
         }
 
         /// <summary>Adds a route. The path is matched whole, without the query, ignoring case.</summary>
@@ -133,6 +134,10 @@ namespace ApiServer
                 else if (req.Path.StartsWith("/images/", StringComparison.OrdinalIgnoreCase))
                 {
                     lock (Store) reply = FileHandlers.ServeImage(Store, req);
+                }
+                else if (req.Path.StartsWith("/update/", StringComparison.OrdinalIgnoreCase))
+                {
+                    lock (Store) reply = UpdateHandlers.ServeFile(Store, req);
                 }
                 else
                 {

@@ -66,6 +66,8 @@ namespace ApiServer
         public List<JObject> Renewals = new List<JObject>();
         public List<JObject> Printers = new List<JObject>();
         public List<JObject> PrinterAssociations = new List<JObject>();
+        /// <summary>Software versions offered for update: {version, update_time, logs, files:[{name, content}]}.</summary>
+        public List<JObject> Versions = new List<JObject>();
         public Dictionary<string, byte[]> Images = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, Session> Tokens = new Dictionary<string, Session>();
 
@@ -100,6 +102,7 @@ namespace ApiServer
             store.Printers = List(seed, "printers");
             store.PrinterAssociations = List(seed, "printerAssociations");
             store.Sms = List(seed, "sms");
+            store.Versions = List(seed, "versions");
 
             // Ids go on from the largest one the seed holds.
             store.SeedId("category", store.Categories, "productcategory_id", "productsubcategory_id");

@@ -346,9 +346,20 @@ namespace Selvania.Catering.ViewModels.Counter {
             }, this.Table);
         }
         /// <summary>
-        /// 清桌
+        /// 清桌：开启清台提醒时先询问
         /// </summary>
         private void ClearTable() {
+            if (Global.Ioc<IUserManager>().GetUserConfigIsEnable("ReceptionCashierSet", "IsAlertClearTable", false)) {
+                var confirm = Global.Ioc<IConfirm>();
+                confirm.Text = "是否确认清台？";
+                confirm.Confirmed = this.ConfirmedOfClearTable;
+                confirm.Show();
+            } else this.ConfirmedOfClearTable();
+        }
+        /// <summary>
+        /// 确认清桌
+        /// </summary>
+        private void ConfirmedOfClearTable() {
             var loading = Global.Ioc<ILoading>();
             loading.Show();
             ThreadHelper.CreateThread(state => {

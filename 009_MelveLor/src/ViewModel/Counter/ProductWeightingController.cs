@@ -4,8 +4,10 @@ using Selvania.Common;
 using Selvania.Common.Command;
 using Selvania.Interfaces;
 using Selvania.Model;
+using System;
 using System.Globalization;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace MelveLor.ViewModel.Counter
 {
@@ -26,6 +28,16 @@ namespace MelveLor.ViewModel.Counter
         /// </summary>
         public string Weight { get { return weight; } set { Set(ref weight, value, () => Weight); } }
 
+        /// <summary>
+        /// 稳定后自动读取的计时器
+        /// </summary>
+        private DispatcherTimer timer;
+
+        /// <summary>
+        /// 上次读到的重量（与本次相同即为稳定）与已填入的稳定重量
+        /// </summary>
+        private double lastWeight, stableWeight;
+
         public ICommand ReadCommand { get; private set; }
         public ICommand ConfirmCommand { get; private set; }
         public ICommand CancelCommand { get; private set; }
@@ -35,13 +47,27 @@ namespace MelveLor.ViewModel.Counter
             base.InitCommand();
             ReadCommand = new DelegateCommand(obj => ReadScale());
             ConfirmCommand = new DelegateCommand(obj => ConfirmExecute());
-            CancelCommand = new DelegateCommand(obj => ((ProductWeighting)AssociatedObject).Close());
+            CancelCommand = new DelegateCommand(obj => { timer?.Stop(); ((ProductWeighting)AssociatedObject).Close(); });
         }
 
         protected override void LoadedExecute(object obj)
         {
             base.LoadedExecute(obj);
-            ReadScale();
+            // 本机配置 Weight/AutoReadWhileStable 开启时，重量稳定后自动读取；否则点“读取电子秤”
+            timer?.Stop();
+            timer = Global.Ioc<ILocalConfigManager>().IsEnabled("Weight", "AutoReadWhileStable", true)
+                ? TimerHelper.SetInterval(ReadWhenStable, TimeSpan.FromMilliseconds(300)) : null;
+        }
+
+        private void ReadWhenStable()
+        {
+            var weight = Global.Ioc<IScalesReader>().Weight;
+            if (weight == lastWeight && weight != stableWeight)
+            {
+                stableWeight = weight;
+                ReadScale();
+            }
+            lastWeight = weight;
         }
 
         private void ReadScale()
@@ -72,6 +98,7 @@ namespace MelveLor.ViewModel.Counter
                 if (result.Data.HasValue) value = result.Data.Value;
             }
             Product.QuantityOfBuy = value;
+            timer?.Stop();
             view.Close();
             view.Confirmed?.Invoke(Product);
         }

@@ -1,27 +1,27 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Selvania.Common;
 using Selvania.Interfaces;
+using Selvania.Model;
 
 namespace MelveLor.View.More.Update
 {
     /// <summary>
-    /// About.xaml 的交互逻辑（0：版本信息 1：发现新版本 3：还原备份）
+    /// About.xaml 的交互逻辑（0：版本信息 1：发现新版本及其更新日志）
     /// </summary>
     public sealed partial class About : UserControl
     {
-        public About(int mode)
+        public About(int mode, UpdateRecord record = null)
         {
             InitializeComponent();
             switch (mode)
             {
                 case 1:
-                    text.Text = "发现新版本，请到下载中心下载安装。";
+                    text.Text = "发现新版本：" + record.Version + Environment.NewLine
+                        + string.Join(Environment.NewLine, record.Logs.Select(q => q.Type + "：" + q.Content));
                     btn_download.Visibility = Visibility.Visible;
-                    break;
-                case 3:
-                    text.Text = "已找到上一版本的备份（Backup\\update.xml），请退出软件后运行备份中的安装程序完成还原。";
                     break;
                 default:
                     text.Text = "当前版本：" + Global.Version;

@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Windows.Controls;
 using MelveLor.ViewModel.More.Update;
+using Selvania.Common;
+using Selvania.Model;
 
 namespace MelveLor.View.More.Update
 {
@@ -25,6 +28,14 @@ namespace MelveLor.View.More.Update
             InitializeComponent();
             controller.Attach<DownloadPage>(this);
             controller.BeginLoadDownloadRecord();
+        }
+
+        /// <summary>
+        /// 下载文件到下载中心：控制器逐个等到下载完成，故在后台线程进行
+        /// </summary>
+        public void Download(List<DownloadRecord> records)
+        {
+            ThreadHelper.CreateThread(() => controller.Download(records));
         }
 
         /// <summary>

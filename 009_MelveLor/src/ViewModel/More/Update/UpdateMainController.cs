@@ -103,13 +103,14 @@ namespace MelveLor.ViewModel.More.Update
                             PromptHelper.Show(result.Msg);
                         return;
                     }
-                    if (result.Data)
+                    if (result.Data != null)
                     {
-                        new About(1)
+                        new About(1, result.Data.Item1)
                         {
                             DownloadCallback = () =>
                             {
                                 DisplayExecute("下载中心");
+                                DownloadPage.Instance.Download(result.Data.Item2);
                             }
                         }.Show();
                     }
