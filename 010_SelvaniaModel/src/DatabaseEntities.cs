@@ -161,7 +161,7 @@ namespace Selvania.Model
         /// <summary>
         /// 由 OrdersJson 反序列化
         /// </summary>
-        public List<SettleOfOrder> Orders { get; set; }
+        public List<SettleOfOrder> Orders { get; set; } = new List<SettleOfOrder>();
     }
 
     /// <summary>

@@ -119,6 +119,36 @@ namespace Selvania.Tests
             Assert.Equal(15, product.ToSettleOfProduct().UnitPriceOfAddPrice, 6);
         }
 
+        [Fact]
+        public void Specs_PriceReplacingSpecIsTheUnitPrice_OthersAdd()
+        {
+            // ProductDetail's confirm: 鲜榨橙汁 12 with 超大杯 (replaces the price: 20) and an add-on of 2.
+            var line = new Product { OnlineId = 3, Name = "鲜榨橙汁", UnitPriceOfOriginal = 12 }.ToSettleOfProduct();
+            line.SetTastes(new List<Taste> { new Taste { Type = 2, PricingMethod = 1, Price = 20 }, new Taste { Type = 1, Price = 2 } });
+            Assert.Equal(22, line.TotalOfSales, 6);
+            // Chosen again with 大杯 (+4) instead: the product's own price comes back.
+            line.SetTastes(new List<Taste> { new Taste { Type = 2, PricingMethod = 0, Price = 4 } });
+            Assert.Equal(16, line.TotalOfSales, 6);
+        }
+
+        [Fact]
+        public void Package_ChosenPartAddsItsAddPrice()
+        {
+            var product = new Product
+            {
+                Name = "午餐套餐", UnitPriceOfOriginal = 40, ProductType = ProductType.Packaging,
+                PackageGroupJson = "[{\"id\":2,\"name\":\"任选一份\",\"sort\":1,\"type\":1,\"maxSelect\":1}]",
+                PackageProductsJson = "[{\"product_list_id\":2,\"sv_p_name\":\"麻婆豆腐\",\"product_number\":1,\"add_price\":0,\"groupingid\":2}," +
+                    "{\"product_list_id\":3,\"sv_p_name\":\"鲜榨橙汁\",\"product_number\":1,\"add_price\":3,\"groupingid\":2}]"
+            };
+            var line = product.ToSettleOfProduct();
+            Assert.Equal(40, line.TotalOfSales, 6);
+            // ProductPackageDetail's confirm with 鲜榨橙汁 chosen.
+            line.PackageProducts.Add(line.PackageProductGroups[0].PackageProducts[1]);
+            line.CalculatePriceOfPackage();
+            Assert.Equal(43, line.TotalOfSales, 6);
+        }
+
         // ---------- order payloads ----------
 
         static SettleOfOrder Order(params SettleOfProduct[] lines)

@@ -367,6 +367,24 @@ namespace Selvania.Tests
         }
 
         [Fact]
+        public void Settlement_MemberChosenAtSettle_DiscountsEachLine()
+        {
+            var settle = new SettlementPageController();
+            var order = Counter.Order;
+            order.Products.Add(Line(1));
+            order.Products.Add(Line(2));
+            settle.LoadOrder(order);
+            Assert.Equal(46, settle.AmountOfReceivable);
+
+            // SearchExecute sets the member found; NoMemberCommand takes it off again.
+            typeof(SettlementPageController).GetProperty("Member").SetValue(settle, new Member { Discount = 8 });
+            Assert.Equal(36.8, settle.AmountOfReceivable);
+            Assert.Equal(22.4, order.Products[0].TotalOfSales, 6);
+            settle.NoMemberCommand.Execute(null);
+            Assert.Equal(46, settle.AmountOfReceivable);
+        }
+
+        [Fact]
         public void Settlement_RefusesShortCashAndStoredValueWithoutMember()
         {
             var settle = new SettlementPageController();
@@ -417,6 +435,14 @@ namespace Selvania.Tests
                 server.Store.PrintQueue.Add(entry);
                 UpToWpf(() => Call(socket, "OnScanCode", new JObject { { "user_id", "10001" } }));
                 Assert.True(entry.Value<bool>("printed"));
+
+                // A scan-code event with nothing waiting is still recorded (接单记录), with no orders: 订单数 0.
+                UpToWpf(() => Call(socket, "OnScanCode", new JObject { { "user_id", "10001" } }));
+                using (var db = new Selvania.Model.Map.Database())
+                {
+                    var last = db.Set<OrderNoticeRecord>().OrderByDescending(q => q.OfflineId).First();
+                    Assert.Empty(Newtonsoft.Json.JsonConvert.DeserializeObject<List<SettleOfOrder>>(last.OrdersJson));
+                }
 
                 // Mp3Player has a sound file for each event (blank placeholders) and does not throw without MCI.
                 Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sounds", "meituan.mp3")));

@@ -57,6 +57,8 @@ namespace Selvania.Tests
                 var sync = Synchronize();
                 Assert.True(sync.IsSucc, sync.Msg);
                 Assert.NotEmpty(Global.Setting.Products);
+                // Products with a spec (鲜榨橙汁) open the spec dialog from their tile.
+                Assert.Equal(new long[] { 3 }, Global.Setting.Products.Where(q => q.CanChooseSpec).Select(q => q.OnlineId));
                 Assert.NotEmpty(Global.Setting.ProductCategories);
                 Assert.True(Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM Product")) > 0);
                 Assert.True(Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM ProductCategory")) > 0);

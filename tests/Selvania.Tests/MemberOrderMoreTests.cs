@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -9,6 +11,7 @@ using MelveLor.ViewModel.Member;
 using MelveLor.ViewModel.Synchronize;
 using Selvania.Common;
 using Selvania.DAL;
+using Newtonsoft.Json.Linq;
 using Selvania.Model;
 using Xunit;
 
@@ -146,6 +149,50 @@ namespace Selvania.Tests
                 Assert.False(connect.Load().IsSucc);
             }
             finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void TakeOut_EachTabListsItsStatus_AcceptDeliverCompleteOrRefuse()
+        {
+            var server = Login();
+            try
+            {
+                // 美团外卖 (OrderOfApp(2)): each tab's panel asks for its platform status.
+                var tabs = new[] { EnumMeiTuanStatus.PushAPP, EnumMeiTuanStatus.Confirmed, EnumMeiTuanStatus.AlreadyDelivered, EnumMeiTuanStatus.Completed };
+                Func<string> tabOf = () => string.Join(",", tabs.Select(s => string.Join(" ", OrderService.GetTakeOutFoodOrderPageListByUserId(Global.Setting.Token, (int)s, 2, 1, 100).Data.Item1.Select(q => q.order_id))));
+                Assert.Equal("900001,,,", tabOf());
+
+                // The card's 接单 and 自配送 (OrderOfAppItemController); the platform then reports it delivered.
+                Assert.True(OrderService.ConfirmOrderByOrderId(Global.Setting.Token, EnumTakeOutFoodConfig.MeiTuan, "900001").IsSucc);
+                Assert.Equal(",900001,,", tabOf());
+                Assert.True(OrderService.DeliveringOrderByOrderId(Global.Setting.Token, "900001", "店长", "13800000000", EnumTakeOutFoodConfig.MeiTuan).IsSucc);
+                Assert.Equal(",,900001,", tabOf());
+                Assert.True(server.CompleteTakeOut("900001"));
+                Assert.Equal(",,,900001", tabOf());
+
+                // 拒单 takes a new order out of every tab.
+                server.Store.TakeOutOrders.Add(new JObject { { "order_id", "900002" }, { "sv_order_source", 2 }, { "meituan_status", 2 } });
+                Assert.Equal("900002,,,900001", tabOf());
+                Assert.True(OrderService.CancelOrderByOrderId(Global.Setting.Token, EnumTakeOutFoodConfig.MeiTuan, "900002", "", "售罄").IsSucc);
+                Assert.Equal(",,,900001", tabOf());
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void NoticeRecords_EndDateIncludesThatDay_AndAChangeReloads()
+        {
+            // The page reloads on the controller's change notice and lists CreatedDate < EndTime.
+            var controller = Activator.CreateInstance(Melvelor.GetType("MelveLor.ViewModel.Order.OrderNoticeRecardPageController", true), true);
+            var changed = new List<string>();
+            ((INotifyPropertyChanged)controller).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            var endDate = controller.GetType().GetProperty("EndDate");
+            var endTime = controller.GetType().GetProperty("EndTime");
+            endDate.SetValue(controller, DateTime.Today.AddDays(-1));
+            Assert.Equal(DateTime.Today, endTime.GetValue(controller));
+            Assert.Contains("EndTime", changed);
+            endDate.SetValue(controller, DateTime.Today);
+            Assert.True((DateTime)endTime.GetValue(controller) > DateTime.Now);
         }
 
         [Fact]

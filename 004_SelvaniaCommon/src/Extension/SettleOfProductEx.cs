@@ -69,6 +69,26 @@ namespace Selvania.Common.Extension
         }
 
         /// <summary>
+        /// 选定口味、规格后计算价格：替换价格的规格（PricingMethod 1）作为单价，其余口味、规格加价
+        /// </summary>
+        public static void SetTastes(this SettleOfProduct product, List<Taste> tastes)
+        {
+            product.Tastes = tastes;
+            product.UnitPriceOfOriginal = product.OriginalPriceOfProduct = product.GetOriginalPrice();
+            product.UnitPriceOfTaste = tastes.Where(q => q.PricingMethod == 0).Sum(q => q.Price);
+            product.CalculatePrice();
+        }
+
+        /// <summary>
+        /// 选定套餐子商品后计算价格：加价为所选子商品的加价之和
+        /// </summary>
+        public static void CalculatePriceOfPackage(this SettleOfProduct product)
+        {
+            product.UnitPriceOfAddPrice = product.PackageProducts.Sum(q => q.TotalOfAddPrice);
+            product.CalculatePrice();
+        }
+
+        /// <summary>
         /// 复制产品(为了让PackageProductGroups和PackageProducts引用的是同一元素）
         /// </summary>
         /// <param name="product"></param>

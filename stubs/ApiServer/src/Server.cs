@@ -95,6 +95,16 @@ namespace ApiServer
                        || MemberHandlers.CompletePayment(Store, orderNumberOrAuthcode);
         }
 
+        /// <summary>
+        /// What the take-out platform does when the rider hands an order over: the order out for
+        /// delivery becomes completed. Returns false when no such order is out for delivery.
+        /// </summary>
+        public bool CompleteTakeOut(string orderId)
+        {
+            lock (Store)
+                return TakeOutHandlers.Complete(Store, orderId);
+        }
+
         /// <summary>Order numbers of the wallet payments still waiting, oldest first.</summary>
         public List<string> PendingPayments()
         {

@@ -95,11 +95,22 @@ namespace ApiServer
             Platform(server, "CancelDispatchByOrderId", "dispatch_cancelled", null);
         }
 
-        /// <summary>takeout_state to EnumMeiTuanStatus: 4 confirmed, 6 out for delivery, 9 cancelled, 10 refunded.</summary>
+        /// <summary>takeout_state to EnumMeiTuanStatus: 4 confirmed, 6 out for delivery, 8 completed, 9 cancelled, 10 refunded.</summary>
         private static readonly System.Collections.Generic.Dictionary<string, int> MeiTuanStatus = new System.Collections.Generic.Dictionary<string, int>
         {
-            { "confirmed", 4 }, { "refund_rejected", 4 }, { "dispatched", 6 }, { "delivering", 6 }, { "cancelled", 9 }, { "refunded", 10 }
+            { "confirmed", 4 }, { "refund_rejected", 4 }, { "dispatch_cancelled", 4 }, { "dispatched", 6 }, { "delivering", 6 }, { "delivery_called", 6 },
+            { "dispatch_prepared", 6 }, { "completed", 8 }, { "cancelled", 9 }, { "refunded", 10 }
         };
+
+        /// <summary>Server.CompleteTakeOut: the platform reports an order out for delivery as delivered.</summary>
+        internal static bool Complete(Store store, string orderId)
+        {
+            var o = TakeOut(store, orderId);
+            if (o == null || Json.Long(o, "meituan_status") != MeiTuanStatus["delivering"]) return false;
+            o["takeout_state"] = "completed";
+            o["meituan_status"] = MeiTuanStatus["completed"];
+            return true;
+        }
 
         private static JObject TakeOut(Store store, string orderId)
         {

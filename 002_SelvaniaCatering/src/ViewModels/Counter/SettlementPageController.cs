@@ -208,6 +208,20 @@ namespace Selvania.Catering.ViewModels.Counter
         }
 
         /// <summary>
+        /// 会员变化：每行按会员折扣重算，再计算应收
+        /// </summary>
+        private void OnMemberChanged()
+        {
+            if (this.Order == null) return;
+            foreach (var p in this.Order.Products)
+            {
+                p.DiscountOfMember = p.Product.GetDiscount(this.Member) ?? 1;
+                p.CalculatePrice();
+            }
+            this.Calculate();
+        }
+
+        /// <summary>
         /// 结账前检查
         /// </summary>
         private ResultInfo<bool> CheckSettle()
@@ -343,7 +357,7 @@ namespace Selvania.Catering.ViewModels.Counter
         public Member Member
         {
             get { return this.member; }
-            private set { this.Set(ref this.member, value, q => q.Member); }
+            private set { if (this.Set(ref this.member, value, q => q.Member)) this.OnMemberChanged(); }
         }
 
         public double AmountOfReceivable

@@ -70,7 +70,7 @@ namespace Selvania.Catering.Views.Counter
                 PromptHelper.Show(check.Msg, 1000);
                 return;
             }
-            Product.CalculatePrice();
+            Product.CalculatePriceOfPackage();
             Close();
             Confirmed?.Invoke(Product);
         }

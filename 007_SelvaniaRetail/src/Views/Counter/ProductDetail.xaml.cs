@@ -66,6 +66,15 @@ namespace Selvania.Retail.Views.Counter
             Close();
         }
 
+        private void CheckBox_Click(object sender, RoutedEventArgs e)
+        {
+            // 规格一次只选一个
+            var taste = (Taste)((FrameworkElement)sender).DataContext;
+            if (taste.Type != 2 || !taste.IsSelected) return;
+            foreach (var t in tastes.Where(q => q.Type == 2 && q != taste)) t.IsSelected = false;
+            list_tastes.Items.Refresh();
+        }
+
         private void Button_Confirm_Click(object sender, RoutedEventArgs e)
         {
             if (IsPackage)
@@ -92,14 +101,9 @@ namespace Selvania.Retail.Views.Counter
                     PromptHelper.Show(check.Msg, 1000);
                     return;
                 }
+                Product.CalculatePriceOfPackage();
             }
-            else
-            {
-                var selected = tastes.Where(q => q.IsSelected).ToList();
-                Product.Tastes = selected;
-                Product.UnitPriceOfTaste = selected.Sum(q => q.Price);
-            }
-            Product.CalculatePrice();
+            else Product.SetTastes(tastes.Where(q => q.IsSelected).ToList());
             Close();
             Confirmed?.Invoke(Product);
         }

@@ -1,3 +1,4 @@
+using Selvania.Model;
 using System.Windows.Controls;
 
 namespace MelveLor.View.Order
@@ -10,11 +11,13 @@ namespace MelveLor.View.Order
         public OrderOfApp(int type)
         {
             InitializeComponent();
-            // Type is only known here, so the panels are made in code.
-            var statuses = new[] { "待接单", "配送中", "已完成" };
-            for (int i = 0; i < statuses.Length; i++)
+            // Type is only known here, so the panels are made in code. Each tab lists one platform
+            // status (EnumMeiTuanStatus).
+            var headers = new[] { "待接单", "已接单", "配送中", "已完成" };
+            var statuses = new[] { EnumMeiTuanStatus.PushAPP, EnumMeiTuanStatus.Confirmed, EnumMeiTuanStatus.AlreadyDelivered, EnumMeiTuanStatus.Completed };
+            for (int i = 0; i < headers.Length; i++)
             {
-                tabs.Items.Add(new TabItem { Header = statuses[i], Content = new OrderOfAppPanel { Status = i, Type = type } });
+                tabs.Items.Add(new TabItem { Header = headers[i], Content = new OrderOfAppPanel { Status = (int)statuses[i], Type = type } });
             }
             tabs.SelectedIndex = 0;
         }

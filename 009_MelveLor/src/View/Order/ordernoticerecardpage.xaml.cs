@@ -43,6 +43,8 @@ namespace MelveLor.View.Order
 
             dr.Refresh = BeginRefresh;
             dr.LoadMore = BeginLoadMore;
+            // 日期改变后重新加载
+            controller.PropertyChanged += (s, e) => Refresh();
 
             this.ExecuteWhenLoaded(Refresh);
         }

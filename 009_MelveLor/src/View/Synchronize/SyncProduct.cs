@@ -129,6 +129,7 @@ namespace MelveLor.View.Synchronize
                     if (string.IsNullOrEmpty(code.UserId)) code.UserId = Global.Setting.User.UserId;
                 Global.Setting.ProductBarCodes = barCodes;
             }
+            SyncTaste.SetCanChooseSpec(products);
             // A new list is assigned so that Setting raises the change and the product panels
             // reload.
             Global.Setting.Products = new List<Product>(products);

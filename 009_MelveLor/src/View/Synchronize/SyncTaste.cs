@@ -126,6 +126,20 @@ namespace MelveLor.View.Synchronize
                     });
                 }
             }
+
+            SetCanChooseSpec(Global.Setting.Products);
+        }
+
+        /// <summary>
+        /// 有规格（Type 2）的商品可选规格：商品磁贴与搜索都据此打开规格窗口
+        /// </summary>
+        internal static void SetCanChooseSpec(IEnumerable<Product> products)
+        {
+            foreach (var product in products)
+            {
+                List<Taste> list;
+                product.CanChooseSpec = Global.Setting.Tastes.TryGetValue(product.OnlineId, out list) && list.Any(q => q.Type == 2);
+            }
         }
 
         public override ResultInfo<bool> UpdateDatabase(List<Taste> list, bool canDelete = false)

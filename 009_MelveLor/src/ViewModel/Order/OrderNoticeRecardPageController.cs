@@ -25,12 +25,21 @@ namespace MelveLor.ViewModel.Order
         private DateTime endTime = DateTime.Now.Date.AddDays(1);
 
         /// <summary>
-        /// 结束时间
+        /// 结束时间（不含）：结束日期的次日零点
         /// </summary>
         public DateTime EndTime
         {
             set { Set(ref endTime, value, () => EndTime); }
             get { return endTime; }
+        }
+
+        /// <summary>
+        /// 结束日期（含当天，界面选择）
+        /// </summary>
+        public DateTime EndDate
+        {
+            set { EndTime = value.Date.AddDays(1); }
+            get { return EndTime.AddDays(-1); }
         }
 
         /// <summary>

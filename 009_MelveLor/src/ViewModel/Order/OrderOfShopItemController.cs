@@ -147,6 +147,8 @@ namespace MelveLor.ViewModel.Order
         public void Update(SettleOfOrder order)
         {
             Order = order;
+            OnPropertyChanged("CanConfirm");
+            OnPropertyChanged("CanReceipt");
             switch (Order.StatusOfDelivery)
             {
                 case 0:
@@ -177,6 +179,22 @@ namespace MelveLor.ViewModel.Order
             {
                 return order;
             }
+        }
+
+        /// <summary>
+        /// 可确认（待确认）
+        /// </summary>
+        public bool CanConfirm
+        {
+            get { return Order.StatusOfDelivery == 0; }
+        }
+
+        /// <summary>
+        /// 可送达（配送中）
+        /// </summary>
+        public bool CanReceipt
+        {
+            get { return Order.StatusOfDelivery == 1; }
         }
 
         private System.Windows.Media.Imaging.BitmapImage image;
