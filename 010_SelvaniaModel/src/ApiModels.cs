@@ -74,6 +74,23 @@ namespace Selvania.Model
     /// </summary>
     public class CouponModel
     {
+        /// <summary>
+        /// 会员领券记录Id（结账时作为订单的 CouponId）
+        /// </summary>
+        public int sv_record_id { get; set; }
+        public string sv_coupon_name { get; set; }
+        public string sv_coupon_code { get; set; }
+        /// <summary>
+        /// 类型：0 代金券（减 sv_coupon_money），1 折扣券（乘 sv_coupon_discount，如 0.8）
+        /// </summary>
+        public int sv_coupon_type { get; set; }
+        public double sv_coupon_money { get; set; }
+        public double sv_coupon_discount { get; set; }
+        /// <summary>
+        /// 使用条件：满多少元可用
+        /// </summary>
+        public double sv_coupon_use_conditions { get; set; }
+        public DateTime? sv_coupon_enddate { get; set; }
     }
 
     /// <summary>

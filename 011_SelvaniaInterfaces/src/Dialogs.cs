@@ -188,6 +188,30 @@ namespace Selvania.Interfaces
     /// </summary>
     public interface IScanCode
     {
+        /// <summary>
+        /// The amount to collect, set before showing.
+        /// </summary>
+        double Amount { get; set; }
+
+        /// <summary>
+        /// 0 idle, 1 waiting for the payment, 2 paid, 3 failed.
+        /// </summary>
+        int Status { get; set; }
+
+        /// <summary>
+        /// Called with the scanned code.
+        /// </summary>
+        Func<string, ResultInfo<bool>> Verify { get; set; }
+
+        /// <summary>
+        /// Shows the dialog.
+        /// </summary>
+        void Show();
+
+        /// <summary>
+        /// Closes the dialog.
+        /// </summary>
+        void Close();
     }
 
     /// <summary>

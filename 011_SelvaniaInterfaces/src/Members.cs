@@ -36,6 +36,20 @@ namespace Selvania.Interfaces
     /// </summary>
     public interface ICouponSelector
     {
+        /// <summary>
+        /// The member whose coupons are listed; 0 searches by coupon code only.
+        /// </summary>
+        long MemberId { get; set; }
+
+        /// <summary>
+        /// Called with the picked coupon.
+        /// </summary>
+        Action<CouponModel> Picked { get; set; }
+
+        /// <summary>
+        /// Shows the dialog.
+        /// </summary>
+        void Show();
     }
 
     /// <summary>

@@ -135,6 +135,11 @@ namespace Selvania.Interfaces
         /// Removes an overlay layer.
         /// </summary>
         void RemoveLay(UIElement element);
+
+        /// <summary>
+        /// Shows the unit price of the product being weighed.
+        /// </summary>
+        void ChangePrice(double price);
     }
 
     /// <summary>

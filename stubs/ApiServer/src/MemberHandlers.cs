@@ -70,8 +70,8 @@ namespace ApiServer
             {
                 var memberId = req.Q("memberId");
                 var code = req.Q("couponCode");
-                var list = store.Coupons.Where(c => (code.Length > 0 && Json.Str(c, "sv_coupon_code") == code) ||
-                                                    (code.Length == 0 && Json.Str(c, "member_id") == memberId));
+                var list = store.Coupons.Where(c => !Json.Bool(c, "sv_coupon_used") && ((code.Length > 0 && Json.Str(c, "sv_coupon_code") == code) ||
+                                                    (code.Length == 0 && Json.Str(c, "member_id") == memberId)));
                 return Reply.Ok(new JArray(list.Select(Json.Copy)));
             });
             server.MapKey("/api/user/GetGetSmsSmsTotal", (req, s) =>

@@ -113,6 +113,8 @@ namespace ApiServer
                 var lineId = Json.Long(line, "sv_without_product_id");
                 var existing = lineId == 0 ? null : prlist.OfType<JObject>().FirstOrDefault(l => Json.Long(l, "sv_without_product_id") == lineId);
                 var copy = Json.Copy(line);
+                // A line on a bill has been placed: it reads back as not new.
+                copy["new_add"] = false;
                 copy["sv_without_list_id"] = id;
                 copy["wt_nober"] = Json.Str(bill, "wt_nober");
                 if (existing != null) existing.Replace(copy);
@@ -312,8 +314,14 @@ namespace ApiServer
                 line["order_id"] = id.ToString();
                 var product = store.Product(Json.Long(line, "product_id"));
                 if (product != null && !IsReturned(line))
-                    product["sv_p_storage"] = Json.Num(product, "sv_p_storage") - Math.Max(Json.Num(line, "product_num"), 0);
+                {
+                    var num = Math.Max(Json.Num(line, "product_num"), 0);
+                    Unbox(store, product, num);
+                    product["sv_p_storage"] = Json.Num(product, "sv_p_storage") - num;
+                }
             }
+            var coupon = store.Coupons.FirstOrDefault(c => Json.Long(c, "sv_record_id") == Json.Long(body, "sv_record_id") && Json.Long(c, "sv_record_id") != 0);
+            if (coupon != null) coupon["sv_coupon_used"] = true;
 
             var bill = store.Bill(Json.Long(body, "sv_without_list_id"));
             long tableId = Json.Long(body, "sv_table_id");
@@ -357,6 +365,30 @@ namespace ApiServer
                 else ClearTable(table);
             }
             return order;
+        }
+
+        /// <summary>
+        /// With the shop's SplitOpenACase on, a product short of stock opens cases of its packing
+        /// (the first entry of combination_new: the case product and the units per case), as many as
+        /// needed and the cases in stock allow.
+        /// </summary>
+        private static void Unbox(Store store, JObject product, double num)
+        {
+            var stock = Json.Num(product, "sv_p_storage");
+            if (stock >= num || Json.Long(product, "sv_product_type") == 0) return;
+            var config = store.ModuleConfigs.FirstOrDefault(c => Json.Str(c, "sv_user_config_code") == "SplitOpenACase");
+            if (config == null || !Json.Bool(config, "sv_detail_is_enable")) return;
+            var json = product["combination_new"];
+            if (json != null && json.Type == JTokenType.String) json = ((string)json).Length > 0 ? JArray.Parse((string)json) : null;
+            var part = (json as JArray)?.OfType<JObject>().FirstOrDefault();
+            if (part == null) return;
+            var box = store.Product(Json.Long(part, "product_list_id"));
+            var perCase = Json.Num(part, "product_number");
+            if (box == null || box == product || perCase <= 0) return;
+            var cases = Math.Min(Math.Ceiling((num - stock) / perCase), Math.Floor(Json.Num(box, "sv_p_storage")));
+            if (cases <= 0) return;
+            box["sv_p_storage"] = Json.Num(box, "sv_p_storage") - cases;
+            product["sv_p_storage"] = stock + cases * perCase;
         }
 
         private static bool IsReturned(JObject line)

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Drawing.Printing;
 using System.Linq;
 using System.Threading;
@@ -29,6 +31,7 @@ namespace Selvania.Catering.ViewModels.Counter
         private string paymentTypeA;//支付方式
         private double paymentMoneyA;//实收
         private double change;//找零
+        private CouponModel coupon;//优惠券
 
         #endregion
 
@@ -59,7 +62,8 @@ namespace Selvania.Catering.ViewModels.Counter
         private void PayExecute(object obj)
         {
             this.PaymentExecute(obj);
-            this.SettleExecute();
+            //优惠券只选券，再选支付方式结账
+            if (obj as string != "优惠券") this.SettleExecute();
         }
 
         /// <summary>
@@ -69,9 +73,14 @@ namespace Selvania.Catering.ViewModels.Counter
         {
             var name = obj as string;
             if (string.IsNullOrEmpty(name)) return;
+            if (name == "优惠券")
+            {
+                this.CouponExecute();
+                return;
+            }
             this.PaymentTypeA = name;
-            //非现金不找零，实收即应收
-            if (name != "现金") this.ChangedPaymentMoneyA(this.AmountOfReceivable);
+            //非现金不找零，实收即应收；现金按已输入的实收找零
+            this.ChangedPaymentMoneyA(name != "现金" ? this.AmountOfReceivable : this.PaymentMoneyA);
         }
 
         /// <summary>
@@ -101,6 +110,37 @@ namespace Selvania.Catering.ViewModels.Counter
         }
 
         /// <summary>
+        /// 选择会员的优惠券
+        /// </summary>
+        private void CouponExecute()
+        {
+            if (this.Member == null)
+            {
+                PromptHelper.Show("请先选择会员", 1000);
+                return;
+            }
+            var selector = Global.Ioc<ICouponSelector>();
+            selector.MemberId = this.Member.OnlineId;
+            selector.Picked = this.PickCoupon;
+            selector.Show();
+        }
+
+        /// <summary>
+        /// 使用优惠券并重新计算应收
+        /// </summary>
+        private void PickCoupon(CouponModel coupon)
+        {
+            if (this.Order == null) return;
+            if (this.Order.AmountOfReceivable < coupon.sv_coupon_use_conditions)
+            {
+                PromptHelper.Show(string.Format("满{0}元可用", coupon.sv_coupon_use_conditions), 1000);
+                return;
+            }
+            this.Coupon = coupon;
+            this.Calculate();
+        }
+
+        /// <summary>
         /// 打开钱箱
         /// </summary>
         private void CashBoxExecute()
@@ -119,6 +159,11 @@ namespace Selvania.Catering.ViewModels.Counter
             if (!check.IsSucc)
             {
                 PromptHelper.Show(check.Msg, 1000);
+                return;
+            }
+            if (this.PaymentTypeA == "扫码支付")
+            {
+                this.ScanPayExecute();
                 return;
             }
 
@@ -143,6 +188,40 @@ namespace Selvania.Catering.ViewModels.Counter
             }, this.Order, ThreadPriority.Normal);
         }
 
+        /// <summary>
+        /// 扫码支付：扫入顾客的付款码，按付款码结账，顾客付款后才结账完成
+        /// </summary>
+        private void ScanPayExecute()
+        {
+            var scan = Global.Ioc<IScanCode>();
+            scan.Amount = this.AmountOfReceivable;
+            scan.Verify = code =>
+            {
+                this.Order.Authcode = code;
+                scan.Status = 1;
+                ThreadHelper.CreateThread(state =>
+                {
+                    var result = this.SettleByPayCode(state);
+                    DispatcherHelper.Invoke(new Action<ResultInfo<string>, SettleOfOrder>((a, b) =>
+                    {
+                        if (!a.IsSucc)
+                        {
+                            b.Authcode = null;
+                            scan.Status = 3;
+                            PromptHelper.Show(a.Msg);
+                            return;
+                        }
+                        scan.Status = 2;
+                        scan.Close();
+                        PromptHelper.Show("结账成功", 1000);
+                        this.CompletedOfSettle(b);
+                    }), result, state, DispatcherPriority.Normal);
+                }, this.Order, ThreadPriority.Normal);
+                return new ResultInfo<bool> { IsSucc = true, Data = true };
+            };
+            scan.Show();
+        }
+
         #endregion
 
         #region 公共方法
@@ -154,12 +233,16 @@ namespace Selvania.Catering.ViewModels.Counter
 
         public void LoadOrder(SettleOfOrder order)
         {
+            this.Watch(this.Order, false);
             this.Order = order;
+            this.Watch(order, true);
             this.Calculate();
         }
 
         public void Reset()
         {
+            this.Watch(this.Order, false);
+            this.Coupon = null;
             this.Order = null;
             this.Member = null;
             this.AmountOfReceivable = 0;
@@ -197,12 +280,45 @@ namespace Selvania.Catering.ViewModels.Counter
         #region 私有方法
 
         /// <summary>
-        /// 计算应收：退菜不计
+        /// 购物车增删改商品时重新计算应收
+        /// </summary>
+        private void Watch(SettleOfOrder order, bool on)
+        {
+            if (order == null) return;
+            order.Products.CollectionChanged -= this.OnProductsChanged;
+            foreach (var p in order.Products) p.PropertyChanged -= this.OnProductChanged;
+            if (!on) return;
+            order.Products.CollectionChanged += this.OnProductsChanged;
+            foreach (var p in order.Products) p.PropertyChanged += this.OnProductChanged;
+        }
+
+        private void OnProductsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.OldItems != null) foreach (SettleOfProduct p in e.OldItems) p.PropertyChanged -= this.OnProductChanged;
+            if (e.NewItems != null) foreach (SettleOfProduct p in e.NewItems) p.PropertyChanged += this.OnProductChanged;
+            this.Calculate();
+        }
+
+        private void OnProductChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "TotalOfSales" || e.PropertyName == "StatusOfReturn") this.Calculate();
+        }
+
+        /// <summary>
+        /// 计算应收：退菜不计，减去优惠券；订单的应收、优惠券、实收随之更新
         /// </summary>
         private void Calculate()
         {
             if (this.Order == null) return;
-            this.AmountOfReceivable = Math.Round(this.Order.Products.Where(q => q.StatusOfReturn != 2).Sum(q => q.TotalOfSales), 2);
+            var total = Math.Round(this.Order.Products.Where(q => q.StatusOfReturn != 2).Sum(q => q.TotalOfSales), 2);
+            var c = this.Coupon;
+            this.Order.CouponId = c == null ? 0 : c.sv_record_id;
+            this.Order.DiscountOfCoupon = c == null ? 0 : c.sv_coupon_discount;
+            this.Order.AmountOfCoupon = c == null || total < c.sv_coupon_use_conditions ? 0
+                : Math.Round(c.sv_coupon_type == 1 ? total * (1 - c.sv_coupon_discount) : Math.Min(c.sv_coupon_money, total), 2);
+            this.Order.AmountOfReceivable = total;
+            this.Order.AmountOfPaid = Math.Round(total - this.Order.AmountOfCoupon, 2);
+            this.AmountOfReceivable = this.Order.AmountOfPaid;
             if (string.IsNullOrEmpty(this.PaymentTypeA)) this.PaymentTypeA = "现金";
             this.ChangedPaymentMoneyA(this.AmountOfReceivable);
         }
@@ -241,6 +357,21 @@ namespace Selvania.Catering.ViewModels.Counter
         }
 
         /// <summary>
+        /// 按付款码结账：顾客未付款时服务端答“等待支付”，每秒再提交一次，直到付款、失败或超过30秒
+        /// </summary>
+        private ResultInfo<string> SettleByPayCode(SettleOfOrder state)
+        {
+            var result = this.Settle(state);
+            var end = DateTime.Now.AddSeconds(30);
+            while (!result.IsSucc && result.Msg != null && result.Msg.Contains("等待支付") && DateTime.Now < end)
+            {
+                Thread.Sleep(1000);
+                result = this.Settle(state);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// 填写订单的结算信息并结账（在线或离线）
         /// </summary>
         private ResultInfo<string> Settle(SettleOfOrder state)
@@ -257,7 +388,6 @@ namespace Selvania.Catering.ViewModels.Counter
                 state.SerialNo = serial.Data;
             }
 
-            state.AmountOfReceivable = this.AmountOfReceivable;
             state.AmountOfPaid = this.AmountOfReceivable;
             state.PaymentTypeA = this.PaymentTypeA;
             state.PaymentMoneyA = this.PaymentMoneyA - this.Change;
@@ -368,6 +498,15 @@ namespace Selvania.Catering.ViewModels.Counter
         {
             get { return this.change; }
             private set { this.Set(ref this.change, value, q => q.Change); }
+        }
+
+        /// <summary>
+        /// 使用的优惠券
+        /// </summary>
+        public CouponModel Coupon
+        {
+            get { return this.coupon; }
+            private set { this.Set(ref this.coupon, value, q => q.Coupon); }
         }
 
         #endregion

@@ -61,6 +61,7 @@ namespace MelveLor.View.Counter
             // A non-null Parent counts as already shown, so repeat calls do not begin settlement
             // twice.
             if (Parent != null) return;
+            input_pay.Text = null;
             controller.BeginSettle();
             Global.Ioc<IAppMain>().AddLay(this);
         }
@@ -457,6 +458,14 @@ namespace MelveLor.View.Counter
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// 输入收款金额：按实收计算找零
+        /// </summary>
+        private void Input_Pay_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (double.TryParse(input_pay.Text, out double pay)) controller.ChangedPaymentMoneyA(pay);
         }
 
         private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)

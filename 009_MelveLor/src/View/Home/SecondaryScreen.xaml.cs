@@ -1,8 +1,12 @@
+using Selvania.Common;
 using Selvania.Interfaces;
 using Selvania.Model;
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace MelveLor.View.Home
 {
@@ -31,6 +35,31 @@ namespace MelveLor.View.Home
                 this.Height = area.Height;
             }
             base.Show();
+            LoadImages();
+        }
+
+        /// <summary>
+        /// 轮播副屏设置里保存的图片
+        /// </summary>
+        private void LoadImages()
+        {
+            string imgUrls = Global.Ioc<IUserManager>().GetUserConfigValue("WpfShufflingFigure", "WpfShufflingFigure", "");
+            if (string.IsNullOrWhiteSpace(imgUrls)) return;
+            ThreadHelper.QueueUserWorkItem(() =>
+            {
+                var images = new List<ImageSource>();
+                foreach (string url in imgUrls.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    ResultInfo<string> result = ImageHelper.LoadImage(Global.ImagesUrl + url, null);
+                    if (result.IsSucc) images.Add(ImageHelper.LoadImageFromCache(result.Data));
+                }
+                DispatcherHelper.BeginInvoke(imgs => this.slideshow.Images = imgs, images);
+            });
+        }
+
+        public void ChangePrice(double price)
+        {
+            this.weight.ChangePrice(price);
         }
 
         public void LoadOrder(SettleOfOrder order)

@@ -175,7 +175,7 @@ namespace MelveLor.View.Synchronize
 
         #region 查找
         /// <summary>
-        /// 从内存中查找商品：分类为 -1 表示全部；条码（含一品多码）完全匹配优先，否则按名称、助记码、条码、货号包含查找
+        /// 从内存中查找商品：分类为 -1 表示全部；条码（含一品多码）完全匹配优先，其次电子秤条码，否则按名称、助记码、条码、货号包含查找
         /// </summary>
         public List<Product> SearchFromGlobal(long categoryIdOfFirst, long categoryIdOfSecond, string search, Func<IEnumerable<Product>, IEnumerable<Product>> filter = null)
         {
@@ -189,6 +189,12 @@ namespace MelveLor.View.Synchronize
             var ids = new HashSet<long>(Global.Setting.ProductBarCodes.Where(q => q.BarCode == search).Select(q => q.ProductId));
             var exact = list.Where(q => q.BarCode == search || ids.Contains(q.OnlineId)).ToList();
             if (exact.Count > 0) return exact;
+            //电子秤条码：第3到7位为称重商品的货号
+            if (search.Length == 13)
+            {
+                var weighed = list.Where(q => q.PricingMethod == PricingMethod.Weighting && q.ProductNo == search.Substring(2, 5)).ToList();
+                if (weighed.Count > 0) return weighed;
+            }
 
             return list.Where(q => Contains(q.Name, search) || Contains(q.MnemonicCode, search)
                                    || Contains(q.BarCode, search) || Contains(q.ProductNo, search)).ToList();

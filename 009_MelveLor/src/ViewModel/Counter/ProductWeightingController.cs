@@ -2,6 +2,7 @@ using MelveLor.View.Counter;
 using MelveLor.ViewModel.Controls;
 using Selvania.Common;
 using Selvania.Common.Command;
+using Selvania.Common.Extension;
 using Selvania.Interfaces;
 using Selvania.Model;
 using System.Globalization;
@@ -41,6 +42,8 @@ namespace MelveLor.ViewModel.Counter
         protected override void LoadedExecute(object obj)
         {
             base.LoadedExecute(obj);
+            //副屏显示称重商品的单价
+            if (Global.Setting.HasSecondaryScreen) Global.Ioc<ISecondaryScreen>().ChangePrice(Product.UnitPriceOfSales);
             ReadScale();
         }
 
@@ -68,10 +71,9 @@ namespace MelveLor.ViewModel.Counter
                     PromptHelper.Show(result.Msg);
                     return;
                 }
-                // The caller may correct the weight (e.g. to the stock left).
-                if (result.Data.HasValue) value = result.Data.Value;
             }
             Product.QuantityOfBuy = value;
+            Product.CalculatePrice();
             view.Close();
             view.Confirmed?.Invoke(Product);
         }

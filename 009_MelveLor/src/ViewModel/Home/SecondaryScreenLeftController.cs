@@ -1,5 +1,8 @@
+using Selvania.Common;
 using Selvania.Common.Command;
+using Selvania.Interfaces;
 using Selvania.Model;
+using System.ComponentModel;
 
 namespace MelveLor.ViewModel.Home
 {
@@ -13,6 +16,16 @@ namespace MelveLor.ViewModel.Home
         /// 当前订单，null 时不显示
         /// </summary>
         public SettleOfOrder Order { get { return order; } set { Set(ref order, value, () => Order); } }
+
+        public SecondaryScreenLeftController()
+        {
+            // 结算控制器随购物车重新计算应收后刷新显示
+            var settle = Global.Ioc<ISettleViewModel>() as INotifyPropertyChanged;
+            if (settle != null) settle.PropertyChanged += (sender, e) =>
+            {
+                if (order != null && e.PropertyName == "AmountOfReceivable") LoadOrder(order);
+            };
+        }
 
         public void LoadOrder(SettleOfOrder order)
         {

@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using MelveLor.ViewModel.Home;
+using Newtonsoft.Json.Linq;
+using Selvania.Catering.Utils;
+using Selvania.Catering.ViewModels.Counter;
+using Selvania.Common;
+using Selvania.Common.Extension;
+using Selvania.DAL;
+using Selvania.Interfaces;
+using Selvania.Model;
+using Xunit;
+using RetailInventory = Selvania.Retail.Utils.InventoryManager;
+using RetailSettlement = Selvania.Retail.ViewModels.Counter.SettlementPageController;
+
+namespace Selvania.Tests
+{
+    /// <summary>
+    /// The counter and the settlement against the API stand-in (in-process, free port): amounts that follow
+    /// the cart, scan pay, coupons, weight barcodes, stock of hung orders and auto-unbox. Screens (settle
+    /// page, scan dialog, coupon selector) are stand-ins that record what the controller hands them.
+    /// </summary>
+    public class CounterSettleTests : IDisposable
+    {
+        readonly User user = Global.Setting.User;
+        readonly string token = Global.Setting.Token;
+        readonly List<Product> products = Global.Setting.Products;
+        readonly List<ProductBarCode> barCodes = Global.Setting.ProductBarCodes;
+        readonly bool ignoreStock = Global.Setting.IgnoreStock;
+        readonly bool isOffline = Global.IsOffline;
+        readonly string serverUrl = Global.ServerUrl;
+        readonly ApiServer.Server server = new ApiServer.Server();
+
+        public void Dispose()
+        {
+            server.Stop();
+            Global.Setting.User = user;
+            Global.Setting.Token = token;
+            Global.Setting.Products = products;
+            Global.Setting.ProductBarCodes = barCodes;
+            Global.Setting.IgnoreStock = ignoreStock;
+            Global.IsOffline = isOffline;
+            Global.ServerUrl = serverUrl;
+        }
+
+        public CounterSettleTests()
+        {
+            Global.Kernel.Rebind<IAppIndex>().To<FfAppIndex>().InSingletonScope();
+            Global.Kernel.Rebind<IUserManager>().To<FfUserManager>().InSingletonScope();
+            Global.Kernel.Rebind<ILocalConfigManager>().To<FfLocalConfigManager>().InSingletonScope();
+            Global.Kernel.Rebind<IPrintBuilder>().To<FfPrintBuilder>();
+            Global.Kernel.Rebind<IScalesReader>().To<FakeScalesReader>().InSingletonScope();
+            Global.Kernel.Rebind<IOrderReader>().To<FakeOrderReader>().InSingletonScope();
+            Global.Kernel.Rebind<IScanCode>().To<StScanCode>().InSingletonScope();
+            Global.Kernel.Rebind<ICouponSelector>().To<StCouponSelector>().InSingletonScope();
+            // The catering counter and settlement (FastFoodModule); the easy-retail test rebinds them.
+            Global.Kernel.Rebind<ICounter>().To<FfCounter>().InSingletonScope();
+            Global.Kernel.Rebind<IInventoryManager>().To<InventoryManager>();
+            Global.Kernel.Rebind<ISettleViewModel>().To<SettlementPageController>().InSingletonScope();
+
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            server.Start(port);
+            Global.ServerUrl = server.BaseUrl.TrimEnd('/');
+            Global.IsOffline = false;
+            var login = LoginService.Userlogin("13800000000", EncryptHelper.GetMd5String("123456"));
+            Assert.True(login.IsSucc, login.Msg);
+            Global.Setting.Token = login.Data.Item1;
+            Global.Setting.User = login.Data.Item2;
+            if (Global.Setting.User.Shop == null) Global.Setting.User.Shop = new Shop { Name = "测试店" };
+
+            Global.Setting.IgnoreStock = false;
+            Global.Setting.ProductBarCodes = new List<ProductBarCode>();
+            Global.Setting.Products = new List<Product>
+            {
+                new Product { OnlineId = 3, Name = "鲜榨橙汁", BarCode = "6900000000035", UnitPriceOfOriginal = 12, QuantityOfStock = 50 },
+                new Product { OnlineId = 4, Name = "称重花生", ProductNo = "00008", PricingMethod = PricingMethod.Weighting, UnitPriceOfOriginal = 16, QuantityOfStock = 20 },
+            };
+        }
+
+        static object Call(object target, string method, params object[] args)
+        {
+            var type = target.GetType();
+            while (type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null) type = type.BaseType;
+            return type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+        }
+
+        /// <summary>A new fast-food order of <paramref name="count"/> juices (12 each), loaded into the settlement.</summary>
+        static SettlementPageController FastFoodOrder(int count)
+        {
+            var counter = Global.Ioc<ICounter>();
+            counter.LoadOrder(null);
+            var settle = (SettlementPageController)Global.Ioc<ISettleViewModel>();
+            settle.LoadOrder(counter.Order);
+            var line = Global.Setting.Products[0].ToSettleOfProduct(count, 1);
+            line.IsNew = true;
+            counter.Order.Products.Add(line);
+            return settle;
+        }
+
+        JObject Stored(SettleOfOrder order)
+        {
+            return server.Store.Orders.Single(o => (string)o["order_running_id"] == order.SerialNo);
+        }
+
+        [Fact]
+        public void EasyRetail_AmountsFollowTheCart_Cash50Settles36WithChange14()
+        {
+            Global.Kernel.Rebind<ISettleViewModel>().To<RetailSettlement>().InSingletonScope();
+            Global.Kernel.Rebind<ISettle>().To<StSettle>().InSingletonScope();
+            Global.Kernel.Rebind<ICounter>().To<EasyCounter>().InSingletonScope();
+            Global.Kernel.Rebind<IInventoryManager>().To<RetailInventory>();
+            var counter = (EasyCounter)Global.Ioc<ICounter>();
+            counter.LoadOrder(null);
+            var display = new SecondaryScreenLeftController();
+            display.LoadOrder(counter.Order);
+            var refreshed = 0;
+            display.PropertyChanged += (s, e) => refreshed++;
+
+            for (var i = 0; i < 3; i++) counter.Add(Global.Setting.Products[0], "6900000000035");
+            var order = counter.Order;
+            Assert.Equal(36, order.AmountOfPaid, 6);
+            Assert.True(refreshed > 0);
+            Assert.Equal(36, display.Order.AmountOfReceivable, 6);
+
+            // EasyPay's Confirmed for cash 50, then the settlement's steps behind its loading dialog.
+            var settle = (RetailSettlement)Global.Ioc<ISettleViewModel>();
+            settle.PaymentCommand.Execute("现金");
+            settle.ChangedPaymentMoneyA(50);
+            var settled = (ResultInfo<string>)Call(settle, "Settle", order);
+            Assert.True(settled.IsSucc, settled.Msg);
+            Call(settle, "CompletedOfSettle", order);
+            Assert.Equal(36, (double)Stored(order)["order_receivable"], 6);
+            Assert.Equal(14, (double)Stored(order)["order_change"], 6);
+        }
+
+        [Fact]
+        public void ScanPay_OpensTheScanDialog_AndStaysPendingUntilPaid()
+        {
+            var settle = FastFoodOrder(1);
+            settle.PayCommand.Execute("扫码支付");
+            var scan = (StScanCode)Global.Ioc<IScanCode>();
+            Assert.Equal(12, scan.Amount, 6);
+            Assert.NotNull(scan.Verify);
+            Assert.Empty(server.Store.Orders);
+
+            // What the dialog's Verify does with the scanned code, without its thread and dispatcher.
+            var order = settle.Order;
+            order.Authcode = "134567890123456789";
+            var pending = Task.Run(() => (ResultInfo<string>)Call(settle, "SettleByPayCode", order));
+            Assert.True(SpinWait.SpinUntil(() => server.PendingPayments().Count == 1, 5000));
+            Thread.Sleep(1500);
+            Assert.False(pending.IsCompleted);
+            Assert.Empty(server.Store.Orders);
+            Assert.True(server.MarkPaid(order.Authcode));
+            Assert.True(pending.Result.IsSucc, pending.Result.Msg);
+            Assert.Equal("扫码支付", (string)Stored(order)["order_payment"]);
+        }
+
+        [Fact]
+        public void Coupon_PickedForTheMember_LowersTheAmount()
+        {
+            var settle = FastFoodOrder(3);
+            var member = MemberService.GetMemberList(Global.Setting.Token, 1, 1, "VIP001").Data.Item2.Single();
+            typeof(SettlementPageController).GetProperty("Member").SetValue(settle, member);
+            settle.PayCommand.Execute("优惠券");
+            var selector = (StCouponSelector)Global.Ioc<ICouponSelector>();
+            Assert.Equal(member.OnlineId, selector.MemberId);
+
+            // The selector lists the member's coupons; the cashier picks 满30减5.
+            var coupons = MemberService.GetCouponListByMemberIdOrCouponCode(Global.Setting.Token, selector.MemberId);
+            Assert.True(coupons.IsSucc, coupons.Msg);
+            selector.Picked(coupons.Data.Single(c => c.sv_coupon_use_conditions == 30));
+            Assert.Equal(31, settle.AmountOfReceivable, 6);
+
+            var order = settle.Order;
+            settle.PaymentCommand.Execute("现金");
+            Assert.True(((ResultInfo<string>)Call(settle, "Settle", order)).IsSucc);
+            Assert.Equal(36, (double)Stored(order)["order_receivabley"], 6);
+            Assert.Equal(31, (double)Stored(order)["order_receivable"], 6);
+            Assert.Equal(5, (double)Stored(order)["sv_coupon_amount"], 6);
+            Assert.Single(MemberService.GetCouponListByMemberIdOrCouponCode(Global.Setting.Token, member.OnlineId).Data);
+        }
+
+        [Fact]
+        public void WeightBarcode_FindsTheWeighedProductByItsNumber()
+        {
+            var manager = (IProductManager)Activator.CreateInstance(
+                Assembly.Load("MelveLor").GetType("MelveLor.View.Synchronize.SyncProduct", true), true);
+            Assert.Equal(4, Assert.Single(manager.SearchFromGlobal(-1, -1, "2000008015005")).OnlineId);
+        }
+
+        [Fact]
+        public void HungThenSettled_DeductsStockOnce()
+        {
+            var settle = FastFoodOrder(2);
+            var order = settle.Order;
+            // 挂单 as 003 CounterCartController does it: placed, then stock taken for the new lines.
+            order.SerialNo = ProductService.GetSerialNo(Global.Setting.Token).Data;
+            var placed = ProductService.PlaceOrder(Global.Setting.Token, order);
+            Assert.True(placed.IsSucc, placed.Msg);
+            foreach (var p in order.Products) Global.Ioc<IInventoryManager>().SetInventoryOfSettle(p);
+            Assert.Equal(48, Global.Setting.Products[0].QuantityOfStock);
+
+            // 取单 as OrderPicker reads it back, then settled.
+            var hung = OrderService.GetWithoutList(Global.Setting.Token, false, 100, 1, 0, -1).Data.Item2
+                .Single(q => q.wt_nober == placed.Data).ToSettleOfOrder();
+            Global.Ioc<ICounter>().LoadOrder(hung);
+            settle.LoadOrder(hung);
+            Assert.True(((ResultInfo<string>)Call(settle, "Settle", hung)).IsSucc);
+            Call(settle, "CompletedOfSettle", hung);
+            Assert.Equal(48, Global.Setting.Products[0].QuantityOfStock);
+        }
+
+        [Fact]
+        public void RetailSalePastTheUnitStock_OpensACase()
+        {
+            // The shop's 自动拆箱 on; a bottle (1 left) packed 12 to a case (2 left).
+            server.Store.ModuleConfigs.Single(c => (string)c["sv_user_config_code"] == "SplitOpenACase")["sv_detail_is_enable"] = true;
+            server.Store.Products.Add(new JObject { { "product_id", 21 }, { "sv_p_name", "可乐(箱)" }, { "sv_p_storage", 2 }, { "sv_product_type", 0 } });
+            server.Store.Products.Add(new JObject { { "product_id", 20 }, { "sv_p_name", "可乐" }, { "sv_p_storage", 1 }, { "sv_product_type", 1 },
+                { "combination_new", new JArray { new JObject { { "product_list_id", 21 }, { "product_number", 12 } } }.ToString() } });
+
+            var order = new SettleOfOrder { UserId = Global.Setting.User.UserId, PaymentTypeA = "现金", PaymentMoneyA = 15, AmountOfReceivable = 15, AmountOfPaid = 15, SettleTime = DateTime.Now, OrderTime = DateTime.Now };
+            order.Products.Add(new Product { OnlineId = 20, Name = "可乐", UnitPriceOfOriginal = 3 }.ToSettleOfProduct(5, 1));
+            Assert.True(ProductService.Settle(Global.Setting.Token, order).IsSucc);
+            Assert.Equal(8, (double)server.Store.Product(20)["sv_p_storage"], 6);
+            Assert.Equal(1, (double)server.Store.Product(21)["sv_p_storage"], 6);
+        }
+    }
+
+    /// <summary>The settle page as SettlementPageIPadStyle hands the order to its controller.</summary>
+    public class StSettle : ISettle
+    {
+        public Member Member { get { return Global.Ioc<ISettleViewModel>().Member; } }
+        public void Show() { }
+        public void Close() { }
+        public void LoadOrder(SettleOfOrder order) { Global.Ioc<ISettleViewModel>().LoadOrder(order); }
+        public void Reset() { Global.Ioc<ISettleViewModel>().Reset(); }
+    }
+
+    /// <summary>The easy-retail counter as the 008 CounterPage drives it: the 008 CounterPageController without the screen.</summary>
+    public class EasyCounter : ICounter
+    {
+        static readonly Type ControllerType = Assembly.Load("Selvania.Retail.Easy").GetType("Selvania.Retail.Easy.ViewModels.Counter.CounterPageController", true);
+        readonly object controller = Activator.CreateInstance(ControllerType, true);
+
+        public SettleOfOrder Order { get { return (SettleOfOrder)ControllerType.GetProperty("Order").GetValue(controller); } }
+        public CateringTable Table { get { return null; } }
+        public void LoadOrder(SettleOfOrder order = null) { Reset(); ControllerType.GetMethod("LoadOrder").Invoke(controller, new object[] { order }); }
+        public void Reset() { ControllerType.GetMethod("Reset").Invoke(controller, null); }
+        public void Settled() { ControllerType.GetMethod("Settled").Invoke(controller, null); }
+
+        /// <summary>What SearchExecute does with the product the search found.</summary>
+        public void Add(Product product, string search)
+        {
+            ControllerType.GetMethod("AddProduct", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, new object[] { product, search });
+        }
+    }
+
+    public class StScanCode : IScanCode
+    {
+        public double Amount { get; set; }
+        public int Status { get; set; }
+        public Func<string, ResultInfo<bool>> Verify { get; set; }
+        public void Show() { }
+        public void Close() { }
+    }
+
+    public class StCouponSelector : ICouponSelector
+    {
+        public long MemberId { get; set; }
+        public Action<CouponModel> Picked { get; set; }
+        public void Show() { }
+    }
+}
