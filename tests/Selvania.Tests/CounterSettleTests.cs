@@ -226,7 +226,7 @@ namespace Selvania.Tests
             // The shop's 自动拆箱 on; a bottle (1 left) packed 12 to a case (2 left).
             server.Store.ModuleConfigs.Single(c => (string)c["sv_user_config_code"] == "SplitOpenACase")["sv_detail_is_enable"] = true;
             server.Store.Products.Add(new JObject { { "product_id", 21 }, { "sv_p_name", "可乐(箱)" }, { "sv_p_storage", 2 }, { "sv_product_type", 0 } });
-            server.Store.Products.Add(new JObject { { "product_id", 20 }, { "sv_p_name", "可乐" }, { "sv_p_storage", 1 }, { "sv_product_type", 1 },
+            server.Store.Products.Add(new JObject { { "product_id", 20 }, { "sv_p_name", "可乐" }, { "sv_p_storage", 1 }, { "sv_product_type", 2 },
                 { "combination_new", new JArray { new JObject { { "product_list_id", 21 }, { "product_number", 12 } } }.ToString() } });
 
             var order = new SettleOfOrder { UserId = Global.Setting.User.UserId, PaymentTypeA = "现金", PaymentMoneyA = 15, AmountOfReceivable = 15, AmountOfPaid = 15, SettleTime = DateTime.Now, OrderTime = DateTime.Now };

@@ -368,14 +368,14 @@ namespace ApiServer
         }
 
         /// <summary>
-        /// With the shop's SplitOpenACase on, a product short of stock opens cases of its packing
+        /// With the shop's SplitOpenACase on, a packed product (type 2) short of stock opens cases of its packing
         /// (the first entry of combination_new: the case product and the units per case), as many as
         /// needed and the cases in stock allow.
         /// </summary>
         private static void Unbox(Store store, JObject product, double num)
         {
             var stock = Json.Num(product, "sv_p_storage");
-            if (stock >= num || Json.Long(product, "sv_product_type") == 0) return;
+            if (stock >= num || Json.Long(product, "sv_product_type") != 2) return;
             var config = store.ModuleConfigs.FirstOrDefault(c => Json.Str(c, "sv_user_config_code") == "SplitOpenACase");
             if (config == null || !Json.Bool(config, "sv_detail_is_enable")) return;
             var json = product["combination_new"];
