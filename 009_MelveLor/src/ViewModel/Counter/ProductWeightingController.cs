@@ -2,6 +2,7 @@ using MelveLor.View.Counter;
 using MelveLor.ViewModel.Controls;
 using Selvania.Common;
 using Selvania.Common.Command;
+using Selvania.Common.Extension;
 using Selvania.Interfaces;
 using Selvania.Model;
 using System;
@@ -53,6 +54,8 @@ namespace MelveLor.ViewModel.Counter
         protected override void LoadedExecute(object obj)
         {
             base.LoadedExecute(obj);
+            //副屏显示称重商品的单价
+            if (Global.Setting.HasSecondaryScreen) Global.Ioc<ISecondaryScreen>().ChangePrice(Product.UnitPriceOfSales);
             // 本机配置 Weight/AutoReadWhileStable 开启时，重量稳定后自动读取；否则点“读取电子秤”
             timer?.Stop();
             timer = Global.Ioc<ILocalConfigManager>().IsEnabled("Weight", "AutoReadWhileStable", true)
@@ -94,11 +97,10 @@ namespace MelveLor.ViewModel.Counter
                     PromptHelper.Show(result.Msg);
                     return;
                 }
-                // The caller may correct the weight (e.g. to the stock left).
-                if (result.Data.HasValue) value = result.Data.Value;
             }
             Product.QuantityOfBuy = value;
             timer?.Stop();
+            Product.CalculatePrice();
             view.Close();
             view.Confirmed?.Invoke(Product);
         }
