@@ -99,6 +99,33 @@ namespace Selvania.DAL
             }
         }
 
+        /// 保存打印机（新增或修改），返回服务端的打印机Id
+        public static ResultInfo<long> SavePrinterModel(string token, PrinterConfig printer)
+        {
+            var res = new ResultInfo<long>();
+            try
+            {
+                var url = "/Print/SavePrinterModel?key=" + token;
+                var checkRes = new HttpHelper().HttpPost<CheckResult>(url, ModelConvertHelper.ToJson(printer).ToString());
+                if (!checkRes.IsSucc) { res.Msg = checkRes.Msg; return res; }
+                var cr = checkRes.Data;
+                if (!cr.succeed)
+                {
+                    res.Msg = "保存打印机失败" + cr.ToErrorMsg();
+                    return res;
+                }
+                res.Data = Convert.ToInt64(cr.values);
+                res.IsSucc = true;
+                return res;
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Error(ex.Message, ex);
+                res.Msg = "保存打印机期间，应用程序发生错误";
+                return res;
+            }
+        }
+
         /// 删除打印机
         public static ResultInfo<bool> DeletePrinterModel(string token, long printerId)
         {

@@ -184,13 +184,6 @@ namespace Selvania.Model
     }
 
     /// <summary>
-    /// 服务端店铺信息
-    /// </summary>
-    public class sv_usershop : sv_userinfo
-    {
-    }
-
-    /// <summary>
     /// 服务端用户配置
     /// </summary>
     public class sv_userconfig
@@ -365,16 +358,6 @@ namespace Selvania.Model
         public double sv_purchaseprice { get; set; }
         public int sv_new_Cateringtastetype { get; set; }
         public string consumeusername { get; set; }
-    }
-
-    /// <summary>
-    /// 组合商品条码
-    /// </summary>
-    public class sv_combination_barcode
-    {
-        public string sv_p_name { get; set; }
-        public double add_price { get; set; }
-        public List<CashierTasteInfoModel> listTaste { get; set; }
     }
 
     /// <summary>

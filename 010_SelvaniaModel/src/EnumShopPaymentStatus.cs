@@ -19,12 +19,6 @@ namespace Selvania.Model
         /// Value -1 is a query filter meaning "all payment states". It is never an actual state of
         /// a single order.
         /// </summary>
-        AllPay=-1,
-        WaitingForPayment = PendingPayment,
-        Paid = HaveToPay,
-        Cancelled = Canceled,
-        NoPaid = PendingPayment,
-        Payed = HaveToPay,
-        Cancel = Canceled,
+        AllPay=-1
     }
 }

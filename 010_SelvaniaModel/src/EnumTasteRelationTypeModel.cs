@@ -7,6 +7,5 @@ namespace Selvania.Model
     {
         菜谱=0, 菜类 = 1, 菜品 = 2, 打包 = 3,
         IsBox = 打包,
-        PackagingCost = 打包,
     }
 }

@@ -21,13 +21,6 @@ namespace Selvania.Model
         /// 其他支付
         /// </summary>
         OtherPay = 3,
-        CashPayment = ReceptionPay,
-        PayAfterService = WechatPay,
-        CardPayment = MemberPay,
-        OtherPayment = OtherPay,
-        WXPAY = WechatPay,
-        STOREDCARD = MemberPay,
-        OTHERS = OtherPay,
     }
 
 
@@ -52,9 +45,5 @@ namespace Selvania.Model
         /// 取消
         /// </summary>
         Cancel = 3,
-        NotProcessed = Waiting,
-        HavingAcceptled = Accepted,
-        AlreadyRejected = Rejected,
-        AlreadyCancelled = Cancel,
     }
 }

@@ -73,15 +73,6 @@ namespace Selvania.Model
     }
 
     /// <summary>
-    /// 叫起状态
-    /// </summary>
-    public enum EnumStatusOfCallUp
-    {
-        None = 0,
-        Need = 1,
-    }
-
-    /// <summary>
     /// 订单付款状态
     /// </summary>
     public enum EnumSettleStatusOfOrderPayment
@@ -96,15 +87,6 @@ namespace Selvania.Model
     public enum EnumCateringTableStatus
     {
         已下单 = 4,
-    }
-
-    /// <summary>
-    /// 购物车商品状态
-    /// </summary>
-    public enum EnumCartInfoStatus
-    {
-        Normal = 0,
-        HasReturn = 1,
     }
 
     /// <summary>
@@ -167,17 +149,6 @@ namespace Selvania.Model
     }
 
     /// <summary>
-    /// 打印方式常量（PrintTemplate.PrintMode）
-    /// </summary>
-    public static class EnPrintMode
-    {
-        /// <summary>
-        /// 不指定
-        /// </summary>
-        public const int NotAppoint = 0;
-    }
-
-    /// <summary>
     /// 快速下单类型（作为虚拟区域Id）
     /// </summary>
     public enum QuickOrderType : long
@@ -197,24 +168,6 @@ namespace Selvania.Model
         /// 挂单
         /// </summary>
         HangUp = 1,
-    }
-
-    /// <summary>
-    /// 订单来源
-    /// </summary>
-    public enum EnumWithOrderSource
-    {
-        Pos = 0,
-        WeixinInShop = 1,
-    }
-
-    /// <summary>
-    /// 移动订单打印状态
-    /// </summary>
-    public enum EnumMobileOrderPrintStatus
-    {
-        NotPrint = 0,
-        PrintOver = 1,
     }
 
     /// <summary>

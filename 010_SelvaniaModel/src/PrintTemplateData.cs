@@ -39,7 +39,7 @@ namespace Selvania.Model
         public int Integral { get; set; }
         public int IntegralSum { get; set; }
         public List<GoodsInfo> GoodsList { get; set; } = new List<GoodsInfo>();
-        public List<string> Tips { get; set; }
+        public List<string> Tips { get; set; } = new List<string>();
         /// <summary>
         /// 可用余额
         /// </summary>
@@ -290,5 +290,6 @@ namespace Selvania.Model
     public class BlockInfoOfLabel
     {
         public string Text { get; set; }
+        public bool IsHide { get; set; }
     }
 }

@@ -10,6 +10,7 @@ using MelveLor.Utils;
 using Newtonsoft.Json.Linq;
 using Selvania.Common;
 using Selvania.Common.Extension;
+using Selvania.Interfaces;
 using Selvania.Model;
 using Selvania.Model.Map;
 using Xunit;
@@ -109,7 +110,7 @@ namespace Selvania.Tests
         }
 
         [Fact]
-        public void NetPrinter_SendsToTheReceiptPrinter_AndAFailedPrintIsRecorded()
+        public void TakeOutLabel_PrintsThroughPrintBuilder_ToTheSyncedLabelPrinter_AndAFailedPrintIsRecorded()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -117,26 +118,33 @@ namespace Selvania.Tests
             var received = Task.Run(() =>
             {
                 var all = new List<byte>();
-                for (int i = 0; i < 2; i++)
-                    using (var client = listener.AcceptTcpClient())
-                    using (var stream = client.GetStream())
-                    {
-                        var buffer = new byte[1024];
-                        int n;
-                        while ((n = stream.Read(buffer, 0, buffer.Length)) > 0) all.AddRange(buffer.Take(n));
-                    }
+                using (var client = listener.AcceptTcpClient())
+                using (var stream = client.GetStream())
+                {
+                    var buffer = new byte[1024];
+                    int n;
+                    while ((n = stream.Read(buffer, 0, buffer.Length)) > 0) all.AddRange(buffer.Take(n));
+                }
                 return all.ToArray();
             });
-            var printer = new NetPrinter { Timeout = 2000 };
-            var ok = new PrintRecord { UserId = "u1", Code = "AddFood", PrinterIp = "127.0.0.1", PrinterPort = port.ToString(), Copies = 2, IsEnabled = true, CreatedDate = DateTime.Now };
-            using (var db = new Database()) db.Add(ok);
-            Assert.True(printer.Print(ok, Encoding.ASCII.GetBytes("TICKET")));
+            Global.Kernel.Rebind<INetPrinter>().To<NetPrinter>();
+            // A network label printer as the sync stores it: template code "21".
+            Global.Setting.PrinterConfigs = new JArray(new JObject
+            {
+                { "sv_printer_id", 5 }, { "sv_enabled", true }, { "sv_print_type", 2 }, { "sv_print_model", 0 }, { "sv_printer_name", "标签机" },
+                { "sv_printer_ip", "127.0.0.1" }, { "sv_printer_port", port.ToString() }, { "sv_binding_template", "21,21*1" }
+            }).ParseJson<PrinterConfig>();
+            // The take-out label page (the fill reads WPF resources, which Mono lacks), with the type AppSocket passes for it.
+            var label = Newtonsoft.Json.JsonConvert.DeserializeObject<PageInfoOfLabel>(Template("外卖标签").ToString());
+            label.Blocks["Title"].Text = "Rice";
+            label.Blocks["Taste"].IsHide = true;
+            new PrintBuilder { PageInfoOfLabel = label, PrinterTemplateType = PrinterTemplateType.TakeOutSingleForLabel }.Print();
             Assert.True(received.Wait(5000));
             listener.Stop();
-            Assert.Equal("TICKETTICKET", Encoding.ASCII.GetString(received.Result));
-            Assert.Equal(2, ok.Success);
-            Assert.Empty(printer.RecordsInPrint);
-
+            var text = Encoding.GetEncoding(936).GetString(received.Result);
+            Assert.Contains("Rice", text);
+            Assert.DoesNotContain("{Taste}", text);
+            var printer = (NetPrinter)Global.Ioc<INetPrinter>();
             // Nothing listens on the port now: the connection is refused and the record says so.
             var failed = new PrintRecord { UserId = "u1", Code = "AddFood", PrinterIp = "127.0.0.1", PrinterPort = port.ToString(), Copies = 1, IsEnabled = true, CreatedDate = DateTime.Now };
             using (var db = new Database()) db.Add(failed);

@@ -149,7 +149,7 @@ namespace MelveLor.Utils
                 records.Add(record);
                 return records;
             }
-            var code = PrinterTemplateType.ToString();
+            var code = ((int)PrinterTemplateType).ToString();
             foreach (var printer in Global.Setting.PrinterConfigs.Where(q => q.IsEnabled && q.Mode == (int)mode))
             {
                 var template = printer.Templates?.FirstOrDefault(q => q.IsSelected && q.Code == code);
@@ -256,7 +256,7 @@ namespace MelveLor.Utils
 
         private static List<string> ToLines(PageInfoOfLabel label)
         {
-            return label.Blocks.Values.Where(q => q != null && !string.IsNullOrEmpty(q.Text)).Select(q => q.Text).ToList();
+            return label.Blocks.Values.Where(q => q != null && !q.IsHide && !string.IsNullOrEmpty(q.Text)).Select(q => q.Text).ToList();
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ namespace ApiServer
     ///   GET  /Print/GetPrinterConfigs?key=            values [printer] (sv_printer_id, sv_printer_name, sv_printer_ip, sv_printer_port, sv_print_type, sv_print_model, sv_binding_template, ...)
     ///   GET  /Print/GetPrinterAssociated?key=         values [{since_growth_id, sv_printer_id, procut_category_id "1,2", user_id, add_date, modifier, is_delete}]
     ///   POST /Print/RapidSetProcut?key=               body RapidSetProcutModel {sv_printer_id, user_id, ProcutCategoryList:[{ProcutCategoryId, sv_printer_id, user_id}]}
+    ///   POST /Print/SavePrinterModel?key=             body printer (ModelConvertHelper.ToJson); sv_printer_id 0 adds, else updates; values the id
     ///   GET  /Print/DeletePrinterModel?key=&amp;printerId=  (POST accepted too)
     /// </summary>
     public static class PrintHandlers
@@ -42,6 +43,25 @@ namespace ApiServer
                 row["add_date"] = Json.Now();
                 row["modifier"] = s.Account.Value<string>("sv_employee_name") ?? "";
                 return Reply.Ok(true);
+            });
+            server.MapKey("/Print/SavePrinterModel", (req, s) =>
+            {
+                var body = req.JsonObject();
+                var id = Json.Long(body, "sv_printer_id");
+                var printer = id == 0 ? null : store.Printers.FirstOrDefault(p => Json.Long(p, "sv_printer_id") == id && !Json.Bool(p, "sv_is_active"));
+                if (id != 0 && printer == null) return Reply.Fail("打印机不存在");
+                if (printer == null)
+                {
+                    printer = new JObject { { "sv_creation_date", Json.Now() } };
+                    store.Printers.Add(printer);
+                    id = store.NextId("printer");
+                }
+                foreach (var p in body.Properties()) printer[p.Name] = p.Value;
+                printer["sv_printer_id"] = id;
+                printer["user_id"] = store.ShopUserId;
+                printer["sv_is_active"] = false;
+                printer["sv_modification_date"] = Json.Now();
+                return Reply.Ok(id);
             });
             server.MapKey("/Print/DeletePrinterModel", (req, s) =>
             {

@@ -5,6 +5,8 @@ using System.Windows.Input;
 using Newtonsoft.Json;
 using Selvania.Common;
 using Selvania.Common.Command;
+using Selvania.Common.Extension;
+using Selvania.DAL;
 using Selvania.Frame.Mvvm;
 using Selvania.Model;
 using Selvania.Model.Map;
@@ -12,7 +14,7 @@ using Selvania.Model.Map;
 namespace MelveLor.ViewModel.Operation
 {
     /// <summary>
-    /// 打印机详情：名称、IP、端口、启用与勾选的模板，保存到本地配置
+    /// 打印机详情：名称、IP、端口、启用与勾选的模板，保存到服务端与本地配置
     /// </summary>
     internal sealed class PrinterSettingDetailController : ViewModelBase<object>
     {
@@ -32,6 +34,13 @@ namespace MelveLor.ViewModel.Operation
             // 编辑的是副本，取消时打印机不变
             Templates = (printer.Templates ?? new List<PrintTemplateInfo>())
                 .Select(q => new PrintTemplateInfo { Code = q.Code, Name = q.Name, Copies = q.Copies, IsSelected = q.IsSelected }).ToList();
+            // 其余有名称的模板供勾选，编码与同步保存的一样为模板的数值
+            foreach (var type in Enum.GetValues(typeof(PrinterTemplateType)).Cast<PrinterTemplateType>().Distinct())
+            {
+                var code = ((int)type).ToString();
+                if (type.GetName() != type.ToString() && Templates.All(q => q.Code != code))
+                    Templates.Add(new PrintTemplateInfo { Code = code, Name = type.GetName(), Copies = 1 });
+            }
         }
 
         public ICommand SaveCommand { get; private set; }
@@ -76,6 +85,14 @@ namespace MelveLor.ViewModel.Operation
                 printer.TemplatesJson = JsonConvert.SerializeObject(Templates);
                 printer.UserId = Global.Setting.User.UserId;
                 printer.ModifyDate = DateTime.Now;
+                // 先保存到服务端，同步时才不会当作已删除
+                var result = PrintService.SavePrinterModel(Global.Setting.Token, printer);
+                if (!result.IsSucc)
+                {
+                    PromptHelper.Show(result.Msg, 1000);
+                    return;
+                }
+                printer.OnlineId = result.Data;
                 using (var db = new Database())
                 {
                     if (printer.OfflineId > 0) db.Update(printer);

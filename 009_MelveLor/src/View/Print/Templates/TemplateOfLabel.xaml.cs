@@ -14,7 +14,7 @@ namespace MelveLor.View.Print.Templates
             InitializeComponent();
             DataContext = pageInfo;
             if (pageInfo != null)
-                blocks.ItemsSource = pageInfo.Blocks.Values.ToList();
+                blocks.ItemsSource = pageInfo.Blocks.Values.Where(q => q != null && !q.IsHide).ToList();
         }
     }
 }
