@@ -65,13 +65,11 @@ namespace Selvania.Common.Extension
                 case PrinterTemplateType.AlwaysSingleAddFoodA4:
                 case PrinterTemplateType.SingleStationAddFood:
                 case PrinterTemplateType.SingleStationAddFoodA4:
-                // 退菜、催菜、叫起的厨房单同样用厨打单的数据与版式，标题由调用方设置
+                // 退菜、催菜的厨房单同样用厨打单的数据与版式，标题由调用方设置
                 case PrinterTemplateType.FoodBack:
                 case PrinterTemplateType.FoodBackAll:
                 case PrinterTemplateType.RouseFood:
                 case PrinterTemplateType.RouseFoodAll:
-                case PrinterTemplateType.CallUp:
-                case PrinterTemplateType.SelfCallUpTotal:
                 case PrinterTemplateType.AddFood: return ToTemplateOfAddFood(printerData, isDefault);
 
                 // Any type not listed is rejected instead of falling back to another layout, so a

@@ -34,11 +34,11 @@ namespace MelveLor.ViewModel.Operation
             // 编辑的是副本，取消时打印机不变
             Templates = (printer.Templates ?? new List<PrintTemplateInfo>())
                 .Select(q => new PrintTemplateInfo { Code = q.Code, Name = q.Name, Copies = q.Copies, IsSelected = q.IsSelected }).ToList();
-            // 其余有名称的模板供勾选，编码与同步保存的一样为模板的数值
+            // 其余模板供勾选，编码与同步保存的一样为模板的数值（服务端的模板编码至 LabelD）
             foreach (var type in Enum.GetValues(typeof(PrinterTemplateType)).Cast<PrinterTemplateType>().Distinct())
             {
                 var code = ((int)type).ToString();
-                if (type.GetName() != type.ToString() && Templates.All(q => q.Code != code))
+                if (type <= PrinterTemplateType.LabelD && Templates.All(q => q.Code != code))
                     Templates.Add(new PrintTemplateInfo { Code = code, Name = type.GetName(), Copies = 1 });
             }
         }
