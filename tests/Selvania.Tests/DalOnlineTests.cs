@@ -80,6 +80,21 @@ namespace Selvania.Tests
         }
 
         [Fact]
+        public void Printer_SavedThenSynced_BoundToCategories_Deleted()
+        {
+            var printer = new PrinterConfig { Name = "前台", Type = 2, Mode = 2, IsEnabled = true, PrinterIp = "127.0.0.1", Port = 9100 };
+            printer.Templates.Add(new PrintTemplateInfo { Code = "1", Copies = 2, IsSelected = true });
+            var saved = PrintService.SavePrinterModel(Token, printer);
+            Assert.True(saved.IsSucc, saved.Msg);
+            var synced = PrintService.GetPrinterConfigs(Token).Data.Single(q => q.OnlineId == saved.Data);
+            Assert.Equal("前台", synced.Name);
+            Assert.Equal(2, Assert.Single(synced.Templates, q => q.Code == "1").Copies);
+            Assert.True(PrintService.RapidSetProcut(Token, new RapidSetProcutModel { sv_printer_id = saved.Data, user_id = Global.Setting.User.UserId, ProcutCategoryList = new List<RapidSetProcutCategoryModel>() }).IsSucc);
+            Assert.True(PrintService.DeletePrinterModel(Token, saved.Data).IsSucc);
+            Assert.DoesNotContain(PrintService.GetPrinterConfigs(Token).Data, q => q.OnlineId == saved.Data);
+        }
+
+        [Fact]
         public void UserConfig_SavedThenReadBack()
         {
             var configs = Global.Setting.User.UserModuleConfigs;
