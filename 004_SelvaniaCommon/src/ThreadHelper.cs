@@ -50,13 +50,6 @@ namespace Selvania.Common
             ThreadPool.QueueUserWorkItem(n => { lock (n) { action.Invoke(); } }, locker);
         }
         /// <summary>
-        /// 队列任务，带锁（共用 DefaultLock）
-        /// </summary>
-        public static void QueueUserWorkItemWithLock(Action action)
-        {
-            QueueUserWorkItemWithLock(action, DefaultLock);
-        }
-        /// <summary>
         /// This is a shared lock object for QueueUserWorkItemWithLock callers that need no private
         /// one.
         /// </summary>

@@ -15,7 +15,7 @@ using Xunit;
 namespace Selvania.Tests
 {
     /// <summary>
-    /// Step 8 pages of 009 (members, orders, bills and handover, "more") through the code they call, on the
+    /// The pages of 009 (members, orders, bills and handover, "more") through the code they call, on the
     /// API stand-in and the test database. Paths that open a view or post to the UI dispatcher (a WPF
     /// Application) are followed to the same DAL calls in their order.
     /// </summary>
@@ -88,7 +88,7 @@ namespace Selvania.Tests
                 Assert.Contains(records.Data, q => q.sv_mrr_money == 100 && q.sv_mrr_present == 20 && q.sv_mrr_payment == "现金");
                 Assert.Equal(120, MemberService.GetMemberById(Global.Setting.Token, member.OnlineId).Data.Balance);
 
-                // Shopping records: RecordOfMemberShopping's call (mended argument names) and its conversion.
+                // Shopping records: RecordOfMemberShopping's call and its conversion.
                 var settled = Settle(member.OnlineId, Global.Setting.Products[0], DateTime.Now);
                 Assert.True(settled.IsSucc, settled.Msg);
                 var sales = IntelligentService.GetIntelligentSalesList(Global.Setting.Token, memberId: member.OnlineId.ToString(), page: 1, pagesize: 100);

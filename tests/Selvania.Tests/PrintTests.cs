@@ -17,7 +17,7 @@ using Xunit;
 namespace Selvania.Tests
 {
     /// <summary>
-    /// Step 7 printing: the print data the jobs build (guest slip, label, kitchen tickets, recharge ticket),
+    /// Printing: the print data the jobs build (guest slip, label, kitchen tickets, recharge ticket),
     /// the bundled templates the fill reads, the network printer over TCP, and a saved template read back.
     /// The fill itself (*TemplateDataEx.ToTemplate*) returns a WPF-typed PageInfo and reads Application
     /// resources, which Mono lacks, so each test stops before it.

@@ -47,7 +47,7 @@ namespace Selvania.Common.Command
             element.DataContext = this;
             // Runs on every Loaded, so a view that is shown again reloads its data. The handler captures
             // a local, so it lives in a closure class: this class's own methods name no WPF type and a
-            // controller loads where PresentationCore is absent (the tests under Mono).
+            // controller loads where PresentationCore is absent.
             var self = this;
             element.Loaded += (sender, e) => self.LoadedExecute(null);
         }

@@ -1,3 +1,4 @@
+// Cloud API stand-in: image uploads and the serving of uploaded and exported files.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,4 @@
+// Cloud API stand-in: sign-in, account, shop configuration and serial-number calls.
 using System;
 using System.IO;
 using System.IO.Compression;

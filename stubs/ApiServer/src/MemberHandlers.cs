@@ -1,3 +1,4 @@
+// Cloud API stand-in: member, top-up, coupon and SMS-log calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;

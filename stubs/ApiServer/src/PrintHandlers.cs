@@ -1,3 +1,4 @@
+// Cloud API stand-in: printer configuration and printer-to-category calls.
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;

@@ -1,3 +1,4 @@
+// Cloud API stand-in: product, category, barcode and taste calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;

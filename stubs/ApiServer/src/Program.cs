@@ -1,8 +1,8 @@
 // ApiServer: a stand-in for the shop's cloud API, the HTTP service that the point-of-sale program
 // reaches through HttpHelper (appSettings serverUrl and _g_res_images_url). It replaces that
 // remote service for development and tests: it listens on http://127.0.0.1:<port>/, keeps its
-// state in memory, starts from seed.json beside the program, and answers the calls listed in
-// shared/notes/dal.md section 1 with the envelope {"succeed":..,"errmsg":..,"values":..}.
+// state in memory, starts from seed.json beside the program, and answers the client's calls
+// with the envelope {"succeed":..,"errmsg":..,"values":..}.
 // Written from the client's calls; it is not the real service.
 //
 // Usage: ApiServer.exe <port> [seed.json]

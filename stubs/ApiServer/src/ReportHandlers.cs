@@ -1,3 +1,4 @@
+// Cloud API stand-in: staff, report, export and shift-handover calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;

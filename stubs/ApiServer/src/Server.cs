@@ -1,3 +1,4 @@
+// Cloud API stand-in: the HttpListener server, its routing table and reply envelope.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Cloud API stand-in: the in-memory state, seeded from seed.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +18,7 @@ namespace ApiServer
 
     /// <summary>
     /// All state, in memory. Records are kept as the JSON objects the client sends and reads
-    /// (snake_case keys as in notes/dal.md), with the ids and totals the server owns added.
+    /// (snake_case keys), with the ids and totals the server owns added.
     /// Every handler runs under lock(Store).
     /// </summary>
     public class Store

@@ -1,3 +1,4 @@
+// Cloud API stand-in: online orders, take-out platform orders and print queues.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,15 +10,6 @@ namespace LiveCharts.Defaults
     {
         private double value;
 
-        public ObservableValue()
-        {
-        }
-
-        public ObservableValue(double value)
-        {
-            this.value = value;
-        }
-
         public double Value
         {
             get { return this.value; }

@@ -81,7 +81,7 @@ namespace LiveCharts.Wpf
             else
             {
                 this.BeginAnimation(AnimationProgressProperty,
-                    new DoubleAnimation(0, 1, new Duration(this.AnimationsSpeed)) { EasingFunction = new QuadraticEase() });
+                    new DoubleAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(300))) { EasingFunction = new QuadraticEase() });
             }
         }
 
@@ -110,10 +110,7 @@ namespace LiveCharts.Wpf
                 {
                     var series = slice.Series;
                     var fill = series != null && series.Fill != null ? series.Fill : DefaultFills[slice.SeriesIndex % DefaultFills.Length];
-                    Pen pen = null;
-                    if (series != null && series.Stroke != null && series.StrokeThickness > 0)
-                        pen = new Pen(series.Stroke, series.StrokeThickness);
-                    drawingContext.DrawGeometry(fill, pen, CreateSliceGeometry(center, radius, inner, start, Math.Min(sweep, 360)));
+                    drawingContext.DrawGeometry(fill, null, CreateSliceGeometry(center, radius, inner, start, Math.Min(sweep, 360)));
                 }
                 start += sweep;
             }

@@ -1,6 +1,5 @@
 // Stand-in for LiveCharts.Wpf.Series: what a pie series shares with any series.
 using System;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 using LiveCharts.Wpf.Charts.Base;
@@ -16,48 +15,20 @@ namespace LiveCharts.Wpf
         public static readonly DependencyProperty ValuesProperty = DependencyProperty.Register("Values", typeof(IChartValues), typeof(Series),
             new FrameworkPropertyMetadata(null, OnValuesChanged));
 
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(Series),
-            new FrameworkPropertyMetadata(null));
-
         public static readonly DependencyProperty FillProperty = DependencyProperty.Register("Fill", typeof(Brush), typeof(Series),
             new FrameworkPropertyMetadata(null, OnAppearanceChanged));
 
-        public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register("Stroke", typeof(Brush), typeof(Series),
-            new FrameworkPropertyMetadata(null, OnAppearanceChanged));
-
-        public static readonly DependencyProperty StrokeThicknessProperty = DependencyProperty.Register("StrokeThickness", typeof(double), typeof(Series),
-            new FrameworkPropertyMetadata(0d, OnAppearanceChanged));
-
-        /// <summary>The values to plot. In XAML also a list of numbers, e.g. <c>Values="1"</c>.</summary>
-        [TypeConverter(typeof(ChartValuesConverter))]
+        /// <summary>The values to plot.</summary>
         public IChartValues Values
         {
             get { return (IChartValues)GetValue(ValuesProperty); }
             set { SetValue(ValuesProperty, value); }
         }
 
-        public string Title
-        {
-            get { return (string)GetValue(TitleProperty); }
-            set { SetValue(TitleProperty, value); }
-        }
-
         public Brush Fill
         {
             get { return (Brush)GetValue(FillProperty); }
             set { SetValue(FillProperty, value); }
-        }
-
-        public Brush Stroke
-        {
-            get { return (Brush)GetValue(StrokeProperty); }
-            set { SetValue(StrokeProperty, value); }
-        }
-
-        public double StrokeThickness
-        {
-            get { return (double)GetValue(StrokeThicknessProperty); }
-            set { SetValue(StrokeThicknessProperty, value); }
         }
 
         /// <summary>The chart showing this series, or null.</summary>

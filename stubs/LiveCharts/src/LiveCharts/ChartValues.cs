@@ -4,35 +4,23 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Globalization;
 using LiveCharts.Defaults;
 
 namespace LiveCharts
 {
     /// <summary>
-    /// An observable list of chart values. Items may be numbers or <see cref="ObservableValue"/>s; a change
-    /// of an ObservableValue's Value is reported like a change of the list.
+    /// An observable list of <see cref="ObservableValue"/>s; a change of an ObservableValue's Value is
+    /// reported like a change of the list.
     /// </summary>
     public class ChartValues<T> : ObservableCollection<T>, IChartValues
     {
-        public ChartValues()
-        {
-        }
-
-        public ChartValues(IEnumerable<T> collection)
-            : base(collection)
-        {
-            foreach (var item in this)
-                this.Track(item);
-        }
-
         public event EventHandler Changed;
 
         public IList<double> GetPoints()
         {
             var points = new List<double>(this.Count);
             foreach (var item in this)
-                points.Add(ToNumber(item));
+                points.Add(((ObservableValue)(object)item).Value);
             return points;
         }
 
@@ -90,18 +78,6 @@ namespace LiveCharts
             var handler = this.Changed;
             if (handler != null)
                 handler(this, EventArgs.Empty);
-        }
-
-        private static double ToNumber(object item)
-        {
-            var observable = item as ObservableValue;
-            if (observable != null)
-                return observable.Value;
-            var convertible = item as IConvertible;
-            if (convertible != null)
-                return convertible.ToDouble(CultureInfo.InvariantCulture);
-            throw new InvalidOperationException(string.Format("A chart value of type {0} cannot be plotted.",
-                item == null ? "null" : item.GetType().Name));
         }
     }
 }

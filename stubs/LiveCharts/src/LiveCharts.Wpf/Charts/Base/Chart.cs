@@ -1,5 +1,4 @@
 // Stand-in for LiveCharts.Wpf.Charts.Base.Chart: the base of the charts, holding the series.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -21,9 +20,6 @@ namespace LiveCharts.Wpf.Charts.Base
         public static readonly DependencyProperty DisableAnimationsProperty = DependencyProperty.Register("DisableAnimations", typeof(bool), typeof(Chart),
             new FrameworkPropertyMetadata(false));
 
-        public static readonly DependencyProperty AnimationsSpeedProperty = DependencyProperty.Register("AnimationsSpeed", typeof(TimeSpan), typeof(Chart),
-            new FrameworkPropertyMetadata(TimeSpan.FromMilliseconds(300)));
-
         private readonly List<object> logicalSeries = new List<object>();
 
         protected Chart()
@@ -42,12 +38,6 @@ namespace LiveCharts.Wpf.Charts.Base
         {
             get { return (bool)GetValue(DisableAnimationsProperty); }
             set { SetValue(DisableAnimationsProperty, value); }
-        }
-
-        public TimeSpan AnimationsSpeed
-        {
-            get { return (TimeSpan)GetValue(AnimationsSpeedProperty); }
-            set { SetValue(AnimationsSpeedProperty, value); }
         }
 
         protected override IEnumerator LogicalChildren
