@@ -152,7 +152,7 @@ namespace Selvania.Common
 
             foreach (var reItem in order.prlist)
             {
-                var spg = reItem.ToSettleOfProduct(item, false);
+                var spg = reItem.ToSettleOfProduct(item, true);
                 // A product with no time or serial number of its own takes the order's.
                 if (spg.OrderTime == null) spg.OrderTime = item.OrderTime;
                 if (string.IsNullOrEmpty(spg.SerialNo)) spg.SerialNo = item.SerialNo;

@@ -216,6 +216,11 @@ namespace Selvania.Tests
             Assert.Equal(1, (double)tofuLine["product_num"]);
             Assert.Equal(1, (double)tofuLine["return_num"]);
             Assert.Equal(74, Table(1).Amount);
+            // The kitchen's return slip (AppSocket.GetOrderReturn): the bill line keeps its price and no discount.
+            var slips = OrderService.GetWithOrderReturnListPrint(Global.Setting.Token, true);
+            Assert.True(slips.IsSucc, slips.Msg);
+            var slip = Assert.Single(Assert.Single(slips.Data).Products);
+            Assert.Equal(new double[] { 1, 1, 18 }, new[] { slip.QuantityOfBuy, slip.DiscountOfProduct, slip.UnitPriceOfOriginal });
         }
 
         [Fact]

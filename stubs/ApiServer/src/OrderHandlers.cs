@@ -1,3 +1,4 @@
+// Cloud API stand-in: bill, table, settlement, return and order calls.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -179,6 +180,8 @@ namespace ApiServer
         {
             var order = BillRow(bill);
             order["order_running_id"] = Json.Str(bill, "wt_nober");
+            // The bill's empty text fields (sv_created_by) are numbers in order_list: left out.
+            foreach (var empty in order.Properties().Where(p => p.Value.Type == JTokenType.Null).ToList()) empty.Remove();
             order["prlist"] = lines.DeepClone();
             return order;
         }
