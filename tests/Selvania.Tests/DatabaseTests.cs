@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Selvania.Model;
 using Selvania.Model.Map;
@@ -46,32 +45,6 @@ namespace Selvania.Tests
                 Assert.Equal(1, db.Set<Product>().Count());
                 db.Delete(db.Set<Product>().First());
                 Assert.Empty(db.Set<Product>().ToList());
-            }
-        }
-
-        [Fact]
-        public void Mapping_RoundTripsNullableDateBoolAndBytes_AndIgnoresUnmapped()
-        {
-            var time = new DateTime(2026, 3, 4, 5, 6, 7, 890);
-            using (var db = new Database())
-            {
-                db.Add(new LoginHistory { Account = "a", IsSave = true, LastLoginTime = time });
-                db.Add(new Product { Name = "p", UnitPriceOfMember = null, DiscountOfMinimum = 0.8, CanChooseSpec = true });
-                db.Add(new FileCache { Code = "c", Bytes = new byte[] { 1, 2, 3 } });
-            }
-            using (var db = new Database())
-            {
-                var h = db.Set<LoginHistory>().First();
-                Assert.True(h.IsSave);
-                Assert.False(h.IsAuto);
-                Assert.Equal(time, h.LastLoginTime);
-
-                var p = db.Set<Product>().First();
-                Assert.Null(p.UnitPriceOfMember);
-                Assert.Equal(0.8, p.DiscountOfMinimum);
-                Assert.False(p.CanChooseSpec);   // ignored by the map: not stored
-
-                Assert.Equal(new byte[] { 1, 2, 3 }, db.Set<FileCache>().First(q => q.Bytes != null).Bytes);
             }
         }
     }

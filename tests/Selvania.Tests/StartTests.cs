@@ -85,6 +85,35 @@ namespace Selvania.Tests
             return result;
         }
 
+        /// <summary>The AppStart methods that BindMode calls for these settings, found by stepping through its compiled body.</summary>
+        static List<string> BindModeCalls(bool isCatering, bool isDinner, bool isEasy)
+        {
+            var flags = new Dictionary<string, bool> { { "get_IsCatering", isCatering }, { "get_IsDinner", isDinner }, { "get_IsEasy", isEasy } };
+            var calls = new List<string>();
+            var stack = new Stack<object>();
+            var locals = new Dictionary<int, object>();
+            for (var i = Method("MelveLor.AppStart", "BindMode").Body.Instructions[0]; i.OpCode.Code != Code.Ret; )
+            {
+                var next = i.Next;
+                var code = i.OpCode.Code.ToString();
+                var called = i.Operand as MethodReference;
+                if (code == "Nop") { }
+                else if (code.StartsWith("Ldarg")) stack.Push(null);
+                else if (code == "Ldc_I4_0" || code == "Ldc_I4_1") stack.Push(code == "Ldc_I4_1");
+                else if (code.StartsWith("Stloc")) locals[i.Operand is VariableDefinition v ? v.Index : code.Last() - '0'] = stack.Pop();
+                else if (code.StartsWith("Ldloc")) stack.Push(locals[i.Operand is VariableDefinition v ? v.Index : code.Last() - '0']);
+                else if (called != null && called.DeclaringType.Name == "Setting") { stack.Pop(); stack.Push(flags[called.Name]); }
+                else if (called != null && called.DeclaringType.Name == "AppStart") { stack.Pop(); calls.Add(called.Name); }
+                else if (code.StartsWith("Br"))
+                {
+                    if (code.StartsWith("Brfalse") ? !(bool)stack.Pop() : !code.StartsWith("Brtrue") || (bool)stack.Pop()) next = (Instruction)i.Operand;
+                }
+                else throw new NotSupportedException(i.ToString());
+                i = next;
+            }
+            return calls;
+        }
+
         [Theory]
         [InlineData("fast food", true, false, false)]
         [InlineData("dine-in", true, true, false)]
@@ -106,10 +135,18 @@ namespace Selvania.Tests
                 Assert.False(kernel.ContainsKey(b.Key.FullName), "bound twice: " + b.Key.FullName);
                 kernel[b.Key.FullName] = b.Value;
             }
-            // BindMode after login: the rebinds replace.
-            if (isDinner || isEasy)
-                foreach (var b in Bindings(Method("MelveLor.AppStart", isDinner ? "BindDinner" : "BindEasy")))
-                    kernel[b.Key.FullName] = b.Value;
+            // The first sync's completion (AppLoginController.OnLogined) runs BindMode, then resolves the home page.
+            var set = Method("MelveLor.ViewModel.Login.AppLoginController", "OnLogined").Body.Instructions.First(i => (i.Operand as MethodReference)?.Name == "set_Completed");
+            var ldftn = set; while (ldftn.OpCode.Code != Code.Ldftn) ldftn = ldftn.Previous;
+            var steps = ((MethodReference)ldftn.Operand).Resolve().Body.Instructions.Select(i => i.Operand as MethodReference).Where(m => m != null)
+                .Select(m => m.DeclaringType.Name + "." + m.Name + (m is GenericInstanceMethod g ? "<" + g.GenericArguments[0].Name + ">" : "")).ToList();
+            Assert.True(steps.IndexOf("AppStart.BindMode") >= 0 && steps.IndexOf("AppStart.BindMode") < steps.IndexOf("Global.Ioc<IAppIndex>"), string.Join(", ", steps));
+            // BindMode's rebinds replace; a switch of the other industry binds nothing.
+            var binds = BindModeCalls(isCatering, isDinner, isEasy);
+            Assert.Equal(isDinner ? new[] { "BindDinner" } : isEasy ? new[] { "BindEasy" } : new string[0], binds);
+            Assert.Equal(binds, BindModeCalls(isCatering, isDinner || !isCatering, isEasy || isCatering));
+            foreach (var b in binds.SelectMany(m => Bindings(Method("MelveLor.AppStart", m))))
+                kernel[b.Key.FullName] = b.Value;
 
             var errors = new List<string>();
             // Every binding leads to a class that exists, implements the service, and has a constructor the kernel can fill.
