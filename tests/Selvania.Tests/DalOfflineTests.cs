@@ -1,8 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Windows.Input;
+using Mono.Cecil;
 using Newtonsoft.Json;
 using Selvania.Common;
 using Selvania.DAL;
@@ -329,14 +333,25 @@ namespace Selvania.Tests
             Assert.Equal(0, Read<CateringTable>(q => q.First(t => t.OnlineId == 11)).Status);
         }
 
-        // ---------- hot keys (LoginService.LoadHotKey's resource) ----------
+        // ---------- hot keys (LoginService.LoadHotKey, then SyncMainController.OnCompleted sets Setting.HotKeys) ----------
 
         [Fact]
-        public void HotKeysJson_NamesAreUniqueHotKeys_KeysBindAsTheEditorRequires()
+        public void HotKeys_ProgramResourceLoadsIntoSetting_KeysBindAsTheEditorRequires()
         {
-            var list = JsonConvert.DeserializeObject<List<HotKey>>(File.ReadAllText("HotKeys.json"));
+            // LoadHotKey reads its resource through Application.GetResourceStream (WPF, missing under Mono): the same
+            // resource is read here from the compiled program, at the path LoadHotKey names.
+            var uri = ModuleDefinition.ReadModule(typeof(LoginService).Assembly.Location).GetType("Selvania.DAL.LoginService").Methods
+                .Single(m => m.Name == "LoadHotKey").Body.Instructions.Select(i => i.Operand as string).Single(o => o != null && o.Contains(";component/"));
+            var program = Assembly.Load(uri.Substring(1, uri.IndexOf(';') - 1));
+            List<HotKey> list = null;
+            using (var reader = new ResourceReader(program.GetManifestResourceStream(program.GetName().Name + ".g.resources")))
+                foreach (DictionaryEntry e in reader)
+                    if ((string)e.Key == uri.Substring(uri.IndexOf(";component/") + 11).ToLowerInvariant())
+                        list = JsonConvert.DeserializeObject<List<HotKey>>(new StreamReader((Stream)e.Value).ReadToEnd());
             Assert.NotEmpty(list);
-            Assert.Equal(list.Count, list.Select(q => q.Name).Distinct().Count());   // Setting.OnHotKeysChanged: Dictionary.Add
+            list.ForEach(q => q.IsEnabled = true);   // as LoadHotKey stores them
+            Global.Setting.HotKeys = list;           // Setting.OnHotKeysChanged: one display text per name
+            Assert.Equal(list.Count, Global.Setting.HotKeysDisplay.Count);
             Assert.Equal(list.OrderByDescending(q => q.Sort).Select(q => q.Name), list.Select(q => q.Name));
             foreach (var hotKey in list)
             {
