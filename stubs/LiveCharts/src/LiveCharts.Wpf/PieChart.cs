@@ -120,7 +120,7 @@ namespace LiveCharts.Wpf
         private static void SetShares(List<Slice> slices)
         {
             // Scaled by the largest value first, so that huge values (a full ring is drawn as
-            // double.MaxValue next to 1) do not add up to infinity.
+            // double.MaxValue) do not add up to infinity.
             var max = 0d;
             foreach (var slice in slices)
                 if (slice.Value > max && !double.IsInfinity(slice.Value))
