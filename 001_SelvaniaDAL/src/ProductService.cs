@@ -290,9 +290,9 @@ namespace Selvania.DAL
         /// <param name="token"></param>
         /// <param name="product"></param>
         /// <returns></returns>
-        public static ResultInfo<bool> AddProductNew(string token, Product product)
+        public static ResultInfo<long> AddProductNew(string token, Product product)
         {
-            var result = new ResultInfo<bool>();
+            var result = new ResultInfo<long>();
             // p_source=400 is always sent with the product. The same path with a Delete method is
             // used by DeleteProducts.
             var url = string.Format("/product?key={0}&p_source=400",token);
@@ -312,7 +312,12 @@ namespace Selvania.DAL
                 return result;
             }
 
-            result.IsSucc = result.Data = true;
+            // 服务器返回商品ID
+            long id;
+            if (long.TryParse(data.values?.ToString(), out id))
+                result.Data = id;
+
+            result.IsSucc = true;
             return result;
         }
 

@@ -216,7 +216,8 @@ namespace Selvania.Interfaces
         int Count { get; }
 
         /// <summary>
-        /// Called with the reader and the order when an order is received.
+        /// Called with the reader and the order when an order is received; with a null order when
+        /// only the count changed.
         /// </summary>
         Action<IOrderReader, SettleOfOrder> ReceivedCallback { get; set; }
     }

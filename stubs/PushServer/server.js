@@ -4,8 +4,9 @@
 // client library (SocketIoClientDotNet 1.0.5).
 //
 // What it does:
-// - greets each till that connects with `common_alluser` {id}; the till answers `reg_shop_event<id>`
-//   {user_id}, and from then on belongs to that shop (user_id);
+// - greets each till that connects with `common_alluser` {id}, again every GREET_INTERVAL_MS until it
+//   registers (the till attaches its handler only after it has seen the connection); the till answers
+//   `reg_shop_event<id>` {user_id}, and from then on belongs to that shop (user_id);
 // - relays what a till emits to the other tills of its shop: `common_by_shop_refresh_desk_server`
 //   (a till changed its tables) reaches them as `lanralor_refresh_desk_Switch`, any other event under
 //   its own name;
@@ -26,6 +27,8 @@ const RELAY_NAMES = {
 };
 
 const REGISTER_PREFIX = 'reg_shop_event';
+
+const GREET_INTERVAL_MS = 200;
 
 function createServer() {
     const server = http.createServer(handleRequest);
@@ -59,9 +62,14 @@ function createServer() {
             next();
         });
 
-        socket.emit('common_alluser', { id: id });
+        const greet = () => socket.emit('common_alluser', { id: id });
+        greet();
+        const greeter = setInterval(() => (socket.userId === null ? greet() : clearInterval(greeter)), GREET_INTERVAL_MS);
         log('till ' + id + ' connected');
-        socket.on('disconnect', () => log('till ' + id + ' disconnected'));
+        socket.on('disconnect', () => {
+            clearInterval(greeter);
+            log('till ' + id + ' disconnected');
+        });
     });
 
     function relay(socket, event, payload) {

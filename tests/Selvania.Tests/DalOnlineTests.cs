@@ -159,6 +159,7 @@ namespace Selvania.Tests
             Assert.True(added.IsSucc, added.Msg);
             var fish = ProductService.GetProductList(Token, 1, 20, search: "水煮鱼").Data.Item2.Single();
             Assert.Equal(48, fish.UnitPriceOfOriginal);
+            Assert.Equal(fish.OnlineId, added.Data);
 
             var deleted = ProductService.DeleteProducts(Token, fish.OnlineId);
             Assert.True(deleted.IsSucc, deleted.Msg);

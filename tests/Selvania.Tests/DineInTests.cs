@@ -234,6 +234,7 @@ namespace Selvania.Tests
             Assert.Equal(0, Table(1).Status);
             Assert.Equal(TableStatus.Potted, Table(3).Status);
             Assert.Equal(28, Table(3).Amount);
+            Assert.Equal(2, Table(3).NumberOfPeople);
 
             // 并台 A03 into A02: TablePicker offers tables in use less this one; PickedOfMarge (CounterCartController.cs:664)
             // sends the bill of this table (Table.WithoutListId, as the floor loaded it).

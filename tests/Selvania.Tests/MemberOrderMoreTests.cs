@@ -1,14 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using MelveLor.Utils;
 using MelveLor.ViewModel.Bill;
+using MelveLor.ViewModel.Counter;
 using MelveLor.ViewModel.Login;
 using MelveLor.ViewModel.Member;
 using MelveLor.ViewModel.Synchronize;
 using Selvania.Common;
 using Selvania.DAL;
+using Selvania.Interfaces;
 using Selvania.Model;
 using Xunit;
 
@@ -81,6 +85,10 @@ namespace Selvania.Tests
                 var r = recharge.Recharge();
                 Assert.True(r.IsSucc, r.Msg);
                 Assert.Equal(before + 120, member.Balance);
+                // Its ticket: the balance before and after this recharge, under the shop's name.
+                Assert.Equal(before, recharge.Ticket.AmountOfBefore);
+                Assert.Equal(before + 120, recharge.Ticket.AmountOfAfter);
+                Assert.Equal(Global.Setting.User.Shop.Name, recharge.Ticket.ShopName);
 
                 // The recharge record page's call lists it.
                 var records = MemberService.GetSavingsList(Global.Setting.Token, member.OnlineId, member.UserId, 1);
@@ -129,13 +137,22 @@ namespace Selvania.Tests
                 Assert.Empty(bills.Load(false).Data.Item2);
                 Assert.True(bills.Load(true).IsSucc);
 
-                // Connect: the shift report after a settled order.
-                var connect = new ConnectController();
+                // Connect: the shift report after a settled order; a recharge before the shift and a returned order stay out.
+                var member = AddMember("13912345679");
+                var earlier = new sv_memberrechargerecord { member_id = member.OnlineId, sv_mrr_money = 30, sv_mrr_payment = "现金", sv_mrr_date = DateTime.Now.AddHours(-2) };
+                Assert.True(MemberService.Recharge(Global.Setting.Token, earlier).IsSucc);
+                var connect = new ConnectController { BeginTime = DateTime.Now.AddHours(-1) };
                 var empty = connect.Load();
                 Assert.True(empty.IsSucc, empty.Msg);
+                Assert.Equal(0, empty.Data.TotalOfAmountByRecharge);
+                Assert.True(new MemberRechargeMiniController { Member = member, Amount = 50, Payment = "现金" }.Recharge().IsSucc);
+                var returned = Settle(0, product, DateTime.Now);
+                var sold = IntelligentService.GetIntelligentSalesList(Global.Setting.Token, serial: returned.Data).Data.OrderList.Single();
+                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, sold.sv_order_list_id).IsSucc);
                 Assert.True(Settle(0, product, DateTime.Now).IsSucc);
                 var report = connect.Load();
                 Assert.True(report.IsSucc, report.Msg);
+                Assert.Equal(50, report.Data.TotalOfAmountByRecharge);
                 Assert.Equal(empty.Data.Turnover + product.UnitPriceOfOriginal, report.Data.Turnover, 2);
                 Assert.Equal(empty.Data.CountOfPay + 1, report.Data.CountOfPay);
                 Assert.Equal(product.UnitPriceOfOriginal, report.Data.AmountByPaymentMethod["现金"] - (empty.Data.AmountByPaymentMethod.ContainsKey("现金") ? empty.Data.AmountByPaymentMethod["现金"] : 0), 2);
@@ -144,6 +161,51 @@ namespace Selvania.Tests
                 // Handover ends the shift: the till's token stops working.
                 Assert.True(connect.Handover().IsSucc);
                 Assert.False(connect.Load().IsSucc);
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void OrderReader_NextWaitingOrderIsReported()
+        {
+            var server = Login();
+            try
+            {
+                var product = Global.Setting.Products[0];
+                var reader = new OrderReader();
+                var counts = new List<int>();
+                reader.ReceivedCallback = (a, b) => counts.Add(a.Count);
+                for (var i = 0; i < 2; i++)
+                {
+                    var online = new SettleOfOrder { UserId = Global.Setting.User.UserId, OrderSource = 1, OrderTime = DateTime.Now, AmountOfReceivable = product.UnitPriceOfOriginal };
+                    online.Products.Add(new SettleOfProduct { OnlineId = product.OnlineId, Product = product, QuantityOfBuy = 1 });
+                    Assert.True(ProductService.PlaceOrder(Global.Setting.Token, online).IsSucc);
+                    reader.Received(reader.Read().Data);
+                }
+                Assert.Equal(new[] { 1, 2 }, counts);
+                // A received order lowers the count, and that is reported too.
+                var first = OrderService.GetCateringOnlineOrderPageListByUserId(Global.Setting.Token, 0, 1, 100).Data.Item1[0];
+                Assert.True(OrderService.HandleCateringOrderDeliverGoodsByOrderId(Global.Setting.Token, first.WithoutListId, first.StatusOfDelivery).IsSucc);
+                reader.Received(reader.Read().Data);
+                Assert.Equal(new[] { 1, 2, 1 }, counts);
+            }
+            finally { server.Stop(); }
+        }
+
+        /// <summary>NewProductController's save (a product made at the counter, here without a barcode) is at once in memory with its id.</summary>
+        [Fact]
+        public void NewProduct_SavedWithoutBarcode_SellsAtOnce()
+        {
+            var server = Login();
+            try
+            {
+                var controller = new NewProductController { Name = "无码新品", Price = 9, Category = Global.Setting.ProductCategories.First(q => q.ParentId == 0) };
+                var saved = (ResultInfo<Product>)typeof(NewProductController).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(controller, null);
+                Assert.True(saved.IsSucc, saved.Msg);
+                // The counter's search (SyncProduct, as GeneralModule binds IProductManager) finds it with the server's id.
+                var counter = (IProductManager)Activator.CreateInstance(Melvelor.GetType("MelveLor.View.Synchronize.SyncProduct", true), true);
+                var product = counter.SearchFromGlobal(-1, -1, "无码新品").Single();
+                Assert.Equal(ProductService.GetProductList(Global.Setting.Token, 1, 20, search: "无码新品").Data.Item2.Single().OnlineId, product.OnlineId);
             }
             finally { server.Stop(); }
         }

@@ -136,6 +136,17 @@ namespace Selvania.Tests
             Assert.True(errors.Count == 0, mode + ":\n" + string.Join("\n", errors));
         }
 
+        /// <summary>账单 (BillMain, IBillModule) hosts the sales list and the returns page that the shop modules bind.</summary>
+        [Fact]
+        public void BillMain_HostsTheSalesAndReturnPages()
+        {
+            var asked = Module("MelveLor").GetType("MelveLor.View.Bill.BillMain").Methods.Where(m => m.HasBody)
+                .SelectMany(m => m.Body.Instructions).Select(i => i.Operand as GenericInstanceMethod)
+                .Where(m => m != null && m.Name == "Ioc" && m.DeclaringType.FullName == "Selvania.Common.Global")
+                .Select(m => m.GenericArguments[0].Name);
+            Assert.Equal(new[] { "ISaleModule", "IReturnModule" }, asked);
+        }
+
         /// <summary>
         /// AppInit's database step. LoginService.UpdateDatabase reads Res/sql.json through Application.GetResourceStream,
         /// which needs PresentationFramework (missing under Mono); so this runs its SQL as it does, through SQLiteHelper:

@@ -79,17 +79,20 @@ namespace MelveLor.Utils
         }
 
         /// <summary>
-        /// 更新待接单数，每个新订单回调一次
+        /// 更新待接单数，每个新订单回调一次；没有新订单而待接单数变化时，以空订单回调一次
         /// </summary>
         public void Received(List<SettleOfOrder> orders)
         {
+            var changed = Count != orders.Count;
             Count = orders.Count;
-            var news = orders.Where(q => !known.Contains(q.OrderId)).ToList();
+            // 待接单的 OrderId 均为 0，以挂单自身的ID区分
+            var news = orders.Where(q => !known.Contains(q.WithoutListId)).ToList();
             foreach (var order in news)
             {
-                known.Add(order.OrderId);
+                known.Add(order.WithoutListId);
                 ReceivedCallback?.Invoke(this, order);
             }
+            if (changed && news.Count == 0) ReceivedCallback?.Invoke(this, null);
         }
     }
 }

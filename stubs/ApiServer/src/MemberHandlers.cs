@@ -36,8 +36,8 @@ namespace ApiServer
                 if (req.QBool("plusone")) store.MemberCode++;
                 return Reply.Ok(code);
             });
-            server.MapKey("/rechargeable", (req, s) => Recharge(store, req, false));
-            server.MapKey("/rechargeable/AppRecharge", (req, s) => Recharge(store, req, true));
+            server.MapKey("/rechargeable", (req, s) => Recharge(store, req, s, false));
+            server.MapKey("/rechargeable/AppRecharge", (req, s) => Recharge(store, req, s, true));
             server.MapKey("/rechargeable/QueryMemberRechargeOrder", (req, s) => QueryRecharge(store, req.Q("orderNumber")));
             server.MapKey("/rechargeable/Post_cancelto_up", (req, s) => UndoRecharge(store, req.QLong("id")));
             server.MapKey("/intelligent/GetSavingsList", (req, s) =>
@@ -111,9 +111,10 @@ namespace ApiServer
                 return m == null ? Reply.Fail("会员不存在") : Reply.Ok(MemberRow(store, m));
             }
             // The token is the last path segment here.
-            if (store.CheckToken(segment) == null) return Reply.Fail("10003", "令牌失效");
+            var writer = store.CheckToken(segment);
+            if (writer == null) return Reply.Fail("10003", "令牌失效");
             var body = req.JsonObject();
-            return req.Method == "PUT" ? Update(store, body) : Add(store, body);
+            return req.Method == "PUT" ? Update(store, body) : Add(store, body, writer);
         }
 
         private static Reply WithKey(Server server, Request req, Func<Session, Reply> f)
@@ -127,7 +128,7 @@ namespace ApiServer
             return store.Members.Where(m => !Json.Bool(m, "sv_isdelete"));
         }
 
-        private static Reply Add(Store store, JObject body)
+        private static Reply Add(Store store, JObject body, Session session)
         {
             var card = Json.Str(body, "sv_mr_cardno");
             if (card.Length == 0) return Reply.Fail("会员卡号不能为空");
@@ -154,7 +155,7 @@ namespace ApiServer
                     { "member_id", id }, { "sv_mrr_money", money }, { "sv_mrr_present", present },
                     { "sv_mrr_payment", Json.Str(body, "sv_mrr_payment") }, { "sv_mrr_type", 0 },
                     { "sv_user_givingtype", body["sv_user_givingtype"] ?? 0 }, { "sv_detail_value", body["sv_detail_value"] ?? 0 },
-                    { "sv_mrr_desc", "开卡充值" }
+                    { "sv_mrr_desc", "开卡充值" }, { "operator", Operator(session) }
                 });
             // AddMember reads the new id as a JSON string.
             return Reply.Ok(id.ToString());
@@ -255,11 +256,12 @@ namespace ApiServer
         /// top-up answers the pending message with the order number (a GUID) and waits for
         /// Server.MarkPaid.
         /// </summary>
-        private static Reply Recharge(Store store, Request req, bool wallet)
+        private static Reply Recharge(Store store, Request req, Session session, bool wallet)
         {
             var record = req.JsonObject();
             var member = store.Member(Json.Long(record, "member_id"));
             if (member == null) return Reply.Fail("会员不存在");
+            record["operator"] = Operator(session);
             if (Json.Num(record, "sv_mrr_money") <= 0 && Json.Num(record, "sv_mrr_present") <= 0) return Reply.Fail("充值金额不正确");
             if (!wallet)
             {
@@ -273,6 +275,13 @@ namespace ApiServer
                 { "request", Json.Copy(record) }, { "date", Json.Now() }
             });
             return Reply.Fail("等待支付", orderNumber);
+        }
+
+        /// <summary>Who takes a top-up, as the handover report names the operator: the cashier, else the shop account.</summary>
+        private static string Operator(Session session)
+        {
+            var clerk = Json.Long(session.Account, "salesclerk_id");
+            return clerk > 0 ? clerk.ToString() : session.UserId;
         }
 
         private static Reply QueryRecharge(Store store, string orderNumber)

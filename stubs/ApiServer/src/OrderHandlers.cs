@@ -445,14 +445,17 @@ namespace ApiServer
                     var target = store.Table(Json.Long(body, "ChangeOrFightCateringTableId"));
                     if (target == null || target == table) return Reply.Fail("目标桌台不存在");
                     if (type == 3 && Json.Long(target, "sv_table_using_state") != 0) return Reply.Fail("目标桌台已被占用");
+                    // Moving the bills clears the source table and marks the target used: read both first.
+                    var source = Json.Copy(table);
+                    var free = Json.Long(target, "sv_table_using_state") == 0;
                     foreach (var bill in store.OpenBills.Where(b => Json.Long(b, "sv_table_id") == tableId).ToList())
                         MoveBill(store, Json.Long(bill, "sv_without_list_id"), Json.Long(target, "sv_table_id"));
-                    if (Json.Long(target, "sv_table_using_state") == 0)
+                    if (free)
                     {
-                        target["sv_table_using_state"] = Math.Max(Json.Long(table, "sv_table_using_state"), 1);
-                        target["sv_table_use_number"] = Json.Long(table, "sv_table_use_number");
+                        target["sv_table_using_state"] = Math.Max(Json.Long(source, "sv_table_using_state"), 1);
+                        target["sv_table_use_number"] = Json.Long(source, "sv_table_use_number");
                         foreach (var key in new[] { "sv_table_opendate", "sv_table_begindate" })
-                            if (table[key] != null && table[key].Type != JTokenType.Null) target[key] = table[key].DeepClone();
+                            if (source[key] != null && source[key].Type != JTokenType.Null) target[key] = source[key].DeepClone();
                     }
                     ClearTable(table);
                     return Reply.Ok(true);

@@ -106,7 +106,9 @@ namespace ApiServer
             var first = req.QLong("category", -1);
             var second = req.QLong("producttype_id", -1);
             var name = req.Q("name");
+            var isn = req.Q("isn");
             IEnumerable<JObject> rows = store.Products;
+            if (isn.Length > 0) rows = rows.Where(p => Json.Str(p, "sv_p_barcode") == isn);
             if (first > 0) rows = rows.Where(p => Json.Long(p, "productcategory_id") == first);
             if (second > 0) rows = rows.Where(p => Json.Long(p, "productsubcategory_id") == second);
             if (name.Length > 0)

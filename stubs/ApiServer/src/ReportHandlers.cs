@@ -34,12 +34,23 @@ namespace ApiServer
 
         private static IEnumerable<JObject> Orders(Store store, string from, string to, string operatorId)
         {
-            IEnumerable<JObject> rows = store.Orders.Where(o => !Json.Bool(o, "anti_settled"));
+            return Shift(store.Orders.Where(o => !Json.Bool(o, "anti_settled")), "order_datetime", "order_operator", from, to, operatorId);
+        }
+
+        /// <summary>The rows dated from .. to (to's whole day) and, when named, of that operator.</summary>
+        private static IEnumerable<JObject> Shift(IEnumerable<JObject> rows, string dateKey, string operatorKey, string from, string to, string operatorId)
+        {
             DateTime f, t;
-            if (DateTime.TryParse(from, out f)) rows = rows.Where(o => OrderHandlers.OrderDate(o) >= f);
-            if (DateTime.TryParse(to, out t)) rows = rows.Where(o => OrderHandlers.OrderDate(o) < t.Date.AddDays(1));
-            if (!string.IsNullOrEmpty(operatorId)) rows = rows.Where(o => Json.Str(o, "order_operator") == operatorId);
+            if (DateTime.TryParse(from, out f)) rows = rows.Where(o => Date(o, dateKey) >= f);
+            if (DateTime.TryParse(to, out t)) rows = rows.Where(o => Date(o, dateKey) < t.Date.AddDays(1));
+            if (!string.IsNullOrEmpty(operatorId)) rows = rows.Where(o => Json.Str(o, operatorKey) == operatorId);
             return rows;
+        }
+
+        private static DateTime Date(JObject jo, string key)
+        {
+            DateTime d;
+            return DateTime.TryParse(Json.Str(jo, key), out d) ? d : DateTime.MinValue;
         }
 
         private static double Paid(IEnumerable<JObject> orders, string payment)
@@ -50,7 +61,9 @@ namespace ApiServer
 
         private static Reply DailyStatement(Store store, Request req)
         {
-            var orders = Orders(store, req.Q("date"), req.Q("date2"), req.Q("operation")).ToList();
+            // A whole returned order (order_state 1) is no turnover.
+            var orders = Orders(store, req.Q("date"), req.Q("date2"), req.Q("operation")).Where(o => Json.Long(o, "order_state") != 1).ToList();
+            var recharges = Shift(store.Recharges.Where(r => !Json.Bool(r, "sv_mrr_state")), "sv_mrr_date", "operator", req.Q("date"), req.Q("date2"), req.Q("operation"));
             var members = orders.Where(o => Json.Long(o, "user_cardno") > 0).ToList();
             var payments = orders.SelectMany(o => new[] { Json.Str(o, "order_payment"), Json.Str(o, "order_payment2") }).Where(p => p.Length > 0).Distinct();
             return Reply.Ok(new JObject
@@ -64,7 +77,7 @@ namespace ApiServer
                 { "memberPay1", Paid(orders, "储值卡") },
                 { "wechatPay1", Paid(orders, "微信") },
                 { "aliPay1", Paid(orders, "支付宝") },
-                { "viptotal", store.Recharges.Where(r => !Json.Bool(r, "sv_mrr_state")).Sum(r => Json.Num(r, "sv_mrr_money")) },
+                { "viptotal", recharges.Sum(r => Json.Num(r, "sv_mrr_money")) },
                 { "FreeSalesCustormPayment", new JArray(payments.Select(p => new JObject { { "Payment", p }, { "Amount", Paid(orders, p) } })) }
             });
         }

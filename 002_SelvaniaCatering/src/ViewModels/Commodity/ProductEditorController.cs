@@ -102,7 +102,7 @@ namespace Selvania.Catering.ViewModels.Commodity
             {
                 var result = ProductService.AddProductNew(Global.Setting.Token, state);
 
-                DispatcherHelper.BeginInvoke(delegate (ResultInfo<bool> a, Product b)
+                DispatcherHelper.BeginInvoke(delegate (ResultInfo<long> a, Product b)
                 {
                     loading.Close();
 
@@ -113,6 +113,7 @@ namespace Selvania.Catering.ViewModels.Commodity
                     }
 
                     PromptHelper.Show("保存成功", 1000);
+                    if (a.Data > 0) b.OnlineId = a.Data;
 
                     // 本地商品同步修改
                     if (!Setting.Products.Contains(b)) Setting.Products.Add(b);

@@ -1,11 +1,12 @@
 using System.Windows.Controls;
 using MelveLor.ViewModel.Bill;
+using Selvania.Common;
 using Selvania.Interfaces;
 
 namespace MelveLor.View.Bill
 {
     /// <summary>
-    /// BillMain.xaml 的交互逻辑：挂单与反结账单
+    /// BillMain.xaml 的交互逻辑：挂单与反结账单，销售流水与退货
     /// </summary>
     public sealed partial class BillMain : UserControl, IBillModule
     {
@@ -13,6 +14,8 @@ namespace MelveLor.View.Bill
         {
             InitializeComponent();
             new BillMainController().Attach<BillMain>(this);
+            tab_sales.Content = Global.Ioc<ISaleModule>();
+            tab_return.Content = Global.Ioc<IReturnModule>();
         }
     }
 }

@@ -41,7 +41,8 @@ namespace MelveLor.View.Member
             var search = input_search.Text;
             ThreadHelper.CreateThread(() =>
             {
-                var result = new SyncMember().SearchAndSync(1, 300, string.IsNullOrWhiteSpace(search) ? null : search.Trim());
+                // 只查找，不删除内存中其他会员
+                var result = new SyncMember().SearchAndSync(1, 300, string.IsNullOrWhiteSpace(search) ? null : search.Trim(), canDelete: false);
                 DispatcherHelper.BeginInvoke(r =>
                 {
                     if (!r.IsSucc)

@@ -24,15 +24,15 @@ namespace MelveLor.View.Synchronize
         }
 
         /// <summary>
-        /// Merges with canDelete true, so any member not on this page is dropped from
-        /// Global.Setting.Members. Memory then holds only the last page searched. Invoke blocks
+        /// With canDelete true (the default), any member not on this page is dropped from
+        /// Global.Setting.Members: memory then holds only the last page searched. Invoke blocks
         /// until the merge ends, so the returned list already holds the in-memory instances.
         /// </summary>
-        public ResultInfo<Tuple<int, List<Member>>> SearchAndSync(int pageIndex = 1, int pageSize = 300, string search = null, int birthday = 0, string cardNo = null)
+        public ResultInfo<Tuple<int, List<Member>>> SearchAndSync(int pageIndex = 1, int pageSize = 300, string search = null, int birthday = 0, string cardNo = null, bool canDelete = true)
         {
             var result = MemberService.GetMemberList(Global.Setting.Token, pageIndex, pageSize, search, birthday, cardNo);
             if (result.IsSucc)
-                DispatcherHelper.Invoke(a => { UpdateGlobal(a, true); }, result.Data.Item2);
+                DispatcherHelper.Invoke(a => { UpdateGlobal(a, canDelete); }, result.Data.Item2);
 
             return result;
         }

@@ -114,7 +114,7 @@ namespace MelveLor.ViewModel.Counter
         }
 
         /// <summary>
-        /// 保存到服务器，再按条码取回新商品加入内存
+        /// 保存到服务器，以返回的ID加入内存
         /// </summary>
         private ResultInfo<Product> Save()
         {
@@ -133,14 +133,8 @@ namespace MelveLor.ViewModel.Counter
                 result.Msg = saved.Msg;
                 return result;
             }
-            var list = ProductService.GetProductList(Global.Setting.Token, 1, 20, -1, -1, null, BarCode);
-            var created = list.IsSucc ? list.Data.Item2.FirstOrDefault(q => q.BarCode == BarCode) : null;
-            if (created != null)
-            {
-                if (string.IsNullOrEmpty(created.UserId)) created.UserId = Global.Setting.User.UserId;
-                Global.Setting.Products = new List<Product>(Global.Setting.Products) { created };
-                result.Data = created;
-            }
+            result.Data.OnlineId = saved.Data;
+            Global.Setting.Products = new List<Product>(Global.Setting.Products) { result.Data };
             return result;
         }
     }

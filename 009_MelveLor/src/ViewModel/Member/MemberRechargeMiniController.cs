@@ -53,7 +53,7 @@ namespace MelveLor.ViewModel.Member
             Record = new sv_memberrechargerecord
             {
                 member_id = Member.OnlineId,
-                memberuserName = Member.Name,
+                memberuserName = Global.Setting.User.Shop.Name,
                 sv_mrr_type = 0,
                 sv_mrr_date = DateTime.Now,
                 sv_mrr_money = Amount ?? 0,
@@ -63,7 +63,11 @@ namespace MelveLor.ViewModel.Member
             };
             result = MemberService.Recharge(Global.Setting.Token, Record);
             if (result.IsSucc)
+            {
+                // 小票按充值前的余额生成
+                Ticket = Record.ToMemberTemplateData(Member);
                 Member.Balance += Record.sv_mrr_money + Record.sv_mrr_present;
+            }
             return result;
         }
 
@@ -88,7 +92,7 @@ namespace MelveLor.ViewModel.Member
                     if (Global.Setting.PrintOfRecharge)
                     {
                         var builder = Global.Ioc<IPrintBuilder>();
-                        builder.MemberTemplateData = Record.ToMemberTemplateData(Member);
+                        builder.MemberTemplateData = Ticket;
                         builder.PrinterTemplateType = PrinterTemplateType.PrintofMemberRecharge;
                         builder.Print();
                     }
@@ -102,6 +106,11 @@ namespace MelveLor.ViewModel.Member
         /// 最近一次提交的充值记录
         /// </summary>
         public sv_memberrechargerecord Record { get; private set; }
+
+        /// <summary>
+        /// 最近一次充值成功的小票数据
+        /// </summary>
+        public MemberTemplateData Ticket { get; private set; }
 
         /// <summary>
         /// 支付方式

@@ -374,6 +374,8 @@ namespace MelveLor.ViewModel.Member
                 DispatcherHelper.BeginInvoke((r, s) =>
                 {
                     s.CardNo = r.Data;
+                    // Member 无变更通知，刷新绑定
+                    this.OnPropertyChanged("Member");
                 }, result, state, DispatcherPriority.Normal);
             }, this.Member);
         }
