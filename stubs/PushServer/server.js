@@ -42,7 +42,8 @@ function createServer() {
         // The till answers the greeting with reg_shop_event<id>, naming its shop.
         socket.on(REGISTER_PREFIX + id, (payload) => {
             const userId = payload && payload.user_id;
-            if (userId === undefined || userId === null || userId === '') {
+            // A till answers every greeting it gets; a repeated answer for the same shop changes nothing.
+            if (userId === undefined || userId === null || userId === '' || socket.userId === String(userId)) {
                 return;
             }
             if (socket.userId !== null) {
