@@ -88,9 +88,10 @@ namespace Selvania.Tests
             var saved = LoginService.SaveUserConfigs(Token, new List<UserModuleConfigOnline> { figure, added });
             Assert.True(saved.IsSucc, saved.Msg);
 
-            var back = LoginService.GetUserConfig(Token);
+            // The till reads them back at its next login.
+            var back = LoginService.Userlogin(TestServer.Account, EncryptHelper.GetMd5String(TestServer.Password));
             Assert.True(back.IsSucc, back.Msg);
-            var read = back.Data.UserModuleConfigs;
+            var read = back.Data.Item2.UserModuleConfigs;
             Assert.Equal(configs.Count + 1, read.Count);
             var figureBack = read.Single(c => c.GroupCode == "WpfShufflingFigure");
             Assert.Equal("images/a.png,images/b.png", figureBack.Value);
@@ -232,13 +233,13 @@ namespace Selvania.Tests
             Assert.True(ProductService.PlaceOrder(Token, Bill(1, "S1", 1)).IsSucc);
             var changed = CateringService.OperateCateringTableByOperateType(Token, new OperateCateringTableModel { OperateTableId = 1, OperateType = EnumOperateCateringTable.ChangeTable, ChangeOrFightCateringTableId = 2 });
             Assert.True(changed.IsSucc, changed.Msg);
-            Assert.Single(OrderService.GetWithoutListByTableId(Token, 2).Data);
+            Assert.True(OrderService.GetGuandanmModelByTableId(Token, 2, 0).IsSucc);
 
             Assert.True(ProductService.PlaceOrder(Token, Bill(3, "S2", 1)).IsSucc);
-            var fromThree = OrderService.GetWithoutListByTableId(Token, 3).Data.Single();
-            var merged = CateringService.AndCateringTable(Token, fromThree.sv_without_list_id, 2);
+            var fromThree = OrderService.GetGuandanmModelByTableId(Token, 3, 0).Data;
+            var merged = CateringService.AndCateringTable(Token, fromThree.WithoutListId, 2);
             Assert.True(merged.IsSucc, merged.Msg);
-            Assert.Empty(OrderService.GetWithoutListByTableId(Token, 3).Data);
+            Assert.False(OrderService.GetGuandanmModelByTableId(Token, 3, 0).IsSucc);
 
             var tables = CateringService.GetRegionAndTable(Token);
             Assert.True(tables.IsSucc, tables.Msg);
@@ -285,10 +286,9 @@ namespace Selvania.Tests
             Assert.True(sales.IsSucc, sales.Msg);
             Assert.Equal(1, sales.Data.RowCount);
 
-            Assert.True(OrderService.SendWechatTpMsgNotify(7, "{\"type\":1,\"Messages\":[\"取餐\"]}").IsSucc);
-            var sms = SmsService.GetSmsSmsListByMemberId(Token, 7, 1, 100);
+            var sms = SmsService.GetSmsSmsListByMemberId(Token, 1, 1, 100);
             Assert.True(sms.IsSucc, sms.Msg);
-            Assert.Contains("取餐", sms.Data.Single().sms_smslist_text);
+            Assert.Contains("充值", sms.Data.Single().sms_smslist_text);
             var employees = EmployeeService.GetEmployeePageList(Token);
             Assert.True(employees.IsSucc, employees.Msg);
             Assert.Equal(new[] { "李四", "王五" }, employees.Data.Select(e => e.Name));

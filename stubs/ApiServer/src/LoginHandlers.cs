@@ -10,9 +10,9 @@ using Newtonsoft.Json.Linq;
 namespace ApiServer
 {
     /// <summary>
-    /// Sign-in, account and configuration calls (LoginService): UserLogin, Islogin,
+    /// Sign-in, account and configuration calls (LoginService): UserLogin,
     /// SaveConfigdetailByList / SaveConfigdetailList, ChangePwd, AppDecOrderUpdatePre, and the
-    /// serial numbers (GetUserPage, GetDailySerialNumber).
+    /// serial numbers (GetUserPage).
     /// </summary>
     public static class LoginHandlers
     {
@@ -44,7 +44,6 @@ namespace ApiServer
         {
             var store = server.Store;
             server.Map("/api/Login/UserLogin", req => UserLogin(store, req));
-            server.MapKey("/api/Login/Islogin", (req, s) => Reply.Json(UserInfo(store)));
             server.MapKey("/api/TakeOutFood/SaveConfigdetailByList", (req, s) =>
             {
                 var ja = req.Json() as JArray;
@@ -62,18 +61,6 @@ namespace ApiServer
             server.MapKey("/api/User/ChangePwd", (req, s) => ChangePassword(req, s));
             server.Map("/api/Login/AppDecOrderUpdatePre", req => RenewalOrder(store, req));
             server.MapKey("/System/GetUserPage", (req, s) => Reply.Ok(UserConfigNow(store)));
-            server.MapKey("/System/GetDailySerialNumber", (req, s) =>
-            {
-                var today = DateTime.Today.ToString("yyyy-MM-dd");
-                if (store.DailySerialDay != today)
-                {
-                    store.DailySerialDay = today;
-                    store.DailySerialNumber = 1;
-                }
-                var number = store.DailySerialNumber;
-                if (req.QBool("plusone")) store.DailySerialNumber++;
-                return Reply.Ok(number.ToString());
-            });
         }
 
         private static Reply UserLogin(Store store, Request req)

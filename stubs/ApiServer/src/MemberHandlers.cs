@@ -8,8 +8,8 @@ namespace ApiServer
 {
     /// <summary>
     /// Members and top-ups (MemberService): list, find, add (with its first top-up), edit,
-    /// delete, new card, recharge (cash at once; WeChat/Alipay pending until marked paid), undo,
-    /// recharge lists and statistics, member codes, coupons, SMS log.
+    /// delete, new card, recharge (cash at once; WeChat/Alipay pending until marked paid),
+    /// recharge list, member codes, coupons, SMS log.
     /// </summary>
     public static class MemberHandlers
     {
@@ -20,7 +20,6 @@ namespace ApiServer
         {
             var store = server.Store;
             server.MapKey("/api/user/GetMemberList", (req, s) => List(store, req));
-            server.MapKey("/api/user/GetUser_Coutnt", (req, s) => Statistics(store));
             server.Map("/api/user/Updatememberregister", req => WithKey(server, req, s => UpdateField(store, req)));
             server.MapKey("/api/user/DeleteMember", (req, s) =>
             {
@@ -40,32 +39,11 @@ namespace ApiServer
             server.MapKey("/rechargeable", (req, s) => Recharge(store, req, s, false));
             server.MapKey("/rechargeable/AppRecharge", (req, s) => Recharge(store, req, s, true));
             server.MapKey("/rechargeable/QueryMemberRechargeOrder", (req, s) => QueryRecharge(store, req.Q("orderNumber")));
-            server.MapKey("/rechargeable/Post_cancelto_up", (req, s) => UndoRecharge(store, req.QLong("id")));
             server.MapKey("/intelligent/GetSavingsList", (req, s) =>
             {
                 var id = req.QLong("member_id");
                 var rows = store.Recharges.Where(r => Json.Long(r, "member_id") == id).OrderByDescending(r => Json.Long(r, "recharge_id"));
                 return Reply.Ok(new JArray(Json.Page(rows, req.QInt("page", 1), 5).Select(r => RechargeRow(store, r))));
-            });
-            server.MapKey("/intelligent/GetSavingsList_new", (req, s) =>
-            {
-                var rows = FilterRecharges(store, req).ToList();
-                var page = Json.Page(rows, req.QInt("page", 1), 20);
-                return Reply.Ok(new JObject { { "total", rows.Count }, { "dataList", new JArray(page.Select(r => RechargeRow(store, r))) } });
-            });
-            server.MapKey("/intelligent/getSumtop_up_new", (req, s) =>
-            {
-                var rows = FilterRecharges(store, req).ToList();
-                var live = rows.Where(r => !Json.Bool(r, "sv_mrr_state")).ToList();
-                return Reply.Ok(new JObject
-                {
-                    { "presenttotal", live.Sum(r => Json.Num(r, "sv_mrr_present")) },
-                    { "sumup", live.Sum(r => Json.Num(r, "sv_mrr_money")) },
-                    { "consumption", store.Orders.Sum(o => StoredValuePaid(o)) },
-                    { "sumcancel", rows.Where(r => Json.Bool(r, "sv_mrr_state")).Sum(r => Json.Num(r, "sv_mrr_money")) },
-                    { "all_sv_mw_availableamount", ActiveMembers(store).Sum(m => Json.Num(m, "sv_mw_availableamount")) },
-                    { "list", new JArray(ActiveMembers(store).OrderByDescending(m => Json.Num(m, "sv_mw_availableamount")).Take(3).Select(Json.Copy)) }
-                });
             });
             server.MapKey("/Order/GetCouponListByMemberIdOrCouponCode", (req, s) =>
             {
@@ -80,19 +58,6 @@ namespace ApiServer
                 var id = req.Q("memberId");
                 var rows = store.Sms.Where(m => id.Length == 0 || Json.Str(m, "member_id") == id);
                 return Reply.Ok(new JArray(Json.Page(rows, req.QInt("pageIndex", 1), req.QInt("pageSize", 100)).Select(Json.Copy)));
-            });
-            // SendWechatTpMsgNotify carries no key: the message is kept beside the member's SMS log.
-            server.Map("/rechargeable/SendWechatTpMsgNotify", req =>
-            {
-                var body = req.Json();
-                if (body == null) return Reply.Fail("消息不能为空");
-                // sms_smslist.apptype is a number on the client: 1 marks a WeChat notice.
-                store.Sms.Add(new JObject
-                {
-                    { "sms_smslist_id", store.NextId("sms") }, { "user_id", store.ShopUserId }, { "member_id", req.Q("member_id") },
-                    { "sms_smslist_text", body.ToString(Newtonsoft.Json.Formatting.None) }, { "sms_smslistdate", Json.Now() }, { "apptype", 1 }
-                });
-                return Reply.Ok(true);
             });
         }
 
@@ -231,27 +196,6 @@ namespace ApiServer
             return row;
         }
 
-        private static Reply Statistics(Store store)
-        {
-            var members = ActiveMembers(store).ToList();
-            var today = DateTime.Today;
-            Func<JObject, DateTime?> birth = m => { DateTime b; return DateTime.TryParse(Json.Str(m, "sv_mr_birthday"), out b) ? b : (DateTime?)null; };
-            var todays = store.Orders.Where(o => { DateTime d; return DateTime.TryParse(Json.Str(o, "order_datetime"), out d) && d.Date == today; }).ToList();
-            var newToday = members.Count(m => { DateTime d; return DateTime.TryParse(Json.Str(m, "sv_mr_adddate"), out d) && d.Date == today; });
-            return Reply.Ok(new JObject
-            {
-                { "bircount", members.Count(m => birth(m)?.Month == today.Month && birth(m)?.Day == today.Day) },
-                { "mbircount", members.Count(m => birth(m)?.Month == today.Month) },
-                { "usercount", members.Count },
-                { "blanceamount", members.Sum(m => Json.Num(m, "sv_mw_availableamount")) },
-                { "averageUser", newToday.ToString() },
-                { "receivable_count", store.Orders.Where(o => Json.Long(o, "user_cardno") > 0).Sum(o => Json.Num(o, "order_receivable")) },
-                { "ordercount", store.Orders.Count(o => Json.Long(o, "user_cardno") > 0) },
-                { "average", (int)todays.Sum(o => Json.Num(o, "order_receivable")) },
-                { "topUser", new JArray(members.OrderByDescending(m => Json.Num(m, "sv_mw_sumamount")).Take(3).Select(Json.Copy)) }
-            });
-        }
-
         /// <summary>
         /// A top-up. The record (sv_memberrechargerecord) names its member by member_id. A wallet
         /// top-up answers the pending message with the order number (a GUID) and waits for
@@ -319,43 +263,6 @@ namespace ApiServer
             if (Json.Str(row, "sv_mrr_date").Length == 0 || row["sv_mrr_date"].Type == JTokenType.Null) row["sv_mrr_date"] = Json.Now();
             store.Recharges.Add(row);
             member["sv_mw_availableamount"] = before + amount;
-        }
-
-        private static Reply UndoRecharge(Store store, long id)
-        {
-            var row = store.Recharges.FirstOrDefault(r => Json.Long(r, "recharge_id") == id);
-            if (row == null) return Reply.Fail("充值记录不存在");
-            if (Json.Bool(row, "sv_mrr_state")) return Reply.Fail("该充值已撤销");
-            var member = store.Member(Json.Long(row, "member_id"));
-            var amount = Json.Num(row, "sv_mrr_money") + Json.Num(row, "sv_mrr_present");
-            if (member != null)
-            {
-                var balance = Json.Num(member, "sv_mw_availableamount");
-                if (balance < amount) return Reply.Fail("会员余额不足，无法撤销");
-                member["sv_mw_availableamount"] = balance - amount;
-            }
-            row["sv_mrr_state"] = true;
-            return Reply.Ok(true);
-        }
-
-        private static IEnumerable<JObject> FilterRecharges(Store store, Request req)
-        {
-            IEnumerable<JObject> rows = store.Recharges;
-            var memberId = req.Q("member_id");
-            if (memberId.Length > 0 && memberId != "0") rows = rows.Where(r => Json.Str(r, "member_id") == memberId);
-            var pay = req.Q("zhifu");
-            if (pay.Length > 0) rows = rows.Where(r => Json.Str(r, "sv_mrr_payment") == pay);
-            var keys = req.Q("keys");
-            if (keys.Length > 0)
-                rows = rows.Where(r =>
-                {
-                    var m = store.Members.FirstOrDefault(x => Json.Long(x, "member_id") == Json.Long(r, "member_id"));
-                    return m != null && (Json.Str(m, "sv_mr_cardno").Contains(keys) || Json.Str(m, "sv_mr_name").Contains(keys) || Json.Str(m, "sv_mr_mobile").Contains(keys));
-                });
-            DateTime from, to;
-            if (DateTime.TryParse(req.Q("date"), out from)) rows = rows.Where(r => Date(r, "sv_mrr_date") >= from);
-            if (DateTime.TryParse(req.Q("date2"), out to)) rows = rows.Where(r => Date(r, "sv_mrr_date") < to.Date.AddDays(1));
-            return rows.OrderByDescending(r => Json.Long(r, "recharge_id"));
         }
 
         private static DateTime Date(JObject jo, string key)

@@ -28,7 +28,6 @@ namespace ApiServer
             server.MapKey("/Catering/GetCashierRegionTableInfo", (req, s) => TableBoard(store));
             server.MapKey("/Catering/OperateCateringTableByOperateType", (req, s) => OperateTable(store, req.JsonObject()));
             server.MapKey("/Catering/AndCateringTable", (req, s) => MoveBill(store, req.QLong("mergeOutWithoutListId"), req.QLong("mergeIotoTableId")));
-            server.MapKey("/Catering/FightTableChangeToNewTable", (req, s) => MoveBill(store, req.QLong("orderListId"), req.QLong("newTableId")));
             server.MapKey("/Order/GetGuandanmModelByTableId", (req, s) =>
             {
                 var w = req.QLong("withoutListId");
@@ -49,8 +48,6 @@ namespace ApiServer
                 var all = rows.OrderByDescending(b => Json.Long(b, "sv_without_list_id")).ToList();
                 return Reply.Ok(new JObject { { "Total", all.Count }, { "DataList", new JArray(Json.Page(all, req.QInt("page", 1), req.QInt("pageSize", 20)).Select(BillRow)) } });
             });
-            server.MapKey("/Catering/GetWithoutListByTableId", (req, s) =>
-                Reply.Ok(new JArray(store.OpenBills.Where(b => Json.Long(b, "sv_table_id") == req.QLong("tableId")).Select(BillRow))));
             server.MapKey("/Order/DeleteWithOrderList", (req, s) =>
             {
                 var bill = store.OpenBills.FirstOrDefault(b => Json.Long(b, "sv_without_list_id") == req.QLong("withListId"));
@@ -61,17 +58,11 @@ namespace ApiServer
                 return Reply.Ok(true);
             });
             server.MapKey("/Order/UpdateTableRowByRowName", (req, s) => UpdateRows(store, req.Q("tableName"), req.Q("setRow"), req.Q("where")));
-            server.MapKey("/Catering/SubtractWithOrderFoodNumber", (req, s) => Subtract(store, req.QLong("orderProductId"), Num(req.Q("num"))));
             server.MapKey("/Catering/SubtractWithOrderFoodNumberWithCatering", (req, s) => Subtract(store, req.QLong("orderProductId"), Num(req.Q("num"))));
             server.MapKey("/Catering/CancelSubtractWithOrderFoodNumberWithCatering", (req, s) => Subtract(store, req.QLong("orderProductId"), -Num(req.Q("num"))));
             server.MapKey("/Catering/CancelWithOrderWithTable", (req, s) => CancelBill(store, req.QLong("sv_without_list_id")));
             server.MapKey("/Catering/CancelWithOrderWithTableWithCatering", (req, s) => CancelBill(store, req.QLong("sv_without_list_id")));
 
-            server.MapKey("/Order/GetOrderListByOrderId", (req, s) =>
-            {
-                var order = store.Orders.FirstOrDefault(o => Json.Long(o, "sv_order_list_id") == req.QLong("order_id"));
-                return order == null ? Reply.Fail("订单不存在") : Reply.Ok(Json.Copy(order));
-            });
             server.MapKey("/Intelligent/GetIntelligentSalesLists", (req, s) => SalesList(store, req));
         }
 

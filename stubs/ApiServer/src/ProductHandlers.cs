@@ -8,7 +8,7 @@ namespace ApiServer
 {
     /// <summary>
     /// Products, categories, barcodes and tastes (ProductService): lists, add/edit, delete,
-    /// sold-out state, unboxing, barcode look-ups and generated codes.
+    /// and barcode look-ups.
     /// </summary>
     public static class ProductHandlers
     {
@@ -30,26 +30,8 @@ namespace ApiServer
             server.MapKey("/product/SaveCategory", (req, s) => SaveCategory(store, req.JsonObject()));
             server.MapKey("/product/GetProductPcCashierList", (req, s) => ProductList(store, req));
             server.MapKey("/product", (req, s) => req.Method == "DELETE" ? Delete(store, req.Q("ids")) : Save(store, req.JsonObject()));
-            server.MapKey("/product/GetSelectList", (req, s) =>
-                Reply.Ok(new JArray(store.Products.Where(p => Json.Bool(p, "sv_is_select")).Select(p => ProductRow(store, p)))));
-            server.MapKey("/product/OperateProductExtend", (req, s) =>
-            {
-                var body = req.JsonObject();
-                var product = store.Product(Json.Long(body, "product_id"));
-                if (product == null) return Reply.Fail("商品不存在");
-                foreach (var key in new[] { "sv_is_select", "sv_select_remaining", "sv_select_count" })
-                    if (body[key] != null) product[key] = body[key].DeepClone();
-                return Reply.Ok(true);
-            });
             server.MapKey("/product/GetCashierTasteInfoQueryByProductId", (req, s) => Tastes(store, req.QLong("prdouct_id"), req.QLong("productcategoryId")));
             server.MapKey("/product/GetGoodsInfoByBarcode", (req, s) => Barcode(store, req.Q("barcode")));
-            server.MapKey("/product/ProductDevanning", (req, s) => Unbox(store, req));
-            server.MapKey("/product/GetAutomaticallyGenerateMemberId", (req, s) =>
-            {
-                var code = store.BarcodeCode.ToString();
-                if (req.QBool("plusone")) store.BarcodeCode++;
-                return Reply.Ok(code);
-            });
             server.MapKey("/product/Getsv_more_barcodeList", (req, s) => Reply.Ok(new JArray(store.MoreBarcodes.Select(Json.Copy))));
         }
 
@@ -216,20 +198,5 @@ namespace ApiServer
             return lib == null ? Reply.Fail("未找到该条码的商品") : Reply.Ok(Json.Copy(lib));
         }
 
-        /// <summary>Unboxing: one case (parentid) leaves the stock and ordernumber units (id) come in.</summary>
-        private static Reply Unbox(Store store, Request req)
-        {
-            var unit = store.Product(req.QLong("id"));
-            var box = store.Product(req.QLong("parentid"));
-            if (unit == null || box == null) return Reply.Fail("商品不存在");
-            double count;
-            if (!double.TryParse(req.Q("ordernumber"), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out count) &&
-                !double.TryParse(req.Q("ordernumber"), out count) || count <= 0)
-                return Reply.Fail("拆箱数量不正确");
-            if (Json.Num(box, "sv_p_storage") < 1) return Reply.Fail("整箱库存不足");
-            box["sv_p_storage"] = Json.Num(box, "sv_p_storage") - 1;
-            unit["sv_p_storage"] = Json.Num(unit, "sv_p_storage") + count;
-            return Reply.Ok(true);
-        }
     }
 }

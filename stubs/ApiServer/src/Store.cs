@@ -36,10 +36,7 @@ namespace ApiServer
         public List<JObject> ModuleConfigs = new List<JObject>();
 
         public long SerialNumber = 1;
-        public string DailySerialDay = DateTime.Today.ToString("yyyy-MM-dd");
-        public long DailySerialNumber = 1;
         public long MemberCode = 1;
-        public long BarcodeCode = 1;
 
         public List<JObject> Categories = new List<JObject>();
         public List<JObject> Products = new List<JObject>();
@@ -88,9 +85,7 @@ namespace ApiServer
             store.ModuleConfigs = List(seed, "moduleConfigs");
             var counters = seed["counters"] as JObject ?? new JObject();
             store.SerialNumber = counters.Value<long?>("serialNumber") ?? 1;
-            store.DailySerialNumber = counters.Value<long?>("dailySerialNumber") ?? 1;
             store.MemberCode = counters.Value<long?>("memberCode") ?? 1;
-            store.BarcodeCode = counters.Value<long?>("barcode") ?? 1;
             store.Categories = List(seed, "categories");
             store.Products = List(seed, "products");
             store.MoreBarcodes = List(seed, "moreBarcodes");

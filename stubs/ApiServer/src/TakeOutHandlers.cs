@@ -52,14 +52,6 @@ namespace ApiServer
             server.MapKey("/api/TakeOutFood/GetWithOrderAddListPrint", (req, s) => Queue(store, "add", req.QBool("needprint")));
             server.MapKey("/api/TakeOutFood/GetWithOrderReturnListPrint", (req, s) => Queue(store, "return", req.QBool("needprint")));
             server.MapKey("/api/TakeOutFood/GetWithOrderPaidWaitingListPrint", (req, s) => Queue(store, "paidwaiting", true));
-            server.MapKey("/Catering/SignOrderListPrintStateById", (req, s) =>
-            {
-                var id = req.QLong("orderId");
-                var entries = store.PrintQueue.Where(q => Json.Long(q["order"], "sv_without_list_id") == id || Json.Long(q["order"], "sv_order_list_id") == id).ToList();
-                if (entries.Count == 0) return Reply.Fail("订单不存在");
-                foreach (var e in entries) e["printed"] = true;
-                return Reply.Ok(true);
-            });
 
             // Take-out platform orders (seeded in takeOutOrders).
             server.MapKey("/api/TakeOutFood/GetTakeOutPageList", (req, s) =>
@@ -87,8 +79,6 @@ namespace ApiServer
             Platform(server, "ConfirmOrderByOrderId", "confirmed", null);
             Platform(server, "CancelOrderByOrderId", "cancelled", "reasonCode", "remark");
             Platform(server, "UpdateZbDispatchTipByOrderId", null, "tipAmount");
-            Platform(server, "AgreeRefundByOrderId", "refunded", "reason");
-            Platform(server, "RejectRefundByOrderId", "refund_rejected", "reason");
             Platform(server, "EleMeCallDelivery", "delivery_called", "fee");
             Platform(server, "PrepareZbDispatchByOrderId", "dispatch_prepared", "tipAmount", "shippingFee");
             Platform(server, "DispatchShipByOrderId", "dispatched", null);
