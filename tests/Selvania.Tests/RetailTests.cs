@@ -65,12 +65,11 @@ namespace Selvania.Tests
             Counter.LoadOrder(null);
         }
 
-        /// <summary>A retail shop and a salesclerk who may change quantities (a login sets both anew).</summary>
+        /// <summary>A retail shop and its owner, who may do everything (a login sets both anew).</summary>
         static void RetailShop()
         {
             Global.Setting.IsCatering = false;
-            Global.Setting.Salesclerk = new Salesclerk { Name = "店长", Permission = new Permission() };
-            Global.Setting.Salesclerk.Permission.SalesclerkOfFront.CanChangeProductNumber = true;
+            Global.Setting.Salesclerk = new Salesclerk { Name = "店长" };
         }
 
         /// <summary>Component JSON as the server sends it: pairs of (product id, count).</summary>
