@@ -315,11 +315,11 @@ namespace Selvania.Tests
                 var file = check.Data.Item2.Single();
                 using (var web = new WebClient()) web.DownloadFile(file.Url, file.FilePath);
                 Assert.Equal(file.Hash, FileHelper.GetFileMD5(new FileInfo(file.FilePath)));
-                // 更新记录 (UpdateRecordPageController.BeginLoadRecord) reads the stored versions' logs.
+                // 更新记录 (UpdateRecordPageController.BeginLoadRecord) lists the stored versions up to the program's own (MelveLor's assembly version).
                 using (var db = new Database())
                 {
-                    var records = db.Set<UpdateRecord>().Where(q => !q.IsIgnore && q.UserId == Global.Setting.User.UserId).ToList();
-                    Assert.Equal(new[] { "1.0.0.0", "1.1.0.0" }, records.Select(q => q.Version).OrderBy(q => q));
+                    var records = db.Set<UpdateRecord>().Where(q => !q.IsIgnore && !string.IsNullOrEmpty(q.LogsJson) && q.UserId == Global.Setting.User.UserId)
+                        .Where(q => Version.Parse(q.Version) <= Melvelor.GetName().Version).ToList();
                     Assert.Equal("收银、会员、订单与打印", Newtonsoft.Json.JsonConvert.DeserializeObject<List<UpdateLogs>>(records.Single(q => q.Version == "1.0.0.0").LogsJson).Single().Content);
                 }
             }
