@@ -175,9 +175,14 @@ namespace Selvania.Tests
             var server = Login();
             try
             {
-                // 美团外卖 (OrderOfApp(2)): each tab's panel asks for its platform status.
-                var tabs = new[] { EnumMeiTuanStatus.PushAPP, EnumMeiTuanStatus.Confirmed, EnumMeiTuanStatus.AlreadyDelivered, EnumMeiTuanStatus.Completed };
-                Func<string> tabOf = () => string.Join(",", tabs.Select(s => string.Join(" ", OrderService.GetTakeOutFoodOrderPageListByUserId(Global.Setting.Token, (int)s, 2, 1, 100).Data.Item1.Select(q => q.order_id))));
+                // 美团外卖 (OrderOfApp(2), a WPF control): its compiled constructor gives each tab's panel the tab's
+                // element of the status array; each panel asks for that platform status.
+                var ctor = Mono.Cecil.ModuleDefinition.ReadModule(Melvelor.Location).GetType("MelveLor.View.Order.OrderOfApp").Methods.Single(m => m.IsConstructor).Body.Instructions;
+                Assert.Equal(new[] { "待接单", "已接单", "配送中", "已完成" }, ctor.Where(i => i.OpCode.Code == Mono.Cecil.Cil.Code.Ldstr).Select(i => (string)i.Operand));
+                Assert.Equal(Mono.Cecil.Cil.Code.Ldelem_I4, ctor.Single(i => (i.Operand as Mono.Cecil.MethodReference)?.Name == "set_Status").Previous.OpCode.Code);
+                var init = ((Mono.Cecil.FieldDefinition)ctor.Single(i => i.OpCode.Code == Mono.Cecil.Cil.Code.Ldtoken).Operand).InitialValue;
+                var tabs = Enumerable.Range(0, init.Length / 4).Select(k => BitConverter.ToInt32(init, 4 * k));
+                Func<string> tabOf = () => string.Join(",", tabs.Select(s => string.Join(" ", OrderService.GetTakeOutFoodOrderPageListByUserId(Global.Setting.Token, s, 2, 1, 100).Data.Item1.Select(q => q.order_id))));
                 Assert.Equal("900001,,,", tabOf());
 
                 // The card's 接单 and 自配送 (OrderOfAppItemController); the platform then reports it delivered.
