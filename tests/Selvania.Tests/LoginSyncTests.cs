@@ -119,6 +119,7 @@ namespace Selvania.Tests
                 Assert.False(Global.Setting.Salesclerk.Permission.SalesclerkOfFront.CanChangeReceive);
                 var owner = new AppLoginController(false).Login(Account, Password);
                 Assert.True(owner.IsSucc, owner.Msg);
+                Assert.True(Global.Setting.Salesclerk.Permission.SalesclerkOfFront.CanChangeReceive);
             }
             finally
             {

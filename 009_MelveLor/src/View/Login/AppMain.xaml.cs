@@ -175,6 +175,7 @@ namespace MelveLor.View.Login
             }
 
             this.keyboard_box.Visibility = Visibility.Visible;
+            this.keyboard_box.UpdateLayout();
             var ani = new DoubleAnimation
             {
                 From = top,
@@ -232,6 +233,7 @@ namespace MelveLor.View.Login
             if (!CanAnimate()) return;
 
             this.keyboard_box.Visibility = Visibility.Visible;
+            this.keyboard_box.UpdateLayout();
             var ani = new DoubleAnimation
             {
                 From = this.canvas.Height,
@@ -395,7 +397,7 @@ namespace MelveLor.View.Login
                     network.Ping();
                     DispatcherHelper.Invoke(() => { var s = network.Status; if (s == 0 || s == 1) OnStatusChanged(s); }, System.Windows.Threading.DispatcherPriority.Normal);
                 }
-                else DispatcherHelper.Invoke(() => { OnStatusChanged(network.Status); }, System.Windows.Threading.DispatcherPriority.Normal);
+                else DispatcherHelper.Invoke(() => { network.HasNet = false; OnStatusChanged(network.Status); }, System.Windows.Threading.DispatcherPriority.Normal);
             }, flag);
         }
 

@@ -223,6 +223,8 @@ namespace MelveLor.ViewModel.Login
 
                 // SyncUserConfig.ReadDatabase finds the user by Setting.Login's account and hash.
                 Global.Setting.Login = history;
+                // ReadDatabase puts in this account's clerk row; the owner has none and keeps the default, every permission.
+                Global.Setting.Salesclerk = new Salesclerk();
                 var read = sync.ReadDatabase();
                 if (!read.IsSucc)
                 {
