@@ -122,7 +122,7 @@ namespace Selvania.Model
         public double Count { get; set; }
         public DateTime? OrderTime { get; set; }
         public DateTime ProductionDate { get; set; }
-        public List<string> Taste { get; set; }
+        public List<string> Taste { get; set; } = new List<string>();
         public double TotalPrice { get; set; }
         public double UnitPrice { get; set; }
         public double? UnitPriceOfMember { get; set; }

@@ -89,6 +89,13 @@ namespace Selvania.Tests
             var keys = ((JObject)Template("标签A")["Blocks"]).Properties().Select(q => q.Name).ToList();
             Assert.Equal(new[] { "Title", "UnitPrice", "Barcode", "BarcodeImage", "Specs" }, keys);
 
+            // The dish labels of an order, as the counter prints them: a taste is listed, none leaves an empty list.
+            var order = SettledOrder();
+            order.Products[0].Tastes.Add(new Taste { Name = "辣" });
+            var labels = order.ToLabelTemplateData(new Shop());
+            Assert.Equal(new[] { "辣" }, labels[0].Key.Taste);
+            Assert.Empty(labels[1].Key.Taste);
+
             var tickets = SettledOrder().ToPrinterTemplateDataGroupByPrintId();
             Assert.Equal(new long[] { 3, 4 }, tickets.Select(q => q.PrinterId).OrderBy(q => q).ToArray());
             Assert.Equal("Rice", tickets.Single(q => q.PrinterId == 3).GoodsList.Single().Name);
