@@ -72,6 +72,8 @@ namespace Selvania.Common.Extension
                         // This mutates the caller's PageInfoOfLabel in place, so the on-screen
                         // layout object also ends up showing placeholder text after the save.
                         block.Value.Text = textMap[block.Key];
+                        // 空字段在打印填充时才隐藏
+                        block.Value.IsHide = false;
                     }
                 }
                 using (Database database = new Database())
@@ -171,6 +173,8 @@ namespace Selvania.Common.Extension
                     if (textMap.ContainsKey(block.Key))
                     {
                         block.Value.Text = textMap[block.Key];
+                        // 空字段在打印填充时才隐藏
+                        block.Value.IsHide = false;
                     }
                 }
                 using (Database database = new Database())
@@ -249,6 +253,8 @@ namespace Selvania.Common.Extension
                     if (textMap.ContainsKey(block.Key))
                     {
                         block.Value.Text = textMap[block.Key];
+                        // 空字段在打印填充时才隐藏
+                        block.Value.IsHide = false;
                     }
                 }
                 using (Database database = new Database())
@@ -324,6 +330,8 @@ namespace Selvania.Common.Extension
                     if (textMap.ContainsKey(block.Key))
                     {
                         block.Value.Text = textMap[block.Key];
+                        // 空字段在打印填充时才隐藏
+                        block.Value.IsHide = false;
                     }
                 }
                 using (Database database = new Database())
@@ -399,6 +407,8 @@ namespace Selvania.Common.Extension
                     if (textMap.ContainsKey(block.Key))
                     {
                         block.Value.Text = textMap[block.Key];
+                        // 空字段在打印填充时才隐藏
+                        block.Value.IsHide = false;
                     }
                 }
                 using (Database database = new Database())
@@ -474,6 +484,8 @@ namespace Selvania.Common.Extension
                     if (textMap.ContainsKey(block.Key))
                     {
                         block.Value.Text = textMap[block.Key];
+                        // 空字段在打印填充时才隐藏
+                        block.Value.IsHide = false;
                     }
                 }
                 using (Database database = new Database())
