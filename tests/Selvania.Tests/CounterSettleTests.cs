@@ -191,6 +191,34 @@ namespace Selvania.Tests
         }
 
         [Fact]
+        public void MemberDiscountCouponAndCartChanges_KeepTheAmountRight()
+        {
+            var settle = FastFoodOrder(4);
+            var member = MemberService.GetMemberList(Global.Setting.Token, 1, 1, "VIP001").Data.Item2.Single();
+            member.Discount = 8;
+            typeof(SettlementPageController).GetProperty("Member").SetValue(settle, member);
+            settle.PayCommand.Execute("优惠券");
+            ((StCouponSelector)Global.Ioc<ICouponSelector>()).Picked(
+                MemberService.GetCouponListByMemberIdOrCouponCode(Global.Setting.Token, member.OnlineId).Data.Single(c => c.sv_coupon_use_conditions == 30));
+            Assert.Equal(33.4, settle.AmountOfReceivable, 6);
+
+            // A line added as the counter adds it (member discount), then the cart falls below the coupon's 30.
+            var line = Global.Setting.Products[0].ToSettleOfProduct(1, Global.Setting.Products[0].GetDiscount(settle.Member) ?? 1);
+            settle.Order.Products.Add(line);
+            Assert.Equal(43, settle.AmountOfReceivable, 6);
+            settle.Order.Products.Remove(line);
+            settle.Order.Products[0].QuantityOfBuy = 3;
+            settle.Order.Products[0].CalculatePrice();
+            Assert.Equal(28.8, settle.AmountOfReceivable, 6);
+            Assert.Equal(0, settle.Order.CouponId);
+
+            // Without the member, the member's coupon goes too.
+            settle.NoMemberCommand.Execute(null);
+            Assert.Null(settle.Coupon);
+            Assert.Equal(36, settle.AmountOfReceivable, 6);
+        }
+
+        [Fact]
         public void WeightBarcode_FindsTheWeighedProductByItsNumber()
         {
             var manager = (IProductManager)Activator.CreateInstance(

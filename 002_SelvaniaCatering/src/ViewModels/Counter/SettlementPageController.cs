@@ -311,10 +311,11 @@ namespace Selvania.Catering.ViewModels.Counter
         {
             if (this.Order == null) return;
             var total = Math.Round(this.Order.Products.Where(q => q.StatusOfReturn != 2).Sum(q => q.TotalOfSales), 2);
-            var c = this.Coupon;
+            //未满使用条件的券不用于本单
+            var c = this.Coupon != null && total >= this.Coupon.sv_coupon_use_conditions ? this.Coupon : null;
             this.Order.CouponId = c == null ? 0 : c.sv_record_id;
             this.Order.DiscountOfCoupon = c == null ? 0 : c.sv_coupon_discount;
-            this.Order.AmountOfCoupon = c == null || total < c.sv_coupon_use_conditions ? 0
+            this.Order.AmountOfCoupon = c == null ? 0
                 : Math.Round(c.sv_coupon_type == 1 ? total * (1 - c.sv_coupon_discount) : Math.Min(c.sv_coupon_money, total), 2);
             this.Order.AmountOfReceivable = total;
             this.Order.AmountOfPaid = Math.Round(total - this.Order.AmountOfCoupon, 2);
@@ -324,10 +325,11 @@ namespace Selvania.Catering.ViewModels.Counter
         }
 
         /// <summary>
-        /// 会员变化：每行按会员折扣重算，再计算应收
+        /// 会员变化：原会员的优惠券不再使用，每行按会员折扣重算，再计算应收
         /// </summary>
         private void OnMemberChanged()
         {
+            this.Coupon = null;
             if (this.Order == null) return;
             foreach (var p in this.Order.Products)
             {
