@@ -124,11 +124,14 @@ namespace Selvania.Tests
             display.LoadOrder(counter.Order);
             var refreshed = 0;
             display.PropertyChanged += (s, e) => refreshed++;
+            var shown = 0;
+            counter.View.PropertyChanged += (s, e) => { if (e.PropertyName == "Order") shown++; };
 
             for (var i = 0; i < 3; i++) counter.Add(Global.Setting.Products[0], "6900000000035");
             var order = counter.Order;
             Assert.Equal(36, order.AmountOfPaid, 6);
             Assert.True(refreshed > 0);
+            Assert.True(shown > 0);
             Assert.Equal(36, display.Order.AmountOfReceivable, 6);
 
             // EasyPay's Confirmed for cash 50, then the settlement's steps behind its loading dialog.
@@ -282,6 +285,8 @@ namespace Selvania.Tests
         readonly object controller = Activator.CreateInstance(ControllerType, true);
 
         public SettleOfOrder Order { get { return (SettleOfOrder)ControllerType.GetProperty("Order").GetValue(controller); } }
+        /// <summary>What the 008 CounterPage binds (its 应收 reads Order.AmountOfPaid).</summary>
+        public System.ComponentModel.INotifyPropertyChanged View { get { return (System.ComponentModel.INotifyPropertyChanged)controller; } }
         public CateringTable Table { get { return null; } }
         public void LoadOrder(SettleOfOrder order = null) { Reset(); ControllerType.GetMethod("LoadOrder").Invoke(controller, new object[] { order }); }
         public void Reset() { ControllerType.GetMethod("Reset").Invoke(controller, null); }

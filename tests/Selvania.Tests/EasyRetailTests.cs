@@ -114,7 +114,7 @@ namespace Selvania.Tests
         public void Reset() { }
     }
 
-    public class FakeSettleViewModel : ISettleViewModel
+    public class FakeSettleViewModel : Selvania.Frame.Mvvm.PropertyChangedBase, ISettleViewModel
     {
         public Member Member { get; set; }
         public ObservableCollection<PaymentInfo> PaymentMethods { get { return null; } }   // PaymentInfo holds a WPF image

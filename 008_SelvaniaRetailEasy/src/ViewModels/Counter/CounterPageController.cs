@@ -57,6 +57,11 @@ namespace Selvania.Retail.Easy.ViewModels.Counter
         {
             settle = Global.Ioc<ISettle>();
             SettleController = Global.Ioc<ISettleViewModel>();
+            // 结算控制器随购物车重新计算应收后，刷新界面上的应收
+            ((System.ComponentModel.INotifyPropertyChanged)SettleController).PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "AmountOfReceivable") OnPropertyChanged("Order");
+            };
             scalesReader = Global.Ioc<IScalesReader>();
             orderReader = Global.Ioc<IOrderReader>();
         }
