@@ -124,11 +124,14 @@ namespace Selvania.Tests
             display.LoadOrder(counter.Order);
             var refreshed = 0;
             display.PropertyChanged += (s, e) => refreshed++;
+            var shown = 0;
+            counter.View.PropertyChanged += (s, e) => { if (e.PropertyName == "Order") shown++; };
 
             for (var i = 0; i < 3; i++) counter.Add(Global.Setting.Products[0], "6900000000035");
             var order = counter.Order;
             Assert.Equal(36, order.AmountOfPaid, 6);
             Assert.True(refreshed > 0);
+            Assert.True(shown > 0);
             Assert.Equal(36, display.Order.AmountOfReceivable, 6);
 
             // EasyPay's Confirmed for cash 50, then the settlement's steps behind its loading dialog.
@@ -188,6 +191,34 @@ namespace Selvania.Tests
             Assert.Equal(31, (double)Stored(order)["order_receivable"], 6);
             Assert.Equal(5, (double)Stored(order)["sv_coupon_amount"], 6);
             Assert.Single(MemberService.GetCouponListByMemberIdOrCouponCode(Global.Setting.Token, member.OnlineId).Data);
+        }
+
+        [Fact]
+        public void MemberDiscountCouponAndCartChanges_KeepTheAmountRight()
+        {
+            var settle = FastFoodOrder(4);
+            var member = MemberService.GetMemberList(Global.Setting.Token, 1, 1, "VIP001").Data.Item2.Single();
+            member.Discount = 8;
+            typeof(SettlementPageController).GetProperty("Member").SetValue(settle, member);
+            settle.PayCommand.Execute("优惠券");
+            ((StCouponSelector)Global.Ioc<ICouponSelector>()).Picked(
+                MemberService.GetCouponListByMemberIdOrCouponCode(Global.Setting.Token, member.OnlineId).Data.Single(c => c.sv_coupon_use_conditions == 30));
+            Assert.Equal(33.4, settle.AmountOfReceivable, 6);
+
+            // A line added as the counter adds it (member discount), then the cart falls below the coupon's 30.
+            var line = Global.Setting.Products[0].ToSettleOfProduct(1, Global.Setting.Products[0].GetDiscount(settle.Member) ?? 1);
+            settle.Order.Products.Add(line);
+            Assert.Equal(43, settle.AmountOfReceivable, 6);
+            settle.Order.Products.Remove(line);
+            settle.Order.Products[0].QuantityOfBuy = 3;
+            settle.Order.Products[0].CalculatePrice();
+            Assert.Equal(28.8, settle.AmountOfReceivable, 6);
+            Assert.Equal(0, settle.Order.CouponId);
+
+            // Without the member, the member's coupon goes too.
+            settle.NoMemberCommand.Execute(null);
+            Assert.Null(settle.Coupon);
+            Assert.Equal(36, settle.AmountOfReceivable, 6);
         }
 
         [Fact]
@@ -254,6 +285,8 @@ namespace Selvania.Tests
         readonly object controller = Activator.CreateInstance(ControllerType, true);
 
         public SettleOfOrder Order { get { return (SettleOfOrder)ControllerType.GetProperty("Order").GetValue(controller); } }
+        /// <summary>What the 008 CounterPage binds (its 应收 reads Order.AmountOfPaid).</summary>
+        public System.ComponentModel.INotifyPropertyChanged View { get { return (System.ComponentModel.INotifyPropertyChanged)controller; } }
         public CateringTable Table { get { return null; } }
         public void LoadOrder(SettleOfOrder order = null) { Reset(); ControllerType.GetMethod("LoadOrder").Invoke(controller, new object[] { order }); }
         public void Reset() { ControllerType.GetMethod("Reset").Invoke(controller, null); }
