@@ -169,6 +169,8 @@ namespace Selvania.Tests
         {
             var page = Newtonsoft.Json.JsonConvert.DeserializeObject<PageInfoOfLabel>(Template("店内标签").ToString());
             page.Blocks.Add("Custom1", new BlockInfoOfLabel { Text = "Thank you" });
+            // The editor's sample hid the phone (the shop has none); the saved template must not keep it hidden.
+            page.Blocks["Phone"].IsHide = true;
             var result = page.SaveTemplate(PrinterTemplateType.LabelFk1);
             Assert.True(result.IsSucc, result.Msg);
             using (var db = new Database())
@@ -177,6 +179,7 @@ namespace Selvania.Tests
                 var saved = JObject.Parse(row.Template)["Blocks"];
                 Assert.Equal("Thank you", (string)saved["Custom1"]["Text"]);
                 Assert.Equal("单号：{OrderNo}", (string)saved["OrderNo"]["Text"]);
+                Assert.Null(saved["Phone"]["IsHide"]);
             }
         }
     }
