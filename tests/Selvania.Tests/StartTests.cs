@@ -184,6 +184,39 @@ namespace Selvania.Tests
             Assert.Equal(new[] { "ISaleModule", "IReturnModule" }, asked);
         }
 
+        /// <summary>The instructions of a view or controller, its lambdas included (they run on threads and the dispatcher, out of reach under Mono).</summary>
+        static List<Instruction> Instructions(string type, string assembly = "MelveLor")
+        {
+            var types = new List<TypeDefinition> { Module(assembly).GetType(type) };
+            types.AddRange(types[0].NestedTypes);
+            return types.SelectMany(t => t.Methods).Where(m => m.HasBody).SelectMany(m => m.Body.Instructions).ToList();
+        }
+
+        /// <summary>The referrer picker (MemberPicker) searches with canDelete false: the other members stay in memory and editable.</summary>
+        [Fact]
+        public void MemberPicker_SearchLeavesOtherMembers()
+        {
+            var call = Instructions("MelveLor.View.Member.MemberPicker").Single(i => (i.Operand as MethodReference)?.Name == "SearchAndSync");
+            Assert.Equal(OpCodes.Ldc_I4_0, call.Previous.OpCode);
+        }
+
+        /// <summary>The product editor's save keeps the id the server returns (ProductService.AddProductNew) on the product it adds to memory.</summary>
+        [Fact]
+        public void ProductEditor_KeepsTheSavedId()
+        {
+            Assert.Contains(Instructions("Selvania.Catering.ViewModels.Commodity.ProductEditorController", "Selvania.Catering"), i => (i.Operand as MethodReference)?.Name == "set_OnlineId");
+        }
+
+        /// <summary>NewMember's automatic card number goes into Member, which sends no change notice: the controller announces Member after it.</summary>
+        [Fact]
+        public void NewMember_AutomaticCardNoIsAnnounced()
+        {
+            var code = Instructions("MelveLor.ViewModel.Member.NewMemberController");
+            var set = code.Single(i => (i.Operand as MethodReference)?.Name == "set_CardNo" && i.Previous.ToString().Contains("get_Data"));
+            var next = code.Skip(code.IndexOf(set)).TakeWhile(i => i.OpCode != OpCodes.Ret).ToList();
+            Assert.Contains(next, i => i.Operand as string == "Member" && (i.Next.Operand as MethodReference)?.Name == "OnPropertyChanged");
+        }
+
         /// <summary>
         /// AppInit's database step. LoginService.UpdateDatabase reads Res/sql.json through Application.GetResourceStream,
         /// which needs PresentationFramework (missing under Mono); so this runs its SQL as it does, through SQLiteHelper:
