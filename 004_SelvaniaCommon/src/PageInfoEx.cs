@@ -398,12 +398,12 @@ namespace Selvania.Common
             try
             {
                 // These are top-level block positions in this layout: 3 order info, 4 goods, 5
-                // prices, 6 member, 7 notes. The indices are 0-based.
+                // totals, 6 prices, 7 member, 8 notes. The indices are 0-based.
                 int blockIndex = 3;
                 int goodsBlockIndex = 4;
-                int adviceBlockIndex = 5;
-                int contatcBlockIndex = 6;
-                int noteBlockIndex = 7;
+                int adviceBlockIndex = 6;
+                int contatcBlockIndex = 7;
+                int noteBlockIndex = 8;
                 // Ignore omits properties whose value is the default, so null font settings are
                 // not stored and stay inherited when the template is loaded. It also means an
                 // all-default node has no key, so a path through it cannot be indexed.
@@ -433,12 +433,12 @@ namespace Selvania.Common
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][3]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsTotalPrice}";
 
                 //价格信息
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{OriginalPrice}"; //原价
+                jobj["Blocks"][adviceBlockIndex - 1]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
+                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OriginalPrice}"; //原价
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{Coupon}"; //优惠
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{PaymentMethod}"; //收银方式
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{Change}"; //找零
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{PaidIn}"; //实收
+                jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{Change}"; //找零
+                jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{PaidIn}"; //实收
 
                 //会员结账信息
                 jobj["Blocks"][contatcBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{MemberName}"; //结账会员名
@@ -517,9 +517,9 @@ namespace Selvania.Common
                 #region 填充模板信息
                 int blockIndex = 3;
                 int goodsBlockIndex = 4;
-                int adviceBlockIndex = 5;
-                int contatcBlockIndex = 6;
-                int noteBlockIndex = 7;
+                int adviceBlockIndex = 6;
+                int contatcBlockIndex = 7;
+                int noteBlockIndex = 8;
                 string json = JsonConvert.SerializeObject(pageInfo, new JsonSerializerSettings
                 {
                     DefaultValueHandling = DefaultValueHandling.Ignore
@@ -542,12 +542,12 @@ namespace Selvania.Common
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][2]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsUnitPrice}";
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][3]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsTotalPrice}";
                 //价格信息
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{OriginalPrice}"; //原价
+                jobj["Blocks"][adviceBlockIndex - 1]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
+                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OriginalPrice}"; //原价
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{Coupon}"; //优惠
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{PaymentMethod}"; //收银方式
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{Change}"; //找零
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{PaidIn}"; //实收
+                jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{Change}"; //找零
+                jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{PaidIn}"; //实收
 
                 //会员结账信息
                 jobj["Blocks"][contatcBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{MemberName}"; //结账会员名
@@ -643,11 +643,7 @@ namespace Selvania.Common
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][3]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsTotalPrice}";
                 //价格信息
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{OriginalPrice}"; //原价
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{Coupon}"; //优惠
-                // Here PaidIn sits at row 2, cell 1, where the other bill layouts have
-                // PaymentMethod.
-                jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{PaidIn}"; //实收
+                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatol}"; //合计
                 #endregion
                 #region 固定模板板块
                 jobj["Blocks"][noteBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{Note}";
@@ -918,8 +914,8 @@ namespace Selvania.Common
 
 
                 //订单信息
-                jobj["Blocks"][blockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OrderNo}"; //订单号
-                jobj["Blocks"][blockIndex]["Blocks"][2]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OrderTime}"; //下单时间
+                jobj["Blocks"][blockIndex]["Blocks"][0]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OrderNo}"; //订单号
+                jobj["Blocks"][blockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OrderTime}"; //下单时间
 
                 //商品信息
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][0]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsName}";
@@ -1007,8 +1003,8 @@ namespace Selvania.Common
                 jobj["Blocks"][0]["InLines"][0]["Text"] = "{Title}"; //打印标题
                 jobj["Blocks"][workspaceIndex]["Blocks"][0]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{BeginTime}";
                 jobj["Blocks"][workspaceIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{EndTime}";
-                jobj["Blocks"][workspaceIndex]["Blocks"][2]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{ShopName}";
-                jobj["Blocks"][workspaceIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{Cashier}";
+                jobj["Blocks"][workspaceIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{ShopName}";
+                jobj["Blocks"][workspaceIndex]["Blocks"][2]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{Cashier}";
                 jobj["Blocks"][workspaceIndex]["Blocks"][4]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{Turnover}";
                 jobj["Blocks"][workspaceIndex]["Blocks"][5]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{CountOfPay}";
 

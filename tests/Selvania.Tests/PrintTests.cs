@@ -80,6 +80,49 @@ namespace Selvania.Tests
         }
 
         [Fact]
+        public void ReceiptTemplateSave_PutsEachPlaceholderWhereTheShippedLayoutHasIt()
+        {
+            // PageInfo carries WPF types, so each Save* is read from its compiled code: every
+            // jobj[..]..["InLines"][k]["Text"] = "..." it does is replayed on the layout the fill reads.
+            var type = Mono.Cecil.ModuleDefinition.ReadModule(typeof(RegexHelper).Assembly.Location).GetType("Selvania.Common.PageInfoEx");
+            var saves = new Dictionary<string, string> { { "SavePreKnotTemplate", "结账单" }, { "SaveBillTemplate", "结账单" }, { "SavTemplateOfSingleStation", "宾客单" },
+                { "SaveTemplateOfAlwaysSingle", "小票总单" }, { "SaveTemplateOfTakeOutFk", "外卖单" }, { "SaveTemplateOfDistributionFk", "配送单" },
+                { "SaveTemplateOfDailyStatement", "收银报表" }, { "SaveTemplateOfTopUp", "充值小票" } };
+            foreach (var save in saves)
+            {
+                var method = type.Methods.Single(m => m.Name == save.Key);
+                var ints = new Dictionary<int, int>();
+                var stack = new Stack<object>();
+                int writes = 0;
+                foreach (var i in method.Body.Instructions)
+                {
+                    string op = i.OpCode.Code.ToString(), call = (i.Operand as Mono.Cecil.MethodReference)?.Name;
+                    int? local = op.StartsWith("Ldloc") || op.StartsWith("Stloc") ? (i.Operand as Mono.Cecil.Cil.VariableDefinition)?.Index ?? int.Parse(op.Substring(6)) : (int?)null;
+                    if (op.StartsWith("Ldc_I4")) stack.Push(i.Operand == null ? (op == "Ldc_I4_M1" ? -1 : int.Parse(op.Substring(7))) : Convert.ToInt32(i.Operand));
+                    else if (op.StartsWith("Stloc") && stack.Count == 1 && stack.Peek() is int) ints[local.Value] = (int)stack.Pop();
+                    else if (op.StartsWith("Ldloc") && ints.ContainsKey(local.Value)) stack.Push(ints[local.Value]);
+                    else if (op.StartsWith("Ldloc") && method.Body.Variables[local.Value].VariableType.Name == "JObject") stack.Push(Template(save.Value));
+                    else if (op == "Ldstr") stack.Push(i.Operand);
+                    else if (op == "Sub" || op == "Add") { int b = (int)stack.Pop(), a = (int)stack.Pop(); stack.Push(op == "Sub" ? a - b : a + b); }
+                    else if (op == "Box" || op == "Nop" || call == "op_Implicit") continue;
+                    else if (call == "get_Item" && stack.Count == 2) { var key = stack.Pop(); stack.Push(((JToken)stack.Pop())[key]); }
+                    else if (call == "set_Item" && stack.Count == 3)
+                    {
+                        var text = (string)stack.Pop(); stack.Pop();
+                        var inline = (JToken)stack.Pop();
+                        Assert.True(inline != null && inline["IsHide"] == null, save.Key + " writes " + text + " to no shown inline");
+                        // The layout has the same placeholder there, or a plain label that Save rewrites.
+                        string shipped = (string)inline["Text"];
+                        Assert.True(text.Contains(shipped.Contains("{") ? shipped : "{"), save.Key + " writes " + text + " where the layout has " + shipped);
+                        writes++;
+                    }
+                    else stack.Clear();
+                }
+                Assert.True(writes > 5, save.Key);
+            }
+        }
+
+        [Fact]
         public void Label_FromProduct_AndKitchenTickets_GroupedByPrinter()
         {
             var label = new Product { Name = "Milk Tea", UnitPriceOfOriginal = 18, BarCode = "6900000000001" }.ToLabelTemplateData();
