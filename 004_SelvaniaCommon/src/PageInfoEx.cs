@@ -401,6 +401,7 @@ namespace Selvania.Common
                 // totals, 6 prices, 7 member, 8 notes. The indices are 0-based.
                 int blockIndex = 3;
                 int goodsBlockIndex = 4;
+                int totalBlockIndex = 5;
                 int adviceBlockIndex = 6;
                 int contatcBlockIndex = 7;
                 int noteBlockIndex = 8;
@@ -419,6 +420,7 @@ namespace Selvania.Common
                 jobj["Blocks"][1]["InLines"][0]["Text"] = "{Title}"; //打印标题
                 jobj["Blocks"][0]["InLines"][0]["Text"] = "{ShopName}"; //门店名
                 jobj["Blocks"][2]["InLines"][1]["Text"] = "{TableNo}"; //桌号标识
+                jobj["Blocks"][2]["InLines"][0]["Text"] = "{LebelOfTableNo}："; //桌号、牌号
 
                 //订单信息
                 jobj["Blocks"][blockIndex]["Blocks"][0]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OrderNo}"; //订单号
@@ -431,10 +433,16 @@ namespace Selvania.Common
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsCount}";
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][2]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsUnitPrice}";
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][3]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsTotalPrice}";
+                jobj["Blocks"][goodsBlockIndex]["Blocks"][4]["Blocks"][0]["Blocks"][0]["InLines"][0]["Text"] = "原价：{OriginalPrice}  优惠：{Coupon}"; //商品优惠
 
                 //价格信息
-                jobj["Blocks"][adviceBlockIndex - 1]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
+                jobj["Blocks"][totalBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
+                jobj["Blocks"][totalBlockIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatol}"; //合计
+                jobj["Blocks"][totalBlockIndex]["Blocks"][2]["Blocks"][0]["Blocks"][0]["InLines"][0]["Text"] = "{Tips}"; //提示
+                // 示例数据只有一个商品，合计行在编辑时是隐藏的；打印填充时才按数据隐藏
+                jobj["Blocks"][totalBlockIndex]["Blocks"][1]["IsHide"] = false;
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OriginalPrice}"; //原价
+                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{WipeZero}"; //抹零
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{Coupon}"; //优惠
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{PaymentMethod}"; //收银方式
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{Change}"; //找零
@@ -517,6 +525,7 @@ namespace Selvania.Common
                 #region 填充模板信息
                 int blockIndex = 3;
                 int goodsBlockIndex = 4;
+                int totalBlockIndex = 5;
                 int adviceBlockIndex = 6;
                 int contatcBlockIndex = 7;
                 int noteBlockIndex = 8;
@@ -530,6 +539,7 @@ namespace Selvania.Common
                 jobj["Blocks"][1]["InLines"][0]["Text"] = "{Title}"; //打印标题
                 jobj["Blocks"][0]["InLines"][0]["Text"] = "{ShopName}"; //门店名
                 jobj["Blocks"][2]["InLines"][1]["Text"] = "{TableNo}"; //桌号标识
+                jobj["Blocks"][2]["InLines"][0]["Text"] = "{LebelOfTableNo}："; //桌号、牌号
 
                 //订单信息
                 jobj["Blocks"][blockIndex]["Blocks"][0]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OrderNo}"; //订单号
@@ -541,9 +551,15 @@ namespace Selvania.Common
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsCount}";
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][2]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsUnitPrice}";
                 jobj["Blocks"][goodsBlockIndex]["Blocks"][3]["Blocks"][3]["Blocks"][0]["InLines"][0]["Text"] = "{GoodsTotalPrice}";
+                jobj["Blocks"][goodsBlockIndex]["Blocks"][4]["Blocks"][0]["Blocks"][0]["InLines"][0]["Text"] = "原价：{OriginalPrice}  优惠：{Coupon}"; //商品优惠
                 //价格信息
-                jobj["Blocks"][adviceBlockIndex - 1]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
+                jobj["Blocks"][totalBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
+                jobj["Blocks"][totalBlockIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatol}"; //合计
+                jobj["Blocks"][totalBlockIndex]["Blocks"][2]["Blocks"][0]["Blocks"][0]["InLines"][0]["Text"] = "{Tips}"; //提示
+                // 示例数据只有一个商品，合计行在编辑时是隐藏的；打印填充时才按数据隐藏
+                jobj["Blocks"][totalBlockIndex]["Blocks"][1]["IsHide"] = false;
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OriginalPrice}"; //原价
+                jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{WipeZero}"; //抹零
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{Coupon}"; //优惠
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][2]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{PaymentMethod}"; //收银方式
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][3]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{Change}"; //找零
@@ -630,6 +646,7 @@ namespace Selvania.Common
                 jobj["Blocks"][1]["InLines"][0]["Text"] = "{Title}"; //打印标题
                 jobj["Blocks"][0]["InLines"][0]["Text"] = "{ShopName}"; //门店名
                 jobj["Blocks"][2]["InLines"][1]["Text"] = "{TableNo}"; //桌号标识
+                jobj["Blocks"][2]["InLines"][0]["Text"] = "{LebelOfTableNo}："; //桌号、牌号
 
                 //订单信息
                 jobj["Blocks"][blockIndex]["Blocks"][0]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OrderNo}"; //订单号
@@ -644,6 +661,8 @@ namespace Selvania.Common
                 //价格信息
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatolCount}";  //商品总数
                 jobj["Blocks"][adviceBlockIndex]["Blocks"][1]["Blocks"][1]["Blocks"][0]["InLines"][1]["Text"] = "{GoodsTatol}"; //合计
+                // 示例数据只有一个商品，合计块在编辑时是隐藏的；打印填充时才按数据隐藏
+                jobj["Blocks"][adviceBlockIndex]["IsHide"] = false;
                 #endregion
                 #region 固定模板板块
                 jobj["Blocks"][noteBlockIndex]["Blocks"][1]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{Note}";
@@ -715,6 +734,7 @@ namespace Selvania.Common
                 jobj["Blocks"][1]["InLines"][0]["Text"] = "{Title}"; //打印标题
                 jobj["Blocks"][0]["InLines"][0]["Text"] = "{ShopName}"; //门店名
                 jobj["Blocks"][2]["InLines"][1]["Text"] = "{TableNo}"; //桌号标识
+                jobj["Blocks"][2]["InLines"][0]["Text"] = "{LebelOfTableNo}："; //桌号、牌号
 
                 //订单信息
                 jobj["Blocks"][blockIndex]["Blocks"][0]["Blocks"][0]["Blocks"][0]["InLines"][1]["Text"] = "{OrderNo}"; //订单号

@@ -93,7 +93,8 @@ namespace Selvania.Tests
                 var method = type.Methods.Single(m => m.Name == save.Key);
                 var ints = new Dictionary<int, int>();
                 var stack = new Stack<object>();
-                int writes = 0;
+                var layout = Template(save.Value);
+                var written = new HashSet<JToken>();
                 foreach (var i in method.Body.Instructions)
                 {
                     string op = i.OpCode.Code.ToString(), call = (i.Operand as Mono.Cecil.MethodReference)?.Name;
@@ -101,24 +102,27 @@ namespace Selvania.Tests
                     if (op.StartsWith("Ldc_I4")) stack.Push(i.Operand == null ? (op == "Ldc_I4_M1" ? -1 : int.Parse(op.Substring(7))) : Convert.ToInt32(i.Operand));
                     else if (op.StartsWith("Stloc") && stack.Count == 1 && stack.Peek() is int) ints[local.Value] = (int)stack.Pop();
                     else if (op.StartsWith("Ldloc") && ints.ContainsKey(local.Value)) stack.Push(ints[local.Value]);
-                    else if (op.StartsWith("Ldloc") && method.Body.Variables[local.Value].VariableType.Name == "JObject") stack.Push(Template(save.Value));
+                    else if (op.StartsWith("Ldloc") && method.Body.Variables[local.Value].VariableType.Name == "JObject") stack.Push(layout);
                     else if (op == "Ldstr") stack.Push(i.Operand);
                     else if (op == "Sub" || op == "Add") { int b = (int)stack.Pop(), a = (int)stack.Pop(); stack.Push(op == "Sub" ? a - b : a + b); }
                     else if (op == "Box" || op == "Nop" || call == "op_Implicit") continue;
                     else if (call == "get_Item" && stack.Count == 2) { var key = stack.Pop(); stack.Push(((JToken)stack.Pop())[key]); }
                     else if (call == "set_Item" && stack.Count == 3)
                     {
-                        var text = (string)stack.Pop(); stack.Pop();
+                        var value = stack.Pop(); var key = stack.Pop();
                         var inline = (JToken)stack.Pop();
+                        if (!"Text".Equals(key)) continue;
+                        var text = (string)value;
                         Assert.True(inline != null && inline["IsHide"] == null, save.Key + " writes " + text + " to no shown inline");
                         // The layout has the same placeholder there, or a plain label that Save rewrites.
                         string shipped = (string)inline["Text"];
                         Assert.True(text.Contains(shipped.Contains("{") ? shipped : "{"), save.Key + " writes " + text + " where the layout has " + shipped);
-                        writes++;
+                        written.Add(inline);
                     }
                     else stack.Clear();
                 }
-                Assert.True(writes > 5, save.Key);
+                // Every placeholder the fill reads is put back; anything left keeps the editor's sample text.
+                Assert.Empty(layout.Descendants().OfType<JObject>().Where(q => ((string)q["Text"])?.Contains("{") == true && !written.Contains(q)).Select(q => save.Key + " " + q));
             }
         }
 
