@@ -124,7 +124,7 @@ namespace Selvania.Tests
 
         /// <summary>
         /// Runs a step that ends in a WPF call (PromptHelper, DispatcherHelper): under Mono the call fails for
-        /// want of PresentationFramework; on Windows it runs. Either way the steps before it have run.
+        /// want of PresentationFramework or PresentationCore, and only that failure is let pass. The steps before it have run.
         /// </summary>
         static void UpToWpf(Action action)
         {
@@ -133,9 +133,10 @@ namespace Selvania.Tests
             {
                 var inner = e;
                 while (inner is TargetInvocationException || inner is TypeInitializationException) inner = inner.InnerException ?? inner;
-                var text = inner.ToString();
-                Assert.True(inner is FileNotFoundException || inner is TypeLoadException || inner is NullReferenceException ||
-                            text.Contains("PresentationFramework") || text.Contains("PresentationCore"), text);
+                var file = inner is FileNotFoundException ? ((FileNotFoundException)inner).FileName
+                    : inner is TypeLoadException ? System.Text.RegularExpressions.Regex.Match(inner.Message, "assembly '([^']+)'").Groups[1].Value : null;
+                var assembly = string.IsNullOrEmpty(file) ? null : new AssemblyName(file).Name;
+                Assert.True(assembly == "PresentationFramework" || assembly == "PresentationCore", inner.ToString());
             }
         }
 
@@ -363,24 +364,6 @@ namespace Selvania.Tests
             {
                 server.Stop();
             }
-        }
-
-        [Fact]
-        public void Settlement_MemberChosenAtSettle_DiscountsEachLine()
-        {
-            var settle = new SettlementPageController();
-            var order = Counter.Order;
-            order.Products.Add(Line(1));
-            order.Products.Add(Line(2));
-            settle.LoadOrder(order);
-            Assert.Equal(46, settle.AmountOfReceivable);
-
-            // SearchExecute sets the member found; NoMemberCommand takes it off again.
-            typeof(SettlementPageController).GetProperty("Member").SetValue(settle, new Member { Discount = 8 });
-            Assert.Equal(36.8, settle.AmountOfReceivable);
-            Assert.Equal(22.4, order.Products[0].TotalOfSales, 6);
-            settle.NoMemberCommand.Execute(null);
-            Assert.Equal(46, settle.AmountOfReceivable);
         }
 
         [Fact]

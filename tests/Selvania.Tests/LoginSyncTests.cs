@@ -161,6 +161,33 @@ namespace Selvania.Tests
             }
         }
 
+        /// <summary>更多 → 我的店铺 → 正餐模式 / 快餐模式: ShopInfoController.ModeChanged saves the mode, then the program restarts and logs in.</summary>
+        [Fact]
+        public void DiningMode_SavedByTheShopPage_IsTheModeOfTheNextLogin()
+        {
+            TestDb.Reset();
+            var server = StartServer();
+            try
+            {
+                // As GeneralModule binds it (SyncUserConfig is internal: bound through the generic To<U>).
+                var binding = Global.Kernel.Rebind<Selvania.Interfaces.IUserManager>();
+                binding.GetType().GetMethod("To").MakeGenericMethod(typeof(AppLoginController).Assembly.GetType("MelveLor.View.Synchronize.SyncUserConfig", true)).Invoke(binding, null);
+                foreach (var mode in new[] { 0, 1 })
+                {
+                    Assert.True(new AppLoginController(false).Login(Account, Password).IsSucc);
+                    var saved = LoginService.UpdateUserConfigValue(Global.Setting.Token, "Catering_Is_Ceremonial_Eat", "Catering_Is_Ceremonial_Eat", mode.ToString());
+                    Assert.True(saved.IsSucc, saved.Msg);
+                    Assert.True(new AppLoginController(false).Login(Account, Password).IsSucc);
+                    Assert.Equal(mode == 0, Global.Setting.IsDinner);
+                }
+            }
+            finally
+            {
+                Global.Setting.IsDinner = false;
+                server.Stop();
+            }
+        }
+
         [Fact]
         public void LockScreen_ChecksLockPasswordOrLoginPassword()
         {

@@ -250,17 +250,35 @@ namespace Selvania.Tests
         [Fact]
         public void NoticeRecords_EndDateIncludesThatDay_AndAChangeReloads()
         {
-            // The page reloads on the controller's change notice and lists CreatedDate < EndTime.
-            var controller = Activator.CreateInstance(Melvelor.GetType("MelveLor.ViewModel.Order.OrderNoticeRecardPageController", true), true);
-            var changed = new List<string>();
-            ((INotifyPropertyChanged)controller).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            var endDate = controller.GetType().GetProperty("EndDate");
-            var endTime = controller.GetType().GetProperty("EndTime");
-            endDate.SetValue(controller, DateTime.Today.AddDays(-1));
-            Assert.Equal(DateTime.Today, endTime.GetValue(controller));
-            Assert.Contains("EndTime", changed);
-            endDate.SetValue(controller, DateTime.Today);
-            Assert.True((DateTime)endTime.GetValue(controller) > DateTime.Now);
+            var server = Login();
+            try
+            {
+                // A scan-code push (AppSocket.OnScanCode) stores its notice record, stamped now, even with no order waiting.
+                var binding = Global.Kernel.Rebind<IUserManager>();
+                binding.GetType().GetMethod("To").MakeGenericMethod(Melvelor.GetType("MelveLor.View.Synchronize.SyncUserConfig", true)).Invoke(binding, null);
+                typeof(Selvania.Catering.Utils.AppSocket).GetMethod("OnScanCode", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(new Selvania.Catering.Utils.AppSocket(), new object[] { new JObject { { "user_id", Global.Setting.User.UserId } } });
+                // The page reloads on the controller's change notice (OrderNoticeRecardPage.BeginRefresh, a WPF page): the
+                // user's records with BeginTime < CreatedDate < EndTime.
+                var controller = Activator.CreateInstance(Melvelor.GetType("MelveLor.ViewModel.Order.OrderNoticeRecardPageController", true), true);
+                var changed = new List<string>();
+                ((INotifyPropertyChanged)controller).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+                Func<string, PropertyInfo> property = name => controller.GetType().GetProperty(name);
+                Func<int> reloaded = () =>
+                {
+                    DateTime min = (DateTime)property("BeginTime").GetValue(controller), max = (DateTime)property("EndTime").GetValue(controller);
+                    using (var db = new Database())
+                        return db.Set<OrderNoticeRecord>().Count(q => q.UserId == Global.Setting.User.UserId && q.CreatedDate > min && q.CreatedDate < max);
+                };
+                property("BeginTime").SetValue(controller, DateTime.Today.AddDays(-1));
+                property("EndDate").SetValue(controller, DateTime.Today.AddDays(-1));
+                Assert.Equal(DateTime.Today, property("EndTime").GetValue(controller));
+                Assert.Contains("EndTime", changed);
+                Assert.Equal(0, reloaded());
+                property("EndDate").SetValue(controller, DateTime.Today);
+                Assert.Equal(1, reloaded());
+            }
+            finally { server.Stop(); }
         }
 
         [Fact]
@@ -320,13 +338,63 @@ namespace Selvania.Tests
                 var file = check.Data.Item2.Single();
                 using (var web = new WebClient()) web.DownloadFile(file.Url, file.FilePath);
                 Assert.Equal(file.Hash, FileHelper.GetFileMD5(new FileInfo(file.FilePath)));
+                // It keeps each download when it ends (UpdateRecord, on a thread of its own): here a failed one, then this finished one.
+                var downloads = Activator.CreateInstance(Melvelor.GetType("MelveLor.ViewModel.More.Update.DownloadPageController", true), true);
+                var failed = new DownloadRecord { Name = "lost.zip", Url = file.Url + ".lost", FilePath = file.FilePath + ".lost", Status = 3 };
+                file.Status = 2;
+                foreach (var record in new[] { failed, file })
+                {
+                    var count = Convert.ToInt32(TestDb.Scalar("SELECT COUNT(*) FROM DownloadRecord"));
+                    Call(downloads, "UpdateRecord", record);
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => Convert.ToInt32(TestDb.Scalar("SELECT COUNT(*) FROM DownloadRecord")) == count + 1, 5000));
+                    System.Threading.Thread.Sleep(200);
+                }
+                // 下载中心 opened again reads them back (BeginLoadDownloadRecord) under the ids the page holds: the finished one 完成 (status 2).
+                using (var db = new Database())
+                {
+                    var rows = db.Set<DownloadRecord>().Where(q => q.UserId == Global.Setting.User.UserId).ToList();
+                    Assert.Equal(3, rows.Single(q => q.OfflineId == failed.OfflineId).Status);
+                    Assert.Equal(2, rows.Single(q => q.OfflineId == file.OfflineId).Status);
+                }
                 // 更新记录 (UpdateRecordPageController.BeginLoadRecord) lists the stored versions up to the program's own (MelveLor's assembly version).
                 using (var db = new Database())
                 {
                     var records = db.Set<UpdateRecord>().Where(q => !q.IsIgnore && !string.IsNullOrEmpty(q.LogsJson) && q.UserId == Global.Setting.User.UserId)
                         .Where(q => Version.Parse(q.Version) <= Melvelor.GetName().Version).ToList();
+                    Assert.Equal(check.Data.Item1.OfflineId, db.Set<UpdateRecord>().Single(q => q.Version == "1.1.0.0").OfflineId);
                     Assert.Equal("收银、会员、订单与打印", Newtonsoft.Json.JsonConvert.DeserializeObject<List<UpdateLogs>>(records.Single(q => q.Version == "1.0.0.0").LogsJson).Single().Content);
                 }
+            }
+            finally { server.Stop(); }
+        }
+
+        /// <summary>
+        /// The member search (SyncMember.SearchAndSync: the server search, then UpdateGlobal on the UI thread). The referrer
+        /// picker (MemberPicker) searches with canDelete false: the other members stay in memory; the member page's search
+        /// keeps only the page found.
+        /// </summary>
+        [Fact]
+        public void MemberSearch_PickerLeavesOtherMembers()
+        {
+            var server = Login();
+            try
+            {
+                var first = AddMember("13912345670");
+                var second = AddMember("13912345671");
+                var sync = (Selvania.Common.Synchronize.SynchronizeListBase<Member>)Activator.CreateInstance(Melvelor.GetType("MelveLor.View.Synchronize.SyncMember", true), true);
+                Func<string, bool, List<Member>> search = (phone, canDelete) =>
+                {
+                    var page = MemberService.GetMemberList(Global.Setting.Token, 1, 300, phone, 0, null);
+                    Assert.True(page.IsSucc, page.Msg);
+                    sync.UpdateGlobal(page.Data.Item2, canDelete);
+                    return page.Data.Item2;
+                };
+                search(second.Phone, true);
+                var found = search(first.Phone, false).Single();
+                Assert.Same(Global.Setting.Members.Single(q => q.OnlineId == first.OnlineId), found);
+                Assert.Contains(Global.Setting.Members, q => q.OnlineId == second.OnlineId);
+                search(first.Phone, true);
+                Assert.Equal(new[] { first.OnlineId }, Global.Setting.Members.Select(q => q.OnlineId));
             }
             finally { server.Stop(); }
         }

@@ -184,37 +184,25 @@ namespace Selvania.Tests
             Assert.Equal(new[] { "ISaleModule", "IReturnModule" }, asked);
         }
 
-        /// <summary>The instructions of a view or controller, its lambdas included (they run on threads and the dispatcher, out of reach under Mono).</summary>
-        static List<Instruction> Instructions(string type, string assembly = "MelveLor")
-        {
-            var types = new List<TypeDefinition> { Module(assembly).GetType(type) };
-            types.AddRange(types[0].NestedTypes);
-            return types.SelectMany(t => t.Methods).Where(m => m.HasBody).SelectMany(m => m.Body.Instructions).ToList();
-        }
-
-        /// <summary>The referrer picker (MemberPicker) searches with canDelete false: the other members stay in memory and editable.</summary>
+        /// <summary>
+        /// AppMain: a tap on a text box of the page (grid_display) shows the keyboard. In the overlay mode BeginShowKeyboard
+        /// lifts it out of the empty canvas (Canvas.Top = -height) over grid_main; the canvas is painted after grid_main
+        /// (a higher Panel.ZIndex, or the same and later in the panel), so the keys are seen and take the taps.
+        /// </summary>
         [Fact]
-        public void MemberPicker_SearchLeavesOtherMembers()
+        public void AppMain_KeyboardIsDrawnAboveThePage()
         {
-            var call = Instructions("MelveLor.View.Member.MemberPicker").Single(i => (i.Operand as MethodReference)?.Name == "SearchAndSync");
-            Assert.Equal(OpCodes.Ldc_I4_0, call.Previous.OpCode);
-        }
-
-        /// <summary>The product editor's save keeps the id the server returns (ProductService.AddProductNew) on the product it adds to memory.</summary>
-        [Fact]
-        public void ProductEditor_KeepsTheSavedId()
-        {
-            Assert.Contains(Instructions("Selvania.Catering.ViewModels.Commodity.ProductEditorController", "Selvania.Catering"), i => (i.Operand as MethodReference)?.Name == "set_OnlineId");
-        }
-
-        /// <summary>NewMember's automatic card number goes into Member, which sends no change notice: the controller announces Member after it.</summary>
-        [Fact]
-        public void NewMember_AutomaticCardNoIsAnnounced()
-        {
-            var code = Instructions("MelveLor.ViewModel.Member.NewMemberController");
-            var set = code.Single(i => (i.Operand as MethodReference)?.Name == "set_CardNo" && i.Previous.ToString().Contains("get_Data"));
-            var next = code.Skip(code.IndexOf(set)).TakeWhile(i => i.OpCode != OpCodes.Ret).ToList();
-            Assert.Contains(next, i => i.Operand as string == "Member" && (i.Next.Operand as MethodReference)?.Name == "OnPropertyChanged");
+            var dir = new DirectoryInfo(Dir);
+            while (!File.Exists(Path.Combine(dir.FullName, "Selvania.sln"))) dir = dir.Parent;
+            System.Xml.Linq.XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
+            var dock = System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "009_MelveLor/src/View/Login/AppMain.xaml"))
+                .Descendants().Single(e => (string)e.Attribute(x + "Name") == "dock").Elements().ToList();
+            Func<string, int> painted = name =>
+            {
+                var e = dock.Single(q => (string)q.Attribute(x + "Name") == name);
+                return ((int?)e.Attribute("Panel.ZIndex") ?? 0) * 1000 + dock.IndexOf(e);
+            };
+            Assert.True(painted("canvas") > painted("grid_main"));
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+// Cloud API stand-in: software-update calls, the version list and the update files.
 using System;
 using System.Linq;
 using System.Security.Cryptography;
@@ -7,8 +8,7 @@ using Newtonsoft.Json.Linq;
 namespace ApiServer
 {
     /// <summary>
-    /// Software update (the client's AboutController.GetLatestVersion and its download centre). The
-    /// first commit names no update address, so these URLs are this stand-in's own choice on serverUrl:
+    /// Software update (the client's AboutController.GetLatestVersion and its download centre), on serverUrl:
     ///   GET /Update/GetVersionList?key=     values [{version, update_time, logs:[{type, content}], files:[{name, url, md5}]}]
     ///   GET /update/{version}/{name}        the file's bytes
     /// md5 is written as the client's FileHelper.GetFileMD5 writes it: hyphen-separated uppercase hex pairs.

@@ -50,8 +50,8 @@ namespace MelveLor.ViewModel.More.Update
                         record.ModifyDate = DateTime.Now;
                         if (record.OfflineId == 0)
                         {
-                            db.Add(record);
                             record.OfflineId = db.Id("UpdateRecord");
+                            db.Add(record);
                         }
                         else db.Update(record);
 

@@ -217,8 +217,8 @@ namespace MelveLor.ViewModel.More.Update
                         {
                             state.UserId = Global.Setting.User.UserId;
                             state.CreatedDate = state.ModifyDate = DateTime.Now;
-                            if (db.Add(state) > 0)
-                                state.OfflineId = db.Id("DownloadRecord");
+                            state.OfflineId = db.Id("DownloadRecord");
+                            db.Add(state);
                         }
                         else
                         {
