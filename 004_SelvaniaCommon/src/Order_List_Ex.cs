@@ -193,7 +193,8 @@ namespace Selvania.Common
                 NumberOfPeople = order.sv_person_num,
                 Creator = order.order_operator,
                 Remarks = order.sv_remarks,
-                UserId = order.user_id
+                UserId = order.user_id,
+                ShopName = Global.Setting.User.Shop.Name
             };
             if (order.prlist == null) return item;
             foreach (var line in order.prlist)

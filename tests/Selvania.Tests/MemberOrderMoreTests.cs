@@ -13,6 +13,7 @@ using MelveLor.ViewModel.Login;
 using MelveLor.ViewModel.Member;
 using MelveLor.ViewModel.Synchronize;
 using Selvania.Common;
+using Selvania.Common.Extension;
 using Selvania.DAL;
 using Selvania.Interfaces;
 using Newtonsoft.Json.Linq;
@@ -63,10 +64,13 @@ namespace Selvania.Tests
             return found.Data.Item2.Single(q => q.Phone == phone);
         }
 
-        static ResultInfo<string> Settle(long memberId, Product product, DateTime time)
+        /// <summary>A cash sale, one line per product (a product named twice is bought twice); its creator named as the counters name it.</summary>
+        static ResultInfo<string> Settle(long memberId, DateTime time, params Product[] products)
         {
-            var order = new SettleOfOrder { UserId = Global.Setting.User.UserId, MemberId = memberId, PaymentTypeA = "现金", PaymentMoneyA = product.UnitPriceOfOriginal, AmountOfReceivable = product.UnitPriceOfOriginal, AmountOfPaid = product.UnitPriceOfOriginal, SettleTime = time, OrderTime = time, Creator = Global.Setting.User.UserId };
-            order.Products.Add(new SettleOfProduct { OnlineId = product.OnlineId, Product = product, QuantityOfBuy = 1 });
+            var amount = products.Sum(q => q.UnitPriceOfOriginal);
+            var order = new SettleOfOrder { UserId = Global.Setting.User.UserId, MemberId = memberId, PaymentTypeA = "现金", PaymentMoneyA = amount, AmountOfReceivable = amount, AmountOfPaid = amount, SettleTime = time, OrderTime = time, Creator = Global.Setting.Salesclerk.Name ?? Global.Setting.User.CodeName };
+            foreach (var line in products.GroupBy(q => q))
+                order.Products.Add(new SettleOfProduct { OnlineId = line.Key.OnlineId, Product = line.Key, QuantityOfBuy = line.Count() });
             order.SerialNo = ProductService.GetSerialNo(Global.Setting.Token).Data;
             return ProductService.Settle(Global.Setting.Token, order);
         }
@@ -93,21 +97,29 @@ namespace Selvania.Tests
                 Assert.Equal(before, recharge.Ticket.AmountOfBefore);
                 Assert.Equal(before + 120, recharge.Ticket.AmountOfAfter);
                 Assert.Equal(Global.Setting.User.Shop.Name, recharge.Ticket.ShopName);
+                Assert.Equal("普通会员", recharge.Ticket.LevelName);
 
                 // The recharge record page's call lists it.
                 var records = MemberService.GetSavingsList(Global.Setting.Token, member.OnlineId, member.UserId, 1);
                 Assert.True(records.IsSucc, records.Msg);
-                Assert.Contains(records.Data, q => q.sv_mrr_money == 100 && q.sv_mrr_present == 20 && q.sv_mrr_payment == "现金");
+                Assert.Contains(records.Data, q => q.sv_mrr_money == 100 && q.sv_mrr_present == 20 && q.sv_mrr_payment == "现金" && q.sv_employee_name == "店长");
                 Assert.Equal(120, MemberService.GetMemberById(Global.Setting.Token, member.OnlineId).Data.Balance);
 
                 // Shopping records: RecordOfMemberShopping's call and its conversion.
-                var settled = Settle(member.OnlineId, Global.Setting.Products[0], DateTime.Now);
+                var settled = Settle(member.OnlineId, DateTime.Now, Global.Setting.Products[0]);
                 Assert.True(settled.IsSucc, settled.Msg);
                 var sales = IntelligentService.GetIntelligentSalesList(Global.Setting.Token, memberId: member.OnlineId.ToString(), page: 1, pagesize: 100);
                 Assert.True(sales.IsSucc, sales.Msg);
                 var order = Assert.Single(sales.Data.OrderList).ToSettleOfOrder();
                 Assert.Equal(settled.Data, order.SerialNo);
                 Assert.Equal(Global.Setting.Products[0].UnitPriceOfOriginal, order.AmountOfReceivable);
+                // 补打 (RecordOfMemberShopping.GetPrintData) prints the shop's name.
+                Assert.Equal(Global.Setting.User.Shop.Name, order.ToPrinterTemplateDataFromOrderList(Global.Setting.User.Shop).ShopName);
+
+                // An edit may not take another member's phone, as an add may not.
+                var edited = member.Copy();
+                edited.Phone = "13900000001";
+                Assert.False(MemberService.UpdateMember(Global.Setting.Token, edited).IsSucc);
             }
             finally { server.Stop(); }
         }
@@ -141,30 +153,112 @@ namespace Selvania.Tests
                 Assert.Empty(bills.Load(false).Data.Item2);
                 Assert.True(bills.Load(true).IsSucc);
 
-                // Connect: the shift report after a settled order; a recharge before the shift and a returned order stay out.
+                // 交接 opens where the shop's cloud switch is on (AppIndex.CanPageEnter, through IUserManager as GeneralModule binds it).
+                var binding = Global.Kernel.Rebind<Selvania.Interfaces.IUserManager>();
+                binding.GetType().GetMethod("To").MakeGenericMethod(Melvelor.GetType("MelveLor.View.Synchronize.SyncUserConfig", true)).Invoke(binding, null);
+                Assert.True(Global.Ioc<Selvania.Interfaces.IUserManager>().GetUserConfigIsEnable("succession", "succession"));
+                // Connect: the shift from the login; a recharge before it and a returned order stay out.
                 var member = AddMember("13912345679");
                 var earlier = new sv_memberrechargerecord { member_id = member.OnlineId, sv_mrr_money = 30, sv_mrr_payment = "现金", sv_mrr_date = DateTime.Now.AddHours(-2) };
                 Assert.True(MemberService.Recharge(Global.Setting.Token, earlier).IsSucc);
-                var connect = new ConnectController { BeginTime = DateTime.Now.AddHours(-1) };
+                var connect = new ConnectController();
                 var empty = connect.Load();
                 Assert.True(empty.IsSucc, empty.Msg);
                 Assert.Equal(0, empty.Data.TotalOfAmountByRecharge);
                 Assert.True(new MemberRechargeMiniController { Member = member, Amount = 50, Payment = "现金" }.Recharge().IsSucc);
-                var returned = Settle(0, product, DateTime.Now);
+                var returned = Settle(0, DateTime.Now, product);
                 var sold = IntelligentService.GetIntelligentSalesList(Global.Setting.Token, serial: returned.Data).Data.OrderList.Single();
                 Assert.True(ProductService.Return(Global.Setting.Token, "test", null, sold.sv_order_list_id).IsSucc);
-                Assert.True(Settle(0, product, DateTime.Now).IsSucc);
+                Assert.True(Settle(0, DateTime.Now, product).IsSucc);
                 var report = connect.Load();
                 Assert.True(report.IsSucc, report.Msg);
                 Assert.Equal(50, report.Data.TotalOfAmountByRecharge);
-                Assert.Equal(empty.Data.Turnover + product.UnitPriceOfOriginal, report.Data.Turnover, 2);
-                Assert.Equal(empty.Data.CountOfPay + 1, report.Data.CountOfPay);
-                Assert.Equal(product.UnitPriceOfOriginal, report.Data.AmountByPaymentMethod["现金"] - (empty.Data.AmountByPaymentMethod.ContainsKey("现金") ? empty.Data.AmountByPaymentMethod["现金"] : 0), 2);
+                Assert.Equal(50, report.Data.AmountByRecharge["现金"].Item2);
+                Assert.Equal(product.UnitPriceOfOriginal, report.Data.Turnover, 2);
+                Assert.Equal(1, report.Data.CountOfPay);
+                Assert.Equal(product.UnitPriceOfOriginal, report.Data.AmountByPaymentMethod["现金"], 2);
                 Assert.Equal("交接班小结", report.Data.Title);
 
-                // Handover ends the shift: the till's token stops working.
+                // Handover ends the shift: the till's token stops working; the next login's shift starts empty.
                 Assert.True(connect.Handover().IsSucc);
                 Assert.False(connect.Load().IsSucc);
+                System.Threading.Thread.Sleep(1000); // the report's times go to the second
+                Assert.True(new AppLoginController(false).Login("13800000000", "123456").IsSucc);
+                var next = new ConnectController().Load();
+                Assert.True(next.IsSucc, next.Msg);
+                Assert.Equal(0, next.Data.Turnover);
+                Assert.Equal(0, next.Data.TotalOfAmountByRecharge);
+            }
+            finally { server.Stop(); }
+        }
+
+        /// <summary>The return view (002/007 Bill/Return): a chosen line by a count, then the whole order, once.</summary>
+        [Fact]
+        public void Return_OneLineByCount_ThenTheWholeOrderOnce()
+        {
+            var server = Login();
+            try
+            {
+                Product rice = Global.Setting.Products[0], tofu = Global.Setting.Products[1];
+                var serial = Settle(0, DateTime.Now, rice, rice, tofu).Data;
+                // 查询 by the serial number, then 退货 on the line of two with the count 1.
+                var order = IntelligentService.GetIntelligentSalesList(Global.Setting.Token, serial: serial).Data.OrderList.Single();
+                var line = order.prlist.Single(q => q.product_num == 2);
+                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, order.sv_order_list_id, line.order_list_id, 1).IsSucc);
+                Func<string> returned = () => string.Join(",", ((JArray)server.Store.Orders.Single(o => (long)o["sv_order_list_id"] == order.sv_order_list_id)["prlist"])
+                    .Select(l => (string)l["product_name"] + ":" + ((double?)l["return_num"] ?? 0)));
+                Assert.Equal(rice.Name + ":1," + tofu.Name + ":0", returned());
+                // 整单退货 returns the rest; a second one is refused.
+                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, order.sv_order_list_id).IsSucc);
+                Assert.Equal(rice.Name + ":2," + tofu.Name + ":1", returned());
+                Assert.False(ProductService.Return(Global.Setting.Token, "test", null, order.sv_order_list_id).IsSucc);
+            }
+            finally { server.Stop(); }
+        }
+
+        /// <summary>
+        /// A member edited right after it is added: the page (MemberInfoController, reached from the WPF NewMember view) searches
+        /// by the new member's card, and NewMemberController puts the added member in Global.Setting.Members, where the edit finds it.
+        /// </summary>
+        [Fact]
+        public void NewMember_AddedMemberIsWhereTheEditFindsIt()
+        {
+            Func<string, string, IEnumerable<List<string>>> calls = (type, name) =>
+            {
+                var t = Mono.Cecil.ModuleDefinition.ReadModule(Melvelor.Location).GetType(type);
+                return t.NestedTypes.Concat(new[] { t }).SelectMany(m => m.Methods).Where(m => m.HasBody)
+                    .Select(m => m.Body.Instructions.Select(i => (i.Operand as Mono.Cecil.MethodReference)?.DeclaringType.FullName + "." + (i.Operand as Mono.Cecil.MethodReference)?.Name).ToList())
+                    .Where(m => m.Contains(name));
+            };
+            const string page = "MelveLor.ViewModel.Member.MemberInfoController";
+            var completed = Assert.Single(calls(page, page + ".set_Keyword"));
+            var keyword = completed.IndexOf(page + ".set_Keyword");
+            Assert.Equal("Selvania.Model.Member.get_CardNo", completed[keyword - 1]);
+            Assert.Contains(page + ".BeginSearch", completed.Skip(keyword));
+            Assert.Single(calls("MelveLor.ViewModel.Member.NewMemberController", "System.Collections.Generic.List`1<Selvania.Model.Member>.Add"));
+        }
+
+        /// <summary>The product editor (002/007 ProductEditor): a new first-level category clears the second, which is picked again under it.</summary>
+        [Fact]
+        public void ProductEditor_FirstCategoryChanged_SecondPickedUnderIt()
+        {
+            var server = Login();
+            try
+            {
+                var product = Global.Setting.Products.Single(q => q.Name == "宫保鸡丁");
+                var drinks = Global.Setting.ProductCategories.Single(q => q.Name == "饮品");
+                var editor = new Selvania.Catering.ViewModels.Commodity.ProductEditorController();
+                editor.LoadProduct(product);
+                editor.CategoryIdOfFirst = drinks.OnlineId;
+                Assert.Equal(0, product.CategoryIdOfSecond);
+                var juice = Assert.Single(editor.CategorysOfSecond);
+                editor.CategoryIdOfSecond = juice.OnlineId;
+                // SaveExecute's call, then the product list under 饮品 › 果汁 (ProductList.Search).
+                Assert.True(ProductService.AddProductNew(Global.Setting.Token, product).IsSucc);
+                var saved = ProductService.GetProductList(Global.Setting.Token, 1, 20, search: "宫保鸡丁").Data.Item2.Single();
+                Assert.Equal(new[] { drinks.OnlineId, juice.OnlineId }, new[] { saved.CategoryIdOfFirst, saved.CategoryIdOfSecond });
+                var list = (IProductManager)Activator.CreateInstance(Melvelor.GetType("MelveLor.View.Synchronize.SyncProduct", true), true);
+                Assert.Contains(product, list.SearchFromGlobal(drinks.OnlineId, juice.OnlineId, null));
             }
             finally { server.Stop(); }
         }

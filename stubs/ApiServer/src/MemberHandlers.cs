@@ -121,7 +121,7 @@ namespace ApiServer
                     { "member_id", id }, { "sv_mrr_money", money }, { "sv_mrr_present", present },
                     { "sv_mrr_payment", Json.Str(body, "sv_mrr_payment") }, { "sv_mrr_type", 0 },
                     { "sv_user_givingtype", body["sv_user_givingtype"] ?? 0 }, { "sv_detail_value", body["sv_detail_value"] ?? 0 },
-                    { "sv_mrr_desc", "开卡充值" }, { "operator", Operator(session) }
+                    { "sv_mrr_desc", "开卡充值" }, { "operator", Operator(store, session) }
                 });
             // AddMember reads the new id as a JSON string.
             return Reply.Ok(id.ToString());
@@ -133,6 +133,8 @@ namespace ApiServer
             if (member == null) return Reply.Fail("会员不存在");
             var card = Json.Str(body, "sv_mr_cardno");
             if (card.Length > 0 && ActiveMembers(store).Any(m => m != member && Json.Str(m, "sv_mr_cardno") == card)) return Reply.Fail("会员卡号已存在");
+            var phone = Json.Str(body, "sv_mr_mobile");
+            if (phone.Length > 0 && ActiveMembers(store).Any(m => m != member && Json.Str(m, "sv_mr_mobile") == phone)) return Reply.Fail("手机号已存在");
             foreach (var p in body.Properties())
             {
                 // Balance, points and top-up fields are the server's: only recharges and
@@ -193,6 +195,8 @@ namespace ApiServer
         {
             var row = Json.Copy(m);
             row["userName"] = Json.Str(store.UserInfo, "sv_us_name");
+            var level = (store.UserConfig["memberlevel"] as JArray ?? new JArray()).OfType<JObject>().FirstOrDefault(l => Json.Long(l, "memberlevel_id") == Json.Long(m, "memberlevel_id"));
+            row["sv_ml_name"] = level == null ? "" : Json.Str(level, "sv_ml_name");
             return row;
         }
 
@@ -206,7 +210,7 @@ namespace ApiServer
             var record = req.JsonObject();
             var member = store.Member(Json.Long(record, "member_id"));
             if (member == null) return Reply.Fail("会员不存在");
-            record["operator"] = Operator(session);
+            record["operator"] = Operator(store, session);
             if (Json.Num(record, "sv_mrr_money") <= 0 && Json.Num(record, "sv_mrr_present") <= 0) return Reply.Fail("充值金额不正确");
             if (!wallet)
             {
@@ -222,11 +226,14 @@ namespace ApiServer
             return Reply.Fail("等待支付", orderNumber);
         }
 
-        /// <summary>Who takes a top-up, as the handover report names the operator: the cashier, else the shop account.</summary>
-        private static string Operator(Session session)
+        /// <summary>
+        /// Who takes a top-up, named as the counters name an order's operator (order_operator) and the
+        /// handover report asks for it: the login's employee name, else the shop's short name.
+        /// </summary>
+        private static string Operator(Store store, Session session)
         {
-            var clerk = Json.Long(session.Account, "salesclerk_id");
-            return clerk > 0 ? clerk.ToString() : session.UserId;
+            var name = session.Account["sv_employee_name"];
+            return name != null && name.Type != JTokenType.Null ? (string)name : Json.Str(store.UserInfo, "sv_us_shortname");
         }
 
         private static Reply QueryRecharge(Store store, string orderNumber)
@@ -271,7 +278,7 @@ namespace ApiServer
             return DateTime.TryParse(Json.Str(jo, key), out d) ? d : DateTime.MinValue;
         }
 
-        /// <summary>A recharge row as the lists show it: the record plus the member's card, phone and name.</summary>
+        /// <summary>A recharge row as the lists show it: the record plus the member's card, phone and name, and its operator.</summary>
         private static JObject RechargeRow(Store store, JObject r)
         {
             var row = Json.Copy(r);
@@ -283,6 +290,7 @@ namespace ApiServer
                 row["sv_mr_name"] = Json.Str(m, "sv_mr_name");
                 row["sv_mw_availableamount"] = Json.Num(m, "sv_mw_availableamount");
             }
+            row["sv_employee_name"] = Json.Str(r, "operator");
             return row;
         }
 

@@ -304,7 +304,7 @@ namespace ApiServer
             {
                 var lineId = store.NextId("orderline");
                 line["id"] = lineId;
-                line["order_list_id"] = id;
+                line["order_list_id"] = lineId;
                 line["order_id"] = id.ToString();
                 var product = store.Product(Json.Long(line, "product_id"));
                 if (product != null && !IsReturned(line))
@@ -648,7 +648,7 @@ namespace ApiServer
 
         private static readonly string[] LineKeys =
         {
-            "id", "product_id", "product_name", "product_num", "product_unitprice", "product_discount", "product_total",
+            "id", "order_list_id", "product_id", "product_name", "product_num", "product_unitprice", "product_discount", "product_total",
             "sv_p_barcode", "sv_p_name", "sv_p_weight", "sv_remark", "return_type", "return_cause", "return_remark",
             "sv_product_is_give", "product_price", "sv_p_unit"
         };

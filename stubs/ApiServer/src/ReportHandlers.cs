@@ -57,7 +57,7 @@ namespace ApiServer
         {
             // A whole returned order (order_state 1) is no turnover.
             var orders = Orders(store, req.Q("date"), req.Q("date2"), req.Q("operation")).Where(o => Json.Long(o, "order_state") != 1).ToList();
-            var recharges = Shift(store.Recharges.Where(r => !Json.Bool(r, "sv_mrr_state")), "sv_mrr_date", "operator", req.Q("date"), req.Q("date2"), req.Q("operation"));
+            var recharges = Shift(store.Recharges.Where(r => !Json.Bool(r, "sv_mrr_state")), "sv_mrr_date", "operator", req.Q("date"), req.Q("date2"), req.Q("operation")).ToList();
             var members = orders.Where(o => Json.Long(o, "user_cardno") > 0).ToList();
             var payments = orders.SelectMany(o => new[] { Json.Str(o, "order_payment"), Json.Str(o, "order_payment2") }).Where(p => p.Length > 0).Distinct();
             return Reply.Ok(new JObject
@@ -72,6 +72,7 @@ namespace ApiServer
                 { "wechatPay1", Paid(orders, "微信") },
                 { "aliPay1", Paid(orders, "支付宝") },
                 { "viptotal", recharges.Sum(r => Json.Num(r, "sv_mrr_money")) },
+                { "TopUpCustormPayment", new JArray(recharges.GroupBy(r => Json.Str(r, "sv_mrr_payment")).Select(g => new JObject { { "Payment", g.Key }, { "Amount", g.Sum(r => Json.Num(r, "sv_mrr_money")) } })) },
                 { "FreeSalesCustormPayment", new JArray(payments.Select(p => new JObject { { "Payment", p }, { "Amount", Paid(orders, p) } })) }
             });
         }

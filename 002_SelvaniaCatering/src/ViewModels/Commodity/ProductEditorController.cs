@@ -33,6 +33,46 @@ namespace Selvania.Catering.ViewModels.Commodity
             get { return Setting.ProductCategories.Where(q => q.ParentId == 0 && !q.IsDeleted).ToList(); }
         }
 
+        /// <summary>
+        /// 所选一级分类的二级分类
+        /// </summary>
+        public List<ProductCategory> CategorysOfSecond
+        {
+            get { return Setting.ProductCategories.Where(q => q.ParentId != 0 && q.ParentId == CategoryIdOfFirst && !q.IsDeleted).ToList(); }
+        }
+
+        /// <summary>
+        /// 一级分类：改变时清除二级分类（需重新选择所选一级分类下的二级分类）
+        /// </summary>
+        public long CategoryIdOfFirst
+        {
+            get { return Product == null ? 0 : Product.CategoryIdOfFirst; }
+            set
+            {
+                if (Product == null || Product.CategoryIdOfFirst == value) return;
+                Product.CategoryIdOfFirst = value;
+                CategoryIdOfSecond = 0;
+                this.OnPropertyChanged("CategoryIdOfFirst");
+                this.OnPropertyChanged("CategorysOfSecond");
+            }
+        }
+
+        /// <summary>
+        /// 二级分类
+        /// </summary>
+        public long CategoryIdOfSecond
+        {
+            get { return Product == null ? 0 : Product.CategoryIdOfSecond; }
+            set
+            {
+                if (Product == null) return;
+                var category = Setting.ProductCategories.FirstOrDefault(q => q.ParentId != 0 && q.OnlineId == value);
+                Product.CategoryIdOfSecond = category == null ? 0 : value;
+                Product.CategoryNameOfSecond = category == null ? null : category.Name;
+                this.OnPropertyChanged("CategoryIdOfSecond");
+            }
+        }
+
         private Product _product;
         /// <summary>
         /// 编辑中的商品
@@ -77,6 +117,9 @@ namespace Selvania.Catering.ViewModels.Commodity
         {
             Product = product ?? new Product();
             this.OnPropertyChanged("Title");
+            this.OnPropertyChanged("CategoryIdOfFirst");
+            this.OnPropertyChanged("CategorysOfSecond");
+            this.OnPropertyChanged("CategoryIdOfSecond");
         }
 
         private void SaveExecute(object obj)

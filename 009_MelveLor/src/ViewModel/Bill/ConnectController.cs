@@ -38,11 +38,11 @@ namespace MelveLor.ViewModel.Bill
         }
 
         /// <summary>
-        /// 操作员：收银员登录时为收银员ID，否则为店铺账号
+        /// 操作员：与收银台写入订单的 Creator 相同（收银员名称，否则为店铺简称）
         /// </summary>
         private string OperatorId
         {
-            get { return Global.Setting.Salesclerk != null && Global.Setting.Salesclerk.OnlineId > 0 ? Global.Setting.Salesclerk.OnlineId.ToString() : Global.Setting.User.UserId; }
+            get { return Global.Setting.Salesclerk.Name ?? Global.Setting.User.CodeName; }
         }
 
         /// <summary>
@@ -72,6 +72,9 @@ namespace MelveLor.ViewModel.Bill
             foreach (var p in r.Data.FreeSalesCustormPayment ?? new List<CustormPaymentData>())
                 if (!string.IsNullOrEmpty(p.Payment) && !data.AmountByPaymentMethod.ContainsKey(p.Payment))
                     data.AmountByPaymentMethod.Add(p.Payment, p.Amount);
+            foreach (var p in r.Data.TopUpCustormPayment ?? new List<CustormPaymentData>())
+                if (!string.IsNullOrEmpty(p.Payment) && !data.AmountByRecharge.ContainsKey(p.Payment))
+                    data.AmountByRecharge.Add(p.Payment, new Tuple<int, double>(0, p.Amount));
             data.TotalOfAmountByPaymentMethod = data.AmountByPaymentMethod.Values.Sum();
             result.Data = data;
             result.IsSucc = true;
@@ -140,9 +143,9 @@ namespace MelveLor.ViewModel.Bill
             confirm.Show();
         }
 
-        private DateTime beginTime = DateTime.Now.Date;
+        private DateTime beginTime = Global.Setting.User.LastLoginTime;
         /// <summary>
-        /// 班次开始时间（默认今天零点）
+        /// 班次开始时间（默认为本次登录时间）
         /// </summary>
         public DateTime BeginTime
         {

@@ -94,6 +94,9 @@ namespace MelveLor.ViewModel.Member
             view.Load(mode, mode == 0 ? new Model.Member() : Member);
             view.Completed = member =>
             {
+                // 新增的会员按其卡号查找：列表显示它，查找也不把它移出 Global.Setting.Members（修改时在其中查找）
+                if (mode == 0)
+                    Keyword = member.CardNo;
                 BeginSearch();
                 Member = member;
             };

@@ -632,6 +632,8 @@ namespace MelveLor.ViewModel.Member
                                 member = Global.Setting.Members.First(q => q.OnlineId == member.OnlineId);
                                 this.Member.CopyTo(member);
                             }
+                            else
+                                Global.Setting.Members.Add(member);
                             this.AssociatedObject.Completed?.Invoke(member);
                         }
                     }, DispatcherPriority.Normal);
