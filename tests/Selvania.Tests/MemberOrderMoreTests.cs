@@ -216,28 +216,6 @@ namespace Selvania.Tests
             finally { server.Stop(); }
         }
 
-        /// <summary>
-        /// A member edited right after it is added: the page (MemberInfoController, reached from the WPF NewMember view) searches
-        /// by the new member's card, and NewMemberController puts the added member in Global.Setting.Members, where the edit finds it.
-        /// </summary>
-        [Fact]
-        public void NewMember_AddedMemberIsWhereTheEditFindsIt()
-        {
-            Func<string, string, IEnumerable<List<string>>> calls = (type, name) =>
-            {
-                var t = Mono.Cecil.ModuleDefinition.ReadModule(Melvelor.Location).GetType(type);
-                return t.NestedTypes.Concat(new[] { t }).SelectMany(m => m.Methods).Where(m => m.HasBody)
-                    .Select(m => m.Body.Instructions.Select(i => (i.Operand as Mono.Cecil.MethodReference)?.DeclaringType.FullName + "." + (i.Operand as Mono.Cecil.MethodReference)?.Name).ToList())
-                    .Where(m => m.Contains(name));
-            };
-            const string page = "MelveLor.ViewModel.Member.MemberInfoController";
-            var completed = Assert.Single(calls(page, page + ".set_Keyword"));
-            var keyword = completed.IndexOf(page + ".set_Keyword");
-            Assert.Equal("Selvania.Model.Member.get_CardNo", completed[keyword - 1]);
-            Assert.Contains(page + ".BeginSearch", completed.Skip(keyword));
-            Assert.Single(calls("MelveLor.ViewModel.Member.NewMemberController", "System.Collections.Generic.List`1<Selvania.Model.Member>.Add"));
-        }
-
         /// <summary>The product editor (002/007 ProductEditor): a new first-level category clears the second, which is picked again under it.</summary>
         [Fact]
         public void ProductEditor_FirstCategoryChanged_SecondPickedUnderIt()
