@@ -6,7 +6,7 @@ namespace Selvania.Model
     public enum EnumProductType
     {
         普通 = 0,
-        套餐 = 1,
+        套餐 = 2,
         Package = 套餐,
     }
 
@@ -16,11 +16,11 @@ namespace Selvania.Model
     public static class ProductType
     {
         public const int NORMAL = 0;
-        public const int PACKAGE = 1;
+        public const int PACKAGE = 2;
         /// <summary>
         /// 套餐（餐饮）
         /// </summary>
-        public const int WithCombo = 1;
+        public const int WithCombo = 2;
         /// <summary>
         /// 包装（打包类）商品
         /// </summary>

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using MelveLor.ViewModel.Home;
 using Newtonsoft.Json.Linq;
 using Selvania.Catering.Utils;
@@ -17,14 +21,16 @@ using Selvania.Interfaces;
 using Selvania.Model;
 using Xunit;
 using RetailInventory = Selvania.Retail.Utils.InventoryManager;
+using ScalesReader = MelveLor.Utils.ScalesReader;
 using RetailSettlement = Selvania.Retail.ViewModels.Counter.SettlementPageController;
 
 namespace Selvania.Tests
 {
     /// <summary>
     /// The counter and the settlement against the API stand-in (in-process, free port): amounts that follow
-    /// the cart, scan pay, coupons, weight barcodes, stock of hung orders and auto-unbox. Screens (settle
-    /// page, scan dialog, coupon selector) are stand-ins that record what the controller hands them.
+    /// the cart, scan pay, coupons, weight barcodes, stock and member of hung orders, auto-unbox, the scale. Screens
+    /// (settle page, scan dialog, coupon selector) are stand-ins that record what the controller hands them; the
+    /// cart and the customer display are followed through their XAML.
     /// </summary>
     public class CounterSettleTests : IDisposable
     {
@@ -145,11 +151,14 @@ namespace Selvania.Tests
             Assert.Equal(14, (double)Stored(order)["order_change"], 6);
         }
 
-        [Fact]
-        public void ScanPay_OpensTheScanDialog_AndStaysPendingUntilPaid()
+        /// <summary>微信 is the name the settle page gives the online WeChat payment (online, enabled).</summary>
+        [Theory]
+        [InlineData("扫码支付")]
+        [InlineData("微信")]
+        public void ScanPay_OpensTheScanDialog_AndStaysPendingUntilPaid(string payment)
         {
             var settle = FastFoodOrder(1);
-            settle.PayCommand.Execute("扫码支付");
+            settle.PayCommand.Execute(payment);
             var scan = (StScanCode)Global.Ioc<IScanCode>();
             Assert.Equal(12, scan.Amount, 6);
             Assert.NotNull(scan.Verify);
@@ -165,7 +174,7 @@ namespace Selvania.Tests
             Assert.Empty(server.Store.Orders);
             Assert.True(server.MarkPaid(order.Authcode));
             Assert.True(pending.Result.IsSucc, pending.Result.Msg);
-            Assert.Equal("扫码支付", (string)Stored(order)["order_payment"]);
+            Assert.Equal(payment, (string)Stored(order)["order_payment"]);
         }
 
         [Fact]
@@ -214,6 +223,7 @@ namespace Selvania.Tests
             settle.Order.Products[0].CalculatePrice();
             Assert.Equal(28.8, settle.AmountOfReceivable, 6);
             Assert.Equal(0, settle.Order.CouponId);
+            Assert.Null(settle.Coupon);
 
             // Without the member, the member's coupon goes too.
             settle.NoMemberCommand.Execute(null);
@@ -249,6 +259,112 @@ namespace Selvania.Tests
             Assert.True(((ResultInfo<string>)Call(settle, "Settle", hung)).IsSucc);
             Call(settle, "CompletedOfSettle", hung);
             Assert.Equal(48, Global.Setting.Products[0].QuantityOfStock);
+            // 取单 lists the open bills only.
+            Assert.DoesNotContain(OrderService.GetWithoutList(Global.Setting.Token, false, 100, 1, 0, -1).Data.Item2, q => q.wt_nober == placed.Data);
+        }
+
+        [Fact]
+        public void MemberChosen_HungAndPickedUp_KeepsOneDiscountAndTheMember()
+        {
+            var vip = new Member { CardNo = "VIP002", Name = "八折会员", MemberLevelId = 1, Discount = 8 };
+            Assert.True(MemberService.AddMember(Global.Setting.Token, vip).IsSucc);
+            var settle = FastFoodOrder(1);
+            typeof(SettlementPageController).GetProperty("Member").SetValue(settle, MemberService.GetMemberList(Global.Setting.Token, 1, 1, "VIP002").Data.Item2.Single());
+            Assert.Equal(9.6, settle.AmountOfReceivable, 6);
+
+            // 挂单, then 取单 loaded as CounterPage.LoadOrder does it (the settlement reset first).
+            var order = settle.Order;
+            order.SerialNo = ProductService.GetSerialNo(Global.Setting.Token).Data;
+            var placed = ProductService.PlaceOrder(Global.Setting.Token, order);
+            Assert.True(placed.IsSucc, placed.Msg);
+            settle.Reset();
+            var hung = OrderService.GetWithoutList(Global.Setting.Token, false, 100, 1, 0, -1).Data.Item2
+                .Single(q => q.wt_nober == placed.Data).ToSettleOfOrder();
+            Global.Ioc<ICounter>().LoadOrder(hung);
+            settle.LoadOrder(hung);
+            Assert.Equal(vip.OnlineId, settle.Member.OnlineId);
+            Assert.Equal(9.6, settle.AmountOfReceivable, 6);
+
+            settle.PaymentCommand.Execute("现金");
+            Assert.True(((ResultInfo<string>)Call(settle, "Settle", hung)).IsSucc);
+            Assert.Equal(9.6, (double)Stored(hung)["order_receivable"], 6);
+            Assert.Equal(vip.OnlineId, (long)Stored(hung)["user_cardno"]);
+        }
+
+        /// <summary>The binding path of the Text in a view's XAML source that holds the label, or of the next one after it.</summary>
+        static string BindingOf(string xaml, string label)
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Selvania.sln"))) dir = dir.Parent;
+            var texts = XDocument.Load(Path.Combine(dir.FullName, xaml)).Descendants().Select(q => (string)q.Attribute("Text")).Where(q => q != null).ToList();
+            var text = texts.SkipWhile(q => !q.Contains(label)).First(q => q.StartsWith("{Binding"));
+            return Regex.Match(text, @"\{Binding ([\w.]+)").Groups[1].Value;
+        }
+
+        /// <summary>What a binding path reads, property by property on the objects as WPF resolves it.</summary>
+        static object Read(object source, string path)
+        {
+            foreach (var name in path.Split('.')) source = source.GetType().GetProperty(name).GetValue(source);
+            return source;
+        }
+
+        [Fact]
+        public void FastFoodCart_ShowsTheAmount()
+        {
+            // CounterCart's DataContext is its CounterCartController, whose SettleViewModel is the ISettleViewModel.
+            var settle = FastFoodOrder(2);
+            var path = BindingOf("003_SelvaniaCateringFastFoodViewMode/src/Views/Counter/CounterCart.xaml", "金额");
+            Assert.StartsWith("SettleViewModel.", path);
+            Assert.Equal(24.0, Read(settle, path.Substring("SettleViewModel.".Length)));
+        }
+
+        [Fact]
+        public void CustomerDisplay_ShowsWhatTheSettleScreenShows()
+        {
+            var settle = FastFoodOrder(4);
+            var display = new SecondaryScreenLeftController();
+            display.LoadOrder(settle.Order);
+            var member = MemberService.GetMemberList(Global.Setting.Token, 1, 1, "VIP001").Data.Item2.Single();
+            member.Discount = 8;
+            typeof(SettlementPageController).GetProperty("Member").SetValue(settle, member);
+            settle.PayCommand.Execute("优惠券");
+            ((StCouponSelector)Global.Ioc<ICouponSelector>()).Picked(
+                MemberService.GetCouponListByMemberIdOrCouponCode(Global.Setting.Token, member.OnlineId).Data.Single(c => c.sv_coupon_use_conditions == 30));
+            settle.ChangedPaymentMoneyA(50);
+
+            const string xaml = "009_MelveLor/src/View/Home/SecondaryScreenLeft.xaml";
+            Assert.Equal(33.4, (double)Read(display, BindingOf(xaml, "应收")), 6);
+            Assert.Equal(16.6, (double)Read(display, BindingOf(xaml, "找零")), 6);
+            // The price column shows the line's price (the member's).
+            Assert.Equal(9.6, (double)Read(settle.Order.Products[0], BindingOf(xaml, "{}{0:0.00}")), 6);
+        }
+
+        [Fact]
+        public void Scale_ChangedPortIsUsedAtOnce()
+        {
+            // The settings as GeneralModule binds them (SyncUserConfig, internal) and ScalesSettingController saves them.
+            var binding = Global.Kernel.Rebind<IUserManager>();
+            binding.GetType().GetMethod("To").MakeGenericMethod(Assembly.Load("MelveLor").GetType("MelveLor.View.Synchronize.SyncUserConfig", true)).Invoke(binding, null);
+            Assert.True(LoginService.UpdateUserConfigIsEnable(Global.Setting.Token, "Set_Hareware_Scale", "Set_Hareware_Scale_Type", true).IsSucc);
+            Func<string, string, bool> save = (port, baud) => LoginService.UpdateUserConfigsValue(Global.Setting.Token, new List<Tuple<string, string, string>>
+            {
+                Tuple.Create("Set_Hareware_Scale", "Set_Hareware_Scale_Type", "0"),
+                Tuple.Create("Set_Hareware_Scale", "Set_Hareware_Scale_Port", port),
+                Tuple.Create("Set_Hareware_Scale", "Set_Hareware_Scale_Baud", baud),
+            }).IsSucc;
+            Assert.True(save("COM3", "9600"));
+
+            // A reader reading COM3 (this machine has no serial port: the open port is put in place).
+            var reader = new ScalesReader();
+            var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            typeof(ScalesReader).GetField("port", flags).SetValue(reader, new SerialPort("COM3", 9600));
+            typeof(ScalesReader).GetField("isRunning", flags).SetValue(reader, true);
+
+            // COM7 at 4800 saved: the reader lets COM3 go and opens COM7 (absent here, so it reads nothing).
+            Assert.True(save("COM7", "4800"));
+            reader.Start();
+            Assert.Null(typeof(ScalesReader).GetField("port", flags).GetValue(reader));
+            Assert.Equal(0, reader.Status);
         }
 
         [Fact]
@@ -257,7 +373,7 @@ namespace Selvania.Tests
             // The shop's 自动拆箱 on; a bottle (1 left) packed 12 to a case (2 left).
             server.Store.ModuleConfigs.Single(c => (string)c["sv_user_config_code"] == "SplitOpenACase")["sv_detail_is_enable"] = true;
             server.Store.Products.Add(new JObject { { "product_id", 21 }, { "sv_p_name", "可乐(箱)" }, { "sv_p_storage", 2 }, { "sv_product_type", 0 } });
-            server.Store.Products.Add(new JObject { { "product_id", 20 }, { "sv_p_name", "可乐" }, { "sv_p_storage", 1 }, { "sv_product_type", 2 },
+            server.Store.Products.Add(new JObject { { "product_id", 20 }, { "sv_p_name", "可乐" }, { "sv_p_storage", 1 }, { "sv_product_type", 1 },
                 { "combination_new", new JArray { new JObject { { "product_list_id", 21 }, { "product_number", 12 } } }.ToString() } });
 
             var order = new SettleOfOrder { UserId = Global.Setting.User.UserId, PaymentTypeA = "现金", PaymentMoneyA = 15, AmountOfReceivable = 15, AmountOfPaid = 15, SettleTime = DateTime.Now, OrderTime = DateTime.Now };

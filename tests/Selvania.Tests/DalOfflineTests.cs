@@ -372,5 +372,19 @@ namespace Selvania.Tests
                                          "PAY_BY_CASH", "PAY_BY_PREPAIDCARD", "PAY_BY_WECHAT", "PAY_BY_ALIPAY", "SELECT_MEMBER", "OPEN_CASHBOX", "CONFIRMORDER_COUNT", "PLACE_ORDER" })
                 Assert.Contains(list, q => q.Name == name);
         }
+
+        [Fact]
+        public void HotKeys_TakenCombination_RefusedWhateverTheModifierOrder()
+        {
+            // The check HotKeySetting hands its editor; HotKeyDetailController joins the two modifiers in the order picked.
+            Global.Setting.HotKeys = new List<HotKey>
+            {
+                new HotKey { Name = "支付宝", Key = "F9", ModifierKeys = "Ctrl+Alt", IsEnabled = true },
+                new HotKey { Name = "美团", Key = "F8", IsEnabled = true },
+            };
+            var taken = Selvania.Common.Extension.HotKeyEx.Verify(new HotKey { Name = "美团", Key = "F9", ModifierKeys = "Alt+Ctrl", IsEnabled = true });
+            Assert.False(taken.IsSucc);
+            Assert.Equal("该快捷键已被【支付宝】使用", taken.Msg);
+        }
     }
 }

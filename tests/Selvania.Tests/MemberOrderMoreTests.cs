@@ -367,6 +367,11 @@ namespace Selvania.Tests
             // GuestDisplaySettingController.TestOfGuestDisplay handles the kinds 1-4.
             Assert.Equal(new[] { "1", "2", "3", "4" }, buttons("SystemManagement/SystemManagementMain.xaml")
                 .Where(q => (string)q.Attribute("Command") == "{Binding TestCommand}" && q.Attribute("CommandParameter") != null).Select(q => (string)q.Attribute("CommandParameter")));
+            // Each kind sends the amount typed for it: the tab's boxes bind GuestDisplaySettingController's four amounts.
+            var amounts = new[] { "UnitPriceOfGuestDisplay", "TotalOfGuestDisplay", "ReceiptOfGuestDisplay", "ChangeOfGuestDisplay" };
+            Assert.All(amounts, a => Assert.NotNull(Melvelor.GetType("MelveLor.ViewModel.More.SystemManagement.GuestDisplaySettingController", true).GetProperty(a)));
+            Assert.Subset(new HashSet<string>(System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "009_MelveLor/src/View/More/SystemManagement/SystemManagementMain.xaml"))
+                .Descendants().Where(q => q.Name.LocalName == "TextBox").Select(q => ((string)q.Attribute("Text")).Replace("{Binding ", "").TrimEnd('}'))), new HashSet<string>(amounts));
             // 正餐/快餐 only where the industry is catering.
             var mode = buttons("ShopInfo.xaml").First(q => (string)q.Attribute("Command") == "{Binding ModeCommand}").Parent;
             Assert.Contains("Path=IsCatering", (string)mode.Attribute("Visibility"));

@@ -54,13 +54,14 @@ namespace Selvania.Tests
                 new Product { OnlineId = 1, Name = "矿泉水", BarCode = "6900000000011", UnitPriceOfOriginal = 2, QuantityOfStock = 10 },
                 new Product { OnlineId = 3, Name = "面包", BarCode = "6900000000035", UnitPriceOfOriginal = 6, QuantityOfStock = 4 },
                 new Product { OnlineId = 5, Name = "购物袋", UnitPriceOfOriginal = 0.5, QuantityOfStock = 0, CategoryType = 1 },
-                // A bottle sold alone that unboxes from its case (12 to a case); the case has 2 in stock.
-                new Product { OnlineId = 20, Name = "可乐", UnitPriceOfOriginal = 3, QuantityOfStock = 1, ProductType = ProductType.Packaging, PackageProductsJson = Parts(21, 12) },
+                // A bottle sold alone that unboxes from its case (a combination product, type 1: 12 to a case); the case has 2 in stock.
+                new Product { OnlineId = 20, Name = "可乐", UnitPriceOfOriginal = 3, QuantityOfStock = 1, ProductType = 1, PackageProductsJson = Parts(21, 12) },
                 new Product { OnlineId = 21, Name = "可乐(箱)", UnitPriceOfOriginal = 30, QuantityOfStock = 2 },
                 // A package whose stock is that of its parts: 2 waters and 1 bread.
                 new Product { OnlineId = 30, Name = "早餐组合", UnitPriceOfOriginal = 9, ProductType = ProductType.PACKAGE, PackageProductsJson = Parts(1, 2, 3, 1) },
-                // The counter's package (ProductType 2 with groups, as CounterPage.SelectProduct reads it): all parts required.
-                new Product { OnlineId = 100, Name = "午餐组合", BarCode = "6900000001001", UnitPriceOfOriginal = 10, QuantityOfStock = 5, ProductType = 2, PackageProductsJson = Parts(1, 1, 3, 1) },
+                // The counter's package (ProductType 2 with groups, as CounterPage.SelectProduct reads it): all parts required,
+                // none in stock of its own.
+                new Product { OnlineId = 100, Name = "午餐组合", BarCode = "6900000001001", UnitPriceOfOriginal = 10, QuantityOfStock = 0, ProductType = 2, PackageProductsJson = Parts(1, 1, 3, 1) },
             };
             Counter.LoadOrder(null);
         }
@@ -144,7 +145,7 @@ namespace Selvania.Tests
                 ((ICommand)line.GetType().GetProperty("AddCommand").GetValue(line)).Execute(null);
                 Assert.Equal(3, water.QuantityOfBuy);
 
-                // The package: every part required outside catering, so no chooser; its stock allows it.
+                // The package: every part required outside catering, so no chooser; its parts' stock allows it.
                 var package = Local(100).ToSettleOfProduct(discountOfMember: 1);
                 package.IsNew = true;
                 foreach (var group in package.PackageProductGroups)
@@ -184,8 +185,10 @@ namespace Selvania.Tests
                 Assert.True(settled.IsSucc, settled.Msg);
                 Call(settle, "CompletedOfSettle", hung);
 
-                // Stock taken, the settle slip printed, and the counter told (ICounter.Settled opens a new order).
-                Assert.Equal(7, Local(1).QuantityOfStock);
+                // Stock taken (3 waters, and the package's water and bread), the settle slip printed, and the counter told
+                // (ICounter.Settled opens a new order).
+                Assert.Equal(6, Local(1).QuantityOfStock);
+                Assert.Equal(3, Local(3).QuantityOfStock);
                 var slip = Assert.Single(FfPrintBuilder.Printed);
                 Assert.Equal(PrinterTemplateType.Settle, slip.PrinterTemplateType);
                 Assert.Equal(1, Counter.SettledCount);

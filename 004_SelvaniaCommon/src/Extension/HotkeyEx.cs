@@ -1,5 +1,6 @@
 using Selvania.Model;
 using System;
+using System.Linq;
 using System.Windows.Input;
 
 namespace Selvania.Common.Extension{
@@ -35,6 +36,22 @@ namespace Selvania.Common.Extension{
        
             result.Data = new KeyBinding(command, realKey, realModifierKeys) { CommandParameter = commandParameter };
             result.IsSucc = true;
+            return result;
+        }
+
+        /// <summary>
+        /// 同一组合键只能分配给一个启用的快捷键：键相同、修饰键相同（不论先后，Ctrl+Alt 即 Alt+Ctrl）即为同一组合键
+        /// </summary>
+        public static ResultInfo<bool> Verify(this HotKey hotKey) {
+            var result = new ResultInfo<bool>();
+            Func<HotKey, string> modifiers = q => string.Join("+", (q.ModifierKeys ?? "").Split(new char[] { '+' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(m => m));
+            var used = Global.Setting.HotKeys.FirstOrDefault(q => q.IsEnabled && q.Name != hotKey.Name
+                && string.Equals(q.Key, hotKey.Key, StringComparison.OrdinalIgnoreCase) && modifiers(q) == modifiers(hotKey));
+            if (used != null) {
+                result.Msg = $"该快捷键已被【{used.Name}】使用";
+                return result;
+            }
+            result.IsSucc = result.Data = true;
             return result;
         }
     }

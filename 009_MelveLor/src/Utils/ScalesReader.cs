@@ -27,6 +27,7 @@ namespace MelveLor.Utils
         private SerialPort port;
         private Thread thread;
         private volatile bool isRunning;
+        private string settings;
         private readonly StringBuilder buffer = new StringBuilder();
 
         /// <summary>
@@ -43,7 +44,6 @@ namespace MelveLor.Utils
         {
             lock (locker)
             {
-                if (isRunning) return;
                 var users = Global.Ioc<IUserManager>();
                 if (!users.GetUserConfigIsEnable("Set_Hareware_Scale", "Set_Hareware_Scale_Type", false)) return;
 
@@ -52,6 +52,12 @@ namespace MelveLor.Utils
                 var portName = users.GetUserConfigValue("Set_Hareware_Scale", "Set_Hareware_Scale_Port", "");
                 int baud;
                 if (!int.TryParse(users.GetUserConfigValue("Set_Hareware_Scale", "Set_Hareware_Scale_Baud", ""), out baud) || baud <= 0) baud = 9600;
+
+                // 已按同样的设置读取时不再打开；设置改变（如保存了新的串口）后按新的设置重新打开
+                var settings = type + "|" + portName + "|" + baud;
+                if (isRunning && settings == this.settings) return;
+                Close();
+                this.settings = settings;
 
                 try
                 {
@@ -152,7 +158,8 @@ namespace MelveLor.Utils
             var ptr = Marshal.AllocHGlobal(size);
             try
             {
-                while (isRunning)
+                // 重新打开后旧的读取线程结束
+                while (isRunning && thread == Thread.CurrentThread)
                 {
                     // 0 is taken as a successful read (inferred; the driver documents no codes here).
                     if (YouAnScalesBase.read_standard(ptr) == 0)

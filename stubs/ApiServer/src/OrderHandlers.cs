@@ -41,7 +41,8 @@ namespace ApiServer
                 var anti = req.QBool("isAntiSettlement");
                 var tableId = req.QLong("tableId");
                 var type = req.QInt("selectType", -1);
-                var rows = store.Bills.Where(b => !Json.Bool(b, "deleted") && (Json.Long(b, "wt_state") == 3) == anti);
+                // The pending list holds the open bills; settled ones are listed only for anti-settlement.
+                var rows = store.Bills.Where(b => !Json.Bool(b, "deleted") && (Json.Long(b, "wt_state") == 3) == anti && (anti || !Json.Bool(b, "closed")));
                 if (!anti && tableId > 0) rows = rows.Where(b => Json.Long(b, "sv_table_id") == tableId);
                 if (type == 0) rows = rows.Where(b => !Json.Bool(b, "closed"));
                 if (type == 1) rows = rows.Where(b => Json.Bool(b, "closed"));
@@ -362,14 +363,14 @@ namespace ApiServer
         }
 
         /// <summary>
-        /// With the shop's SplitOpenACase on, a packed product (type 2) short of stock opens cases of its packing
+        /// With the shop's SplitOpenACase on, a packed product (type 1) short of stock opens cases of its packing
         /// (the first entry of combination_new: the case product and the units per case), as many as
         /// needed and the cases in stock allow.
         /// </summary>
         private static void Unbox(Store store, JObject product, double num)
         {
             var stock = Json.Num(product, "sv_p_storage");
-            if (stock >= num || Json.Long(product, "sv_product_type") != 2) return;
+            if (stock >= num || Json.Long(product, "sv_product_type") != 1) return;
             var config = store.ModuleConfigs.FirstOrDefault(c => Json.Str(c, "sv_user_config_code") == "SplitOpenACase");
             if (config == null || !Json.Bool(config, "sv_detail_is_enable")) return;
             var json = product["combination_new"];

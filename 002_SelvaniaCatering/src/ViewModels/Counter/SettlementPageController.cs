@@ -161,7 +161,8 @@ namespace Selvania.Catering.ViewModels.Counter
                 PromptHelper.Show(check.Msg, 1000);
                 return;
             }
-            if (this.PaymentTypeA == "扫码支付")
+            //扫码支付与在线的微信、支付宝按付款码结账（记账的不收款）
+            if (this.PaymentTypeA == "扫码支付" || this.PaymentTypeA == "微信" || this.PaymentTypeA == "支付宝")
             {
                 this.ScanPayExecute();
                 return;
@@ -236,6 +237,12 @@ namespace Selvania.Catering.ViewModels.Counter
             this.Watch(this.Order, false);
             this.Order = order;
             this.Watch(order, true);
+            //取单：带出订单的会员
+            if (order != null && order.MemberId != 0 && this.Member == null && !Global.IsOffline)
+            {
+                var found = MemberService.GetMemberById(Global.Setting.Token, order.MemberId);
+                if (found.IsSucc) this.Member = found.Data;
+            }
             this.Calculate();
         }
 
@@ -311,8 +318,9 @@ namespace Selvania.Catering.ViewModels.Counter
         {
             if (this.Order == null) return;
             var total = Math.Round(this.Order.Products.Where(q => q.StatusOfReturn != 2).Sum(q => q.TotalOfSales), 2);
-            //未满使用条件的券不用于本单
+            //未满使用条件的券不再用于本单（结算界面只显示使用中的券）
             var c = this.Coupon != null && total >= this.Coupon.sv_coupon_use_conditions ? this.Coupon : null;
+            this.Coupon = c;
             this.Order.CouponId = c == null ? 0 : c.sv_record_id;
             this.Order.DiscountOfCoupon = c == null ? 0 : c.sv_coupon_discount;
             this.Order.AmountOfCoupon = c == null ? 0
@@ -325,12 +333,17 @@ namespace Selvania.Catering.ViewModels.Counter
         }
 
         /// <summary>
-        /// 会员变化：原会员的优惠券不再使用，每行按会员折扣重算，再计算应收
+        /// 会员变化：原会员的优惠券不再使用，会员随订单保存（挂单后取单仍是该会员），每行按会员折扣重算，再计算应收
         /// </summary>
         private void OnMemberChanged()
         {
             this.Coupon = null;
             if (this.Order == null) return;
+            this.Order.MemberId = this.Member == null ? 0 : this.Member.OnlineId;
+            this.Order.MemberName = this.Member?.Name;
+            this.Order.MemberCardNo = this.Member?.CardNo;
+            this.Order.MemberPhone = this.Member?.Phone;
+            this.Order.DiscountOfMember = this.Member != null && this.Member.Discount > 0 ? this.Member.Discount.Value / 10 : 1;
             foreach (var p in this.Order.Products)
             {
                 p.DiscountOfMember = p.Product.GetDiscount(this.Member) ?? 1;

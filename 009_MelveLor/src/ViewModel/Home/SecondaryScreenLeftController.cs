@@ -17,10 +17,16 @@ namespace MelveLor.ViewModel.Home
         /// </summary>
         public SettleOfOrder Order { get { return order; } set { Set(ref order, value, () => Order); } }
 
+        /// <summary>
+        /// 结算控制器：应收（减去优惠券）与找零同结算界面
+        /// </summary>
+        public ISettleViewModel SettleViewModel { get; private set; }
+
         public SecondaryScreenLeftController()
         {
+            SettleViewModel = Global.Ioc<ISettleViewModel>();
             // 结算控制器随购物车重新计算应收后刷新显示
-            var settle = Global.Ioc<ISettleViewModel>() as INotifyPropertyChanged;
+            var settle = SettleViewModel as INotifyPropertyChanged;
             if (settle != null) settle.PropertyChanged += (sender, e) =>
             {
                 if (order != null && e.PropertyName == "AmountOfReceivable") LoadOrder(order);

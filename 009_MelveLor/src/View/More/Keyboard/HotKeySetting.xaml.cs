@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Selvania.Common;
+using Selvania.Common.Extension;
 using Selvania.Interfaces;
 using Selvania.Model;
 using Selvania.Model.Map;
@@ -27,26 +28,9 @@ namespace MelveLor.View.More.Keyboard
                 return;
             new HotKeyDetail(hotKey)
             {
-                Verify = Verify,
+                Verify = HotKeyEx.Verify,
                 Confirmed = Save
             }.Show();
-        }
-
-        /// <summary>
-        /// 同一组合键只能分配给一个启用的快捷键
-        /// </summary>
-        private static ResultInfo<bool> Verify(HotKey hotKey)
-        {
-            var result = new ResultInfo<bool>();
-            var used = Global.Setting.HotKeys.FirstOrDefault(q => q.IsEnabled && q.Name != hotKey.Name
-                && string.Equals(q.Key, hotKey.Key, StringComparison.OrdinalIgnoreCase) && q.ModifierKeys == hotKey.ModifierKeys);
-            if (used != null)
-            {
-                result.Msg = $"该快捷键已被【{used.Name}】使用";
-                return result;
-            }
-            result.IsSucc = result.Data = true;
-            return result;
         }
 
         private void Save(HotKey hotKey)
