@@ -184,6 +184,10 @@ namespace Selvania.Tests
                 var tabs = Enumerable.Range(0, init.Length / 4).Select(k => BitConverter.ToInt32(init, 4 * k));
                 Func<string> tabOf = () => string.Join(",", tabs.Select(s => string.Join(" ", OrderService.GetTakeOutFoodOrderPageListByUserId(Global.Setting.Token, s, 2, 1, 100).Data.Item1.Select(q => q.order_id))));
                 Assert.Equal("900001,,,", tabOf());
+                // The card (orderofappitem.xaml) shows the platform's order number and the order time.
+                var card = OrderService.GetTakeOutFoodOrderPageListByUserId(Global.Setting.Token, tabs.First(), 2, 1, 100).Data.Item1.Single();
+                Assert.False(string.IsNullOrEmpty(card.meituan_orderid_view));
+                Assert.NotEqual(default(DateTime), card.sv_creation_date);
 
                 // The card's 接单 and 自配送 (OrderOfAppItemController); the platform then reports it delivered.
                 Assert.True(OrderService.ConfirmOrderByOrderId(Global.Setting.Token, EnumTakeOutFoodConfig.MeiTuan, "900001").IsSucc);

@@ -4,12 +4,16 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using MelveLor.Utils;
+using MelveLor.ViewModel.Synchronize;
 using Newtonsoft.Json.Linq;
 using Selvania.Common;
 using Selvania.Common.Extension;
+using Selvania.DAL;
 using Selvania.Interfaces;
 using Selvania.Model;
 using Selvania.Model.Map;
@@ -36,6 +40,12 @@ namespace Selvania.Tests
         static JObject Template(string name)
         {
             return JObject.Parse(File.ReadAllText(Path.Combine("PrintTemplate", name + ".json"), Encoding.UTF8));
+        }
+
+        /// <summary>PrintBuilder's records for a job, one per target printer (the page fill before it needs WPF).</summary>
+        static List<PrintRecord> Records(PrintBuilder builder)
+        {
+            return (List<PrintRecord>)typeof(PrintBuilder).GetMethod("ToRecords", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(builder, new object[] { false });
         }
 
         static SettleOfOrder SettledOrder()
@@ -139,9 +149,12 @@ namespace Selvania.Tests
             // The dish labels of an order, as the counter prints them: a taste is listed, none leaves an empty list.
             var order = SettledOrder();
             order.Products[0].Tastes.Add(new Taste { Name = "辣" });
+            order.Products.Add(new Product { OnlineId = 9, Name = "Peanuts", PricingMethod = (int)EnumPricingMethod.称重 }.ToSettleOfProduct(2.6));
             var labels = order.ToLabelTemplateData(new Shop());
             Assert.Equal(new[] { "辣" }, labels[0].Key.Taste);
             Assert.Empty(labels[1].Key.Taste);
+            // One label per unit of a counted line (Rice ×2), one for a weighed line.
+            Assert.Equal(new[] { 2, 1, 1 }, labels.Select(q => q.Value));
 
             var tickets = SettledOrder().ToPrinterTemplateDataGroupByPrintId();
             Assert.Equal(new long[] { 3, 4 }, tickets.Select(q => q.PrinterId).OrderBy(q => q).ToArray());
@@ -158,9 +171,69 @@ namespace Selvania.Tests
             Assert.Equal("Li", data.Name);
             Assert.Equal(100, data.Amount, 6);
             Assert.Equal(120, data.AmountOfAfter, 6);
+            Global.Setting.PrinterConfigs = new List<PrinterConfig>();
+            Assert.Equal("充值小票", Records(new PrintBuilder { MemberTemplateData = data, PrinterTemplateType = PrinterTemplateType.PrintofMemberRecharge }).Single().Name);
             var blocks = Template("充值小票")["Blocks"];
             Assert.Contains("{AmountOfAfter}", blocks[2].ToString());
             Assert.Contains("{PaymentMethod}", blocks[2]["Blocks"][6].ToString());
+        }
+
+        /// <summary>
+        /// Kitchen printers after 打印机关联 and a sync: the 厨打总单 goes to the kitchen printer that ticks it, each
+        /// dish's ticket (by IP) to the printer its category is linked to, and the record is named as the ticket is
+        /// titled. A printer edit the cloud refuses leaves the printer as it was.
+        /// </summary>
+        [Fact]
+        public void KitchenTickets_AfterLinkAndSync_ReachEachCategorysPrinter_AndARefusedEditChangesNothing()
+        {
+            var server = TestServer.StartAndLogin();
+            try
+            {
+                Func<bool> sync = () => new SyncMainController().Synchronize(true, true, null, a => a()).IsSucc;
+                Assert.True(sync());
+                // 新增 a second kitchen printer (PrinterSettingController.AddExecute, its detail dialog), then link 热菜 and 饮品.
+                var bar = new PrinterConfig { Type = 2, Mode = (int)PrinterModule.Kitchen, IsEnabled = true };
+                var detailType = typeof(PrintBuilder).Assembly.GetType("MelveLor.ViewModel.Operation.PrinterSettingDetailController");
+                var detail = Activator.CreateInstance(detailType, bar);
+                detailType.GetProperty("Name").SetValue(detail, "水吧打印机");
+                detailType.GetProperty("PrinterIp").SetValue(detail, "127.0.0.2");
+                ((ICommand)detailType.GetProperty("SaveCommand").GetValue(detail)).Execute(null);
+                foreach (var link in new[] { Tuple.Create(1L, 1L), Tuple.Create(bar.OnlineId, 2L) })
+                    Assert.True(PrintService.RapidSetProcut(Global.Setting.Token, new RapidSetProcutModel { sv_printer_id = link.Item1, user_id = "10001",
+                        ProcutCategoryList = new List<RapidSetProcutCategoryModel> { new RapidSetProcutCategoryModel { ProcutCategoryId = link.Item2, sv_printer_id = link.Item1, user_id = "10001" } } }).IsSucc);
+                Assert.True(sync());
+
+                var order = new SettleOfOrder { SerialNo = "S1", TableName = "A01", OrderTime = DateTime.Now };
+                order.Products.Add(Global.Setting.Products.Single(q => q.Name == "宫保鸡丁").ToSettleOfProduct(2));
+                order.Products.Add(Global.Setting.Products.Single(q => q.Name == "鲜榨橙汁").ToSettleOfProduct(1));
+                var total = order.ToPrinterTemplateDataOfKitchen();
+                total.Title = "厨打总单";
+                var record = Records(new PrintBuilder { PrinterTemplateData = total, PrinterTemplateType = PrinterTemplateType.WholeOrder }).Single();
+                Assert.Equal(new object[] { 1, (int)PrinterModule.Kitchen, "厨打总单" }, new object[] { record.PrintId, record.PrintMode, record.Name });
+                var dishes = order.ToPrinterTemplateDataGroupByPrintId();
+                Assert.Equal(new[] { "1 127.0.0.1:9100", bar.OnlineId + " 127.0.0.2:9100" }, dishes.Select(q => q.PrinterId + " " + q.PrinterIp + ":" + q.PrinterPort));
+                dishes[0].Title = "叫起单";
+                Assert.Equal("叫起单", Records(new PrintBuilder { PrinterTemplateData = dishes[0], PrinterTemplateType = PrinterTemplateType.CallUpMenu, ByIp = true }).Single().Name);
+
+                // Another till deletes 水吧打印机: this till's edit is refused (shown by PromptHelper, WPF) and changes nothing.
+                Assert.True(PrintService.DeletePrinterModel(Global.Setting.Token, bar.OnlineId).IsSucc);
+                detail = Activator.CreateInstance(detailType, bar);
+                detailType.GetProperty("Name").SetValue(detail, "水吧打印机-改");
+                try { ((ICommand)detailType.GetProperty("SaveCommand").GetValue(detail)).Execute(null); }
+                catch (Exception e) when (e.ToString().Contains("PresentationFramework")) { }
+                Assert.Equal("水吧打印机", bar.Name);
+            }
+            finally { server.Stop(); }
+        }
+
+        /// <summary>打印机关联's save (a dispatcher callback, out of reach under Mono) adds a printer's first link to memory, so the dialog reopens with it ticked.</summary>
+        [Fact]
+        public void PrinterAssociationSave_AddsThePrintersFirstLink()
+        {
+            var type = Mono.Cecil.ModuleDefinition.ReadModule(typeof(PrintBuilder).Assembly.Location).GetType("MelveLor.ViewModel.Print.PrinterAssociationController");
+            var code = type.NestedTypes.Concat(new[] { type }).SelectMany(t => t.Methods).Where(m => m.HasBody).SelectMany(m => m.Body.Instructions).ToList();
+            Assert.Contains(code, i => i.OpCode.Code == Mono.Cecil.Cil.Code.Newobj && ((Mono.Cecil.MethodReference)i.Operand).DeclaringType.Name == "PrinterAssociation");
+            Assert.Contains(code, i => (i.Operand as Mono.Cecil.MethodReference)?.FullName == "System.Void System.Collections.Generic.List`1<Selvania.Model.PrinterAssociation>::Add(!0)");
         }
 
         [Fact]

@@ -957,10 +957,9 @@ namespace Selvania.Common.Extension
                             continue;
                         labelTemplateData.Taste.Add((current2.Price == 0) ? current2.Name : (current2.Name + current2.Price.ToString("￥0.##")));
                     }
-                    // A 称重 line prints one label per whole unit of quantity. Example: 2.6 gives 2,
-                    // and below 1 gives 0. Every other line prints exactly one label whatever its
-                    // quantity.
-                    result.Add(new KeyValuePair<LabelTemplateData, int>(labelTemplateData, (pro.PricingMethod == (int)EnumPricingMethod.称重) ? (int)product.QuantityOfBuy : 1));
+                    // A 称重 line prints a single label. Every other line prints one label per unit,
+                    // the quantity cut down to an integer. Example: ×2 gives 2.
+                    result.Add(new KeyValuePair<LabelTemplateData, int>(labelTemplateData, (pro.PricingMethod != (int)EnumPricingMethod.称重) ? (int)product.QuantityOfBuy : 1));
                     num++;
                 }
             }

@@ -122,7 +122,7 @@ namespace MelveLor.Utils
         }
 
         /// <summary>
-        /// 每台目标打印机一条记录：按IP时用数据里的打印机，否则用勾选了该模板的打印机
+        /// 每台目标打印机一条记录：按IP时用数据里的打印机，否则用勾选了该模板的打印机(标签任务只用标签打印机，其余用前台和后厨打印机)
         /// </summary>
         private List<PrintRecord> ToRecords(bool isLabel)
         {
@@ -130,7 +130,7 @@ namespace MelveLor.Utils
             Func<PrintRecord> create = () => new PrintRecord
             {
                 Code = PrinterTemplateType.ToString(),
-                Name = PrinterTemplateType.ToString(),
+                Name = PrinterTemplateData?.Title ?? ChangeTableTemplateData?.Title ?? PrinterTemplateType.GetName(),
                 DataType = (int)ClientType.POS,
                 PrintMode = (int)mode,
                 Copies = Math.Max(Copies, 1),
@@ -150,12 +150,13 @@ namespace MelveLor.Utils
                 return records;
             }
             var code = ((int)PrinterTemplateType).ToString();
-            foreach (var printer in Global.Setting.PrinterConfigs.Where(q => q.IsEnabled && q.Mode == (int)mode))
+            foreach (var printer in Global.Setting.PrinterConfigs.Where(q => q.IsEnabled && (q.Mode == (int)PrinterModule.Label) == isLabel))
             {
                 var template = printer.Templates?.FirstOrDefault(q => q.IsSelected && q.Code == code);
                 if (template == null) continue;
                 var record = create();
                 record.PrinterType = printer.Type;
+                record.PrintMode = printer.Mode;
                 record.PrintId = (int)printer.OnlineId;
                 record.PrinterIp = printer.PrinterIp;
                 record.PrinterPort = printer.Port.ToString();

@@ -41,6 +41,9 @@ namespace ApiServer
                 }
                 row["user_id"] = store.ShopUserId;
                 row["procut_category_id"] = string.Join(",", ids);
+                // A category prints on one printer: it leaves the other printers' links.
+                foreach (var other in store.PrinterAssociations.Where(a => a != row))
+                    other["procut_category_id"] = string.Join(",", Json.Str(other, "procut_category_id").Split(',').Where(c => c.Length > 0 && !ids.Contains(long.Parse(c))));
                 row["add_date"] = Json.Now();
                 row["modifier"] = s.Account.Value<string>("sv_employee_name") ?? "";
                 return Reply.Ok(true);

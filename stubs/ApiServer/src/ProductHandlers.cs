@@ -107,7 +107,7 @@ namespace ApiServer
             return Reply.Ok(new JObject { { "total", pages }, { "list", new JArray(page.Select(p => ProductRow(store, p))) } });
         }
 
-        /// <summary>A product with its category names filled in from the categories.</summary>
+        /// <summary>A product with its category names filled in from the categories, and the printer its first-level category is linked to.</summary>
         internal static JObject ProductRow(Store store, JObject p)
         {
             var row = Json.Copy(p);
@@ -115,6 +115,12 @@ namespace ApiServer
             if (first != null) row["sv_pc_name"] = Json.Str(first, "sv_pc_name");
             var second = store.Categories.FirstOrDefault(c => Json.Long(c, "sv_psc_parentid") != 0 && Json.Long(c, "productsubcategory_id") == Json.Long(p, "productsubcategory_id"));
             if (second != null) row["sv_psc_name"] = Json.Str(second, "sv_psc_name");
+            var category = Json.Long(p, "productcategory_id").ToString();
+            var link = store.PrinterAssociations.FirstOrDefault(a => !Json.Bool(a, "is_delete") && Json.Str(a, "procut_category_id").Split(',').Contains(category));
+            var printer = store.Printers.FirstOrDefault(x => link != null && Json.Long(x, "sv_printer_id") == Json.Long(link, "sv_printer_id") && !Json.Bool(x, "sv_is_active"));
+            row["sv_printer_id"] = printer == null ? 0 : Json.Long(printer, "sv_printer_id");
+            row["sv_printer_ip"] = Json.Str(printer, "sv_printer_ip");
+            row["sv_printer_port"] = Json.Str(printer, "sv_printer_port");
             return row;
         }
 

@@ -122,7 +122,9 @@ namespace MelveLor.ViewModel.Print
                     }
                     PromptHelper.Show("保存成功", 1000);
 
-                    //更新关联
+                    //更新关联，打印机还没有关联时添加
+                    if (!Global.Setting.PrinterAssociations.Any(q => q.PrinterId == this.PrinterId && !q.IsDeleted))
+                        Global.Setting.PrinterAssociations.Add(new PrinterAssociation { PrinterId = this.PrinterId, UserId = Global.Setting.User.UserId, CategoryIds = b });
                     foreach (var item in Global.Setting.PrinterAssociations)
                     {
                         if (item.PrinterId == this.PrinterId)

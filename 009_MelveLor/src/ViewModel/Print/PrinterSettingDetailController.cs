@@ -77,21 +77,24 @@ namespace MelveLor.ViewModel.Operation
             }
             try
             {
-                printer.Name = Name.Trim();
-                printer.PrinterIp = PrinterIp.Trim();
-                printer.Port = Port;
-                printer.IsEnabled = IsEnabled;
-                printer.Templates = Templates;
-                printer.TemplatesJson = JsonConvert.SerializeObject(Templates);
-                printer.UserId = Global.Setting.User.UserId;
-                printer.ModifyDate = DateTime.Now;
+                // 改在副本上，服务端保存成功后才写回打印机
+                var edited = printer.Copy();
+                edited.Name = Name.Trim();
+                edited.PrinterIp = PrinterIp.Trim();
+                edited.Port = Port;
+                edited.IsEnabled = IsEnabled;
+                edited.Templates = Templates;
+                edited.TemplatesJson = JsonConvert.SerializeObject(Templates);
+                edited.UserId = Global.Setting.User.UserId;
+                edited.ModifyDate = DateTime.Now;
                 // 先保存到服务端，同步时才不会当作已删除
-                var result = PrintService.SavePrinterModel(Global.Setting.Token, printer);
+                var result = PrintService.SavePrinterModel(Global.Setting.Token, edited);
                 if (!result.IsSucc)
                 {
                     PromptHelper.Show(result.Msg, 1000);
                     return;
                 }
+                edited.CopyTo(printer);
                 printer.OnlineId = result.Data;
                 using (var db = new Database())
                 {
