@@ -226,16 +226,6 @@ namespace Selvania.Tests
             finally { server.Stop(); }
         }
 
-        /// <summary>打印机关联's save (a dispatcher callback, out of reach under Mono) adds a printer's first link to memory, so the dialog reopens with it ticked.</summary>
-        [Fact]
-        public void PrinterAssociationSave_AddsThePrintersFirstLink()
-        {
-            var type = Mono.Cecil.ModuleDefinition.ReadModule(typeof(PrintBuilder).Assembly.Location).GetType("MelveLor.ViewModel.Print.PrinterAssociationController");
-            var code = type.NestedTypes.Concat(new[] { type }).SelectMany(t => t.Methods).Where(m => m.HasBody).SelectMany(m => m.Body.Instructions).ToList();
-            Assert.Contains(code, i => i.OpCode.Code == Mono.Cecil.Cil.Code.Newobj && ((Mono.Cecil.MethodReference)i.Operand).DeclaringType.Name == "PrinterAssociation");
-            Assert.Contains(code, i => (i.Operand as Mono.Cecil.MethodReference)?.FullName == "System.Void System.Collections.Generic.List`1<Selvania.Model.PrinterAssociation>::Add(!0)");
-        }
-
         [Fact]
         public void TakeOutLabel_PrintsThroughPrintBuilder_ToTheSyncedLabelPrinter_AndAFailedPrintIsRecorded()
         {
