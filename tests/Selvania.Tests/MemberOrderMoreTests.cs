@@ -67,10 +67,21 @@ namespace Selvania.Tests
         /// <summary>A cash sale, one line per product (a product named twice is bought twice); its creator named as the counters name it.</summary>
         static ResultInfo<string> Settle(long memberId, DateTime time, params Product[] products)
         {
+            return Settle("现金", memberId, time, products);
+        }
+
+        static ResultInfo<string> Settle(string payment, long memberId, DateTime time, params Product[] products)
+        {
             var amount = products.Sum(q => q.UnitPriceOfOriginal);
-            var order = new SettleOfOrder { UserId = Global.Setting.User.UserId, MemberId = memberId, PaymentTypeA = "现金", PaymentMoneyA = amount, AmountOfReceivable = amount, AmountOfPaid = amount, SettleTime = time, OrderTime = time, Creator = Global.Setting.Salesclerk.Name ?? Global.Setting.User.CodeName };
+            var order = new SettleOfOrder { UserId = Global.Setting.User.UserId, MemberId = memberId, PaymentTypeA = payment, PaymentMoneyA = amount, AmountOfReceivable = amount, AmountOfPaid = amount, SettleTime = time, OrderTime = time, Creator = Global.Setting.Salesclerk.Name ?? Global.Setting.User.CodeName };
             foreach (var line in products.GroupBy(q => q))
-                order.Products.Add(new SettleOfProduct { OnlineId = line.Key.OnlineId, Product = line.Key, QuantityOfBuy = line.Count() });
+            {
+                // A line as the counter adds it: its price worked out for the count.
+                var item = line.Key.ToSettleOfProduct(discountOfMember: 1);
+                item.QuantityOfBuy = line.Count();
+                item.CalculatePrice();
+                order.Products.Add(item);
+            }
             order.SerialNo = ProductService.GetSerialNo(Global.Setting.Token).Data;
             return ProductService.Settle(Global.Setting.Token, order);
         }
@@ -157,7 +168,7 @@ namespace Selvania.Tests
                 var binding = Global.Kernel.Rebind<Selvania.Interfaces.IUserManager>();
                 binding.GetType().GetMethod("To").MakeGenericMethod(Melvelor.GetType("MelveLor.View.Synchronize.SyncUserConfig", true)).Invoke(binding, null);
                 Assert.True(Global.Ioc<Selvania.Interfaces.IUserManager>().GetUserConfigIsEnable("succession", "succession"));
-                // Connect: the shift from the login; a recharge before it and a returned order stay out.
+                // Connect: the shift from the login; a recharge before it stays out, what was returned is refunded.
                 var member = AddMember("13912345679");
                 var earlier = new sv_memberrechargerecord { member_id = member.OnlineId, sv_mrr_money = 30, sv_mrr_payment = "现金", sv_mrr_date = DateTime.Now.AddHours(-2) };
                 Assert.True(MemberService.Recharge(Global.Setting.Token, earlier).IsSucc);
@@ -166,17 +177,23 @@ namespace Selvania.Tests
                 Assert.True(empty.IsSucc, empty.Msg);
                 Assert.Equal(0, empty.Data.TotalOfAmountByRecharge);
                 Assert.True(new MemberRechargeMiniController { Member = member, Amount = 50, Payment = "现金" }.Recharge().IsSucc);
-                var returned = Settle(0, DateTime.Now, product);
-                var sold = IntelligentService.GetIntelligentSalesList(Global.Setting.Token, serial: returned.Data).Data.OrderList.Single();
-                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, sold.sv_order_list_id).IsSucc);
-                Assert.True(Settle(0, DateTime.Now, product).IsSucc);
+                // 宫保鸡丁 + 麻婆豆腐 in cash (46), 2 鲜榨橙汁 on 微信记账 (24); the second returned whole, then 麻婆豆腐 of the first.
+                Product rice = Global.Setting.Products[0], tofu = Global.Setting.Products[1], juice = Global.Setting.Products[2];
+                Func<ResultInfo<string>, OrderModel> sold = r => IntelligentService.GetIntelligentSalesList(Global.Setting.Token, serial: r.Data).Data.OrderList.Single();
+                var first = sold(Settle(0, DateTime.Now, rice, tofu));
+                var second = sold(Settle("微信记账", 0, DateTime.Now, juice, juice));
+                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, second.sv_order_list_id).IsSucc);
+                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, first.sv_order_list_id, first.prlist.Single(q => q.product_id == tofu.OnlineId).order_list_id, 1).IsSucc);
                 var report = connect.Load();
                 Assert.True(report.IsSucc, report.Msg);
                 Assert.Equal(50, report.Data.TotalOfAmountByRecharge);
                 Assert.Equal(50, report.Data.AmountByRecharge["现金"].Item2);
-                Assert.Equal(product.UnitPriceOfOriginal, report.Data.Turnover, 2);
+                Assert.Equal(rice.UnitPriceOfOriginal, report.Data.Turnover, 2);
                 Assert.Equal(1, report.Data.CountOfPay);
-                Assert.Equal(product.UnitPriceOfOriginal, report.Data.AmountByPaymentMethod["现金"], 2);
+                Assert.Equal(rice.UnitPriceOfOriginal, Assert.Single(report.Data.AmountByPaymentMethod, q => q.Key == "现金").Value, 2);
+                Assert.Equal(tofu.UnitPriceOfOriginal + 2 * juice.UnitPriceOfOriginal, report.Data.TotalOfAmountByRefund, 2);
+                Assert.Equal(tofu.UnitPriceOfOriginal, report.Data.AmountByRefund["现金"], 2);
+                Assert.Equal(2 * juice.UnitPriceOfOriginal, report.Data.AmountByRefund["微信记账"], 2);
                 Assert.Equal("交接班小结", report.Data.Title);
 
                 // Handover ends the shift: the till's token stops working; the next login's shift starts empty.

@@ -61,7 +61,7 @@ namespace Selvania.Tests
                 new Product { OnlineId = 30, Name = "早餐组合", UnitPriceOfOriginal = 9, ProductType = ProductType.PACKAGE, PackageProductsJson = Parts(1, 2, 3, 1) },
                 // The counter's package (ProductType 2 with groups, as CounterPage.SelectProduct reads it): all parts required,
                 // none in stock of its own.
-                new Product { OnlineId = 100, Name = "午餐组合", BarCode = "6900000001001", UnitPriceOfOriginal = 10, QuantityOfStock = 0, ProductType = 2, PackageProductsJson = Parts(1, 1, 3, 1) },
+                new Product { OnlineId = 100, Name = "午餐组合", BarCode = "6900000001001", UnitPriceOfOriginal = 10, QuantityOfStock = 0, ProductType = 2, PackageProductsJson = Parts(1, 2, 3, 1) },
             };
             Counter.LoadOrder(null);
         }
@@ -131,6 +131,14 @@ namespace Selvania.Tests
                 RetailShop();
                 Counter.LoadOrder(null);
                 Assert.Equal("收银", FfAppIndex.Selected);
+                // The stand-in holds the till's water, bread and package: the package as a product row, with its parts.
+                server.Store.Product(1)["sv_p_storage"] = 10;
+                server.Store.Product(3)["sv_p_storage"] = 4;
+                var row = ApiServer.Json.Copy(server.Store.Product(5));
+                row["product_id"] = 100;
+                row["sv_p_storage"] = 0;
+                row["combination_new"] = Local(100).PackageProductsJson;
+                server.Store.Products.Add(row);
 
                 // The same barcode twice: one line of 2.
                 var water = Scan("6900000000011");
@@ -185,9 +193,9 @@ namespace Selvania.Tests
                 Assert.True(settled.IsSucc, settled.Msg);
                 Call(settle, "CompletedOfSettle", hung);
 
-                // Stock taken (3 waters, and the package's water and bread), the settle slip printed, and the counter told
+                // Stock taken (3 waters, and the package's 2 waters and bread), the settle slip printed, and the counter told
                 // (ICounter.Settled opens a new order).
-                Assert.Equal(6, Local(1).QuantityOfStock);
+                Assert.Equal(5, Local(1).QuantityOfStock);
                 Assert.Equal(3, Local(3).QuantityOfStock);
                 var slip = Assert.Single(FfPrintBuilder.Printed);
                 Assert.Equal(PrinterTemplateType.Settle, slip.PrinterTemplateType);
@@ -195,6 +203,14 @@ namespace Selvania.Tests
                 Assert.NotSame(hung, Counter.Order);
                 var stored = server.Store.Orders.Single(o => (string)o["order_running_id"] == hung.SerialNo);
                 Assert.Equal("现金", (string)stored["order_payment"]);
+
+                // The stand-in took the package's parts, not the package: a sync keeps the till's figures, and a whole
+                // return puts the parts back.
+                Assert.True(new MelveLor.ViewModel.Synchronize.SyncMainController().Synchronize(true, true, null, a => a()).IsSucc);
+                Assert.Equal(new double[] { 5, 3, 0 }, new[] { 1, 3, 100 }.Select(id => Local(id).QuantityOfStock));
+                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, (long)stored["sv_order_list_id"]).IsSucc);
+                Assert.True(new MelveLor.ViewModel.Synchronize.SyncMainController().Synchronize(true, true, null, a => a()).IsSucc);
+                Assert.Equal(new double[] { 10, 4, 0 }, new[] { 1, 3, 100 }.Select(id => Local(id).QuantityOfStock));
             }
             finally
             {

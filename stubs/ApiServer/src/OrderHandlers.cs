@@ -307,13 +307,12 @@ namespace ApiServer
                 line["id"] = lineId;
                 line["order_list_id"] = lineId;
                 line["order_id"] = id.ToString();
-                var product = store.Product(Json.Long(line, "product_id"));
-                if (product != null && !IsReturned(line))
-                {
-                    var num = Math.Max(Json.Num(line, "product_num"), 0);
-                    Unbox(store, product, num);
-                    product["sv_p_storage"] = Json.Num(product, "sv_p_storage") - num;
-                }
+                if (!IsReturned(line))
+                    foreach (var part in Stock(store, line, Math.Max(Json.Num(line, "product_num"), 0)))
+                    {
+                        Unbox(store, part.Item1, part.Item2);
+                        part.Item1["sv_p_storage"] = Json.Num(part.Item1, "sv_p_storage") - part.Item2;
+                    }
             }
             var coupon = store.Coupons.FirstOrDefault(c => Json.Long(c, "sv_record_id") == Json.Long(body, "sv_record_id") && Json.Long(c, "sv_record_id") != 0);
             if (coupon != null) coupon["sv_coupon_used"] = true;
@@ -373,9 +372,7 @@ namespace ApiServer
             if (stock >= num || Json.Long(product, "sv_product_type") != 1) return;
             var config = store.ModuleConfigs.FirstOrDefault(c => Json.Str(c, "sv_user_config_code") == "SplitOpenACase");
             if (config == null || !Json.Bool(config, "sv_detail_is_enable")) return;
-            var json = product["combination_new"];
-            if (json != null && json.Type == JTokenType.String) json = ((string)json).Length > 0 ? JArray.Parse((string)json) : null;
-            var part = (json as JArray)?.OfType<JObject>().FirstOrDefault();
+            var part = Combination(product).FirstOrDefault();
             if (part == null) return;
             var box = store.Product(Json.Long(part, "product_list_id"));
             var perCase = Json.Num(part, "product_number");
@@ -384,6 +381,27 @@ namespace ApiServer
             if (cases <= 0) return;
             box["sv_p_storage"] = Json.Num(box, "sv_p_storage") - cases;
             product["sv_p_storage"] = stock + cases * perCase;
+        }
+
+        /// <summary>The entries of a row's combination_new, sent as a JSON string or as an array.</summary>
+        private static IEnumerable<JObject> Combination(JObject row)
+        {
+            var json = row["combination_new"];
+            if (json != null && json.Type == JTokenType.String) json = ((string)json).Length > 0 ? JArray.Parse((string)json) : null;
+            return (json as JArray ?? new JArray()).OfType<JObject>();
+        }
+
+        /// <summary>
+        /// The products whose stock num of a line moves, with how many: a package line (type 2) moves the parts sold
+        /// in it (its combination_new: product_list_id, product_number a package), num times over, and not itself;
+        /// any other line its own product.
+        /// </summary>
+        private static IEnumerable<Tuple<JObject, double>> Stock(Store store, JObject line, double num)
+        {
+            var parts = Json.Long(line, "sv_product_type") == 2
+                ? Combination(line).Select(p => Tuple.Create(store.Product(Json.Long(p, "product_list_id")), Json.Num(p, "product_number") * num))
+                : new[] { Tuple.Create(store.Product(Json.Long(line, "product_id")), num) };
+            return parts.Where(p => p.Item1 != null).ToList();
         }
 
         private static bool IsReturned(JObject line)
@@ -625,8 +643,8 @@ namespace ApiServer
                 line["return_cause"] = Json.Str(body, "return_cause");
                 line["return_remark"] = Json.Str(body, "return_remark");
                 if (Json.Num(line, "return_num") >= Json.Num(line, "product_num") - 0.0001) line["return_type"] = 1;
-                var product = store.Product(Json.Long(line, "product_id"));
-                if (product != null) product["sv_p_storage"] = Json.Num(product, "sv_p_storage") + num;
+                foreach (var part in Stock(store, line, num))
+                    part.Item1["sv_p_storage"] = Json.Num(part.Item1, "sv_p_storage") + part.Item2;
             }
             if (whole)
             {

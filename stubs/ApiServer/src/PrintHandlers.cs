@@ -7,9 +7,7 @@ namespace ApiServer
 {
     /// <summary>
     /// Printer configs and printer-to-category associations (PrintService: GetPrinterConfigs,
-    /// GetPrinterAssociated, RapidSetProcut, DeletePrinterModel). PrintService is not in the
-    /// first commit, so these URLs are this stand-in's own choice; the DAL's PrintService must
-    /// call them as written here:
+    /// GetPrinterAssociated, RapidSetProcut, DeletePrinterModel):
     ///   GET  /Print/GetPrinterConfigs?key=            values [printer] (sv_printer_id, sv_printer_name, sv_printer_ip, sv_printer_port, sv_print_type, sv_print_model, sv_binding_template, ...)
     ///   GET  /Print/GetPrinterAssociated?key=         values [{since_growth_id, sv_printer_id, procut_category_id "1,2", user_id, add_date, modifier, is_delete}]
     ///   POST /Print/RapidSetProcut?key=               body RapidSetProcutModel {sv_printer_id, user_id, ProcutCategoryList:[{ProcutCategoryId, sv_printer_id, user_id}]}

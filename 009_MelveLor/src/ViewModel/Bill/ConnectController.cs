@@ -67,7 +67,8 @@ namespace MelveLor.ViewModel.Bill
                 EndTime = EndTime,
                 Turnover = r.Data.GeneralIncome,
                 CountOfPay = (int)r.Data.OrderNumber,
-                TotalOfAmountByRecharge = r.Data.viptotal
+                TotalOfAmountByRecharge = r.Data.viptotal,
+                TotalOfAmountByRefund = r.Data.bulkguestrefund_Total
             };
             foreach (var p in r.Data.FreeSalesCustormPayment ?? new List<CustormPaymentData>())
                 if (!string.IsNullOrEmpty(p.Payment) && !data.AmountByPaymentMethod.ContainsKey(p.Payment))
@@ -75,6 +76,9 @@ namespace MelveLor.ViewModel.Bill
             foreach (var p in r.Data.TopUpCustormPayment ?? new List<CustormPaymentData>())
                 if (!string.IsNullOrEmpty(p.Payment) && !data.AmountByRecharge.ContainsKey(p.Payment))
                     data.AmountByRecharge.Add(p.Payment, new Tuple<int, double>(0, p.Amount));
+            foreach (var p in r.Data.BulkguestRefund_list ?? new List<CustormPaymentData>())
+                if (!string.IsNullOrEmpty(p.Payment) && !data.AmountByRefund.ContainsKey(p.Payment))
+                    data.AmountByRefund.Add(p.Payment, p.Amount);
             data.TotalOfAmountByPaymentMethod = data.AmountByPaymentMethod.Values.Sum();
             result.Data = data;
             result.IsSucc = true;
