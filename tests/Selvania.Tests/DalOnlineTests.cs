@@ -202,7 +202,11 @@ namespace Selvania.Tests
             Assert.NotNull(bill.Data.Products);
             Assert.Equal(2, bill.Data.Products.Single().QuantityOfBuy);
 
-            var settle = Bill(1, serial.Data, 2);
+            // Settled by a member's stored value (100), earning 5 points.
+            var member = new Member { CardNo = "M100", Name = "储值会员", Phone = "13911113333", MemberLevelId = 1, AmountOfRecharge = 100, PaymentMethod = "现金" };
+            Assert.True(MemberService.AddMember(Token, member).IsSucc);
+            Func<SettleOfOrder, SettleOfOrder> byMember = o => { o.MemberId = member.OnlineId; o.PaymentTypeA = "储值卡"; o.Integral = 5; return o; };
+            var settle = byMember(Bill(1, serial.Data, 2));
             settle.WithoutListId = bill.Data.WithoutListId;
             var settled = ProductService.Settle(Token, settle);
             Assert.True(settled.IsSucc, settled.Msg);
@@ -222,6 +226,15 @@ namespace Selvania.Tests
             Assert.True(reopened.IsSucc, reopened.Msg);
             Assert.NotEqual(0, reopened.Data);
             Assert.Single(IntelligentService.GetIntelligentSalesList(Token, serial: serial.Data, isAntiSettlement: true).Data.OrderList);
+
+            // The reopened bill settled again: stock, stored value and points are taken once.
+            var again = byMember(Bill(1, serial.Data, 2));
+            again.WithoutListId = OrderService.GetGuandanmModelByTableId(Token, 1, 0).Data.WithoutListId;
+            Assert.True(ProductService.Settle(Token, again).IsSucc);
+            Assert.Equal(98, ProductService.GetProductList(Token, 1, 100).Data.Item2.Single(p => p.Name == "宫保鸡丁").QuantityOfStock);
+            var paid = MemberService.GetMemberList(Token, 1, 20, member.Phone).Data.Item2.Single();
+            Assert.Equal(44, paid.Balance);
+            Assert.Equal(5, paid.IntegralAvailable);
         }
 
         [Fact]

@@ -125,7 +125,11 @@ namespace Selvania.Tests
                 { OperateTableId = id, OperateType = EnumOperateCateringTable.OpenTable, OpenTableNum = people });
                 Assert.True(opened.IsSucc, opened.Msg);
                 table.OpenTable(people);
-                table.Order = new SettleOfOrder { UserId = Global.Setting.User.UserId, ShopName = Global.Setting.User.Shop.Name, TableId = id, TableName = table.Name, NumberOfPeople = people };
+                table.Order = new SettleOfOrder
+                {
+                    UserId = Global.Setting.User.UserId, Creator = Global.Setting.Salesclerk.Name ?? Global.Setting.User.CodeName, ShopName = Global.Setting.User.Shop.Name,
+                    TableId = id, TableName = table.Name, NumberOfPeople = people
+                };
             }
             else
             {
@@ -283,6 +287,10 @@ namespace Selvania.Tests
             Assert.Equal(table.OnlineId, (long)stored["sv_table_id"]);
             Assert.Equal(0, Table(4).Status);
             Assert.Empty(server.Store.OpenBills);
+            // The handover lists what was paid: the cash, and no 待收 of 0.
+            var report = new MelveLor.ViewModel.Bill.ConnectController().Load();
+            Assert.True(report.IsSucc, report.Msg);
+            Assert.Equal("现金", Assert.Single(report.Data.AmountByPaymentMethod).Key);
         }
 
         [Fact]

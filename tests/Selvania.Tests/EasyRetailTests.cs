@@ -12,9 +12,10 @@ using Xunit;
 namespace Selvania.Tests
 {
     /// <summary>
-    /// 008 easy retail counter: the pay rules of CounterPageController, run without WPF.
+    /// 008 easy retail counter: the pay rules of CounterPageController and a settled sale, run without WPF.
     /// The controllers are internal and PayExecute opens the EasyPay view (a UserControl), so the test builds the
-    /// controller by reflection and runs the Verify check that PayExecute hands to EasyPay: the program's own closure.
+    /// controller by reflection and runs the Verify check that PayExecute hands to EasyPay: the program's own closure;
+    /// the sale follows EasyPay's Confirmed to the settlement on the API stand-in.
     /// </summary>
     public class EasyRetailTests
     {
@@ -89,25 +90,71 @@ namespace Selvania.Tests
             Assert.Equal(11, member.IntegralAvailable);
         }
 
+        /// <summary>
+        /// A package (礼包: 1 宫保鸡丁 and 3 鲜榨橙汁) scanned twice at the easy counter and paid in cash, as EasyPay's Confirmed
+        /// hands it to the retail settlement (RetailModule's ISettleViewModel): the summary, and the parts' stock after a sync.
+        /// </summary>
         [Fact]
         public void Settled_SummaryShowsOrderPaidAndChange()
         {
-            var order = (SettleOfOrder)CounterType.GetProperty("Order").GetValue(counter);
-            order.PaymentTypeA = "现金";
-            order.PaymentMoneyA = 50;
-            order.Change = 40;
-            CounterType.GetMethod("Settled").Invoke(counter, null);
-            var info = (SettleInfo)CounterType.GetProperty("SettleInfo").GetValue(counter);
-            Assert.Equal("20240101001", info.OrderNo);
-            Assert.Equal(10, info.Paid, 6);
-            Assert.Equal(50, info.Pay, 6);
-            Assert.Equal(40, info.Change, 6);
+            var server = TestServer.StartAndLogin();
+            var isCatering = Global.Setting.IsCatering;
+            try
+            {
+                Global.Setting.IsCatering = false;
+                var row = ApiServer.Json.Copy(server.Store.Product(5));
+                row["product_id"] = 100;
+                row["sv_p_name"] = "礼包";
+                row["sv_p_barcode"] = "6900000001001";
+                row["sv_p_unitprice"] = 20;
+                row["combination_new"] = "[{\"product_list_id\":1,\"product_number\":1,\"is_required\":true,\"groupingid\":0},{\"product_list_id\":3,\"product_number\":3,\"is_required\":true,\"groupingid\":0}]";
+                server.Store.Products.Add(row);
+                Func<bool> sync = () => new MelveLor.ViewModel.Synchronize.SyncMainController().Synchronize(true, true, null, a => a()).IsSucc;
+                Assert.True(sync());
+
+                Global.Kernel.Rebind<ISettleViewModel>().To<Selvania.Retail.ViewModels.Counter.SettlementPageController>().InSingletonScope();
+                Global.Kernel.Rebind<IInventoryManager>().To<Selvania.Retail.Utils.InventoryManager>();
+                var binding = Global.Kernel.Rebind<IProductManager>();
+                binding.GetType().GetMethod("To").MakeGenericMethod(Assembly.Load("MelveLor").GetType("MelveLor.View.Synchronize.SyncProduct", true)).Invoke(binding, null);
+                var easy = Activator.CreateInstance(CounterType, true);
+                CounterType.GetMethod("Reset").Invoke(easy, null);
+                CounterType.GetMethod("LoadOrder").Invoke(easy, new object[] { null });
+                for (var i = 0; i < 2; i++)
+                {
+                    CounterType.GetProperty("Search").SetValue(easy, "6900000001001");
+                    ((ICommand)CounterType.GetProperty("SearchCommand").GetValue(easy)).Execute(null);
+                }
+                var order = (SettleOfOrder)CounterType.GetProperty("Order").GetValue(easy);
+                Assert.Equal(2, Assert.Single(order.Products).QuantityOfBuy);
+
+                var settle = Global.Ioc<ISettleViewModel>();
+                settle.LoadOrder(order);
+                settle.PaymentCommand.Execute("现金");
+                settle.ChangedPaymentMoneyA(50);
+                var settled = (ResultInfo<string>)typeof(Selvania.Catering.ViewModels.Counter.SettlementPageController)
+                    .GetMethod("Settle", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(settle, new object[] { order });
+                Assert.True(settled.IsSucc, settled.Msg);
+                CounterType.GetMethod("Settled").Invoke(easy, null);
+                var info = (SettleInfo)CounterType.GetProperty("SettleInfo").GetValue(easy);
+                Assert.Equal(order.SerialNo, info.OrderNo);
+                Assert.Equal(40, info.Paid, 6);
+                Assert.Equal(10, info.Change, 6);
+
+                // The stand-in took the package's parts twice over, and not the package.
+                Assert.True(sync());
+                Assert.Equal(new double[] { 98, 44, 100 }, new long[] { 1, 3, 100 }.Select(id => Global.Setting.Products.Single(p => p.OnlineId == id).QuantityOfStock));
+            }
+            finally
+            {
+                server.Stop();
+                Global.Setting.IsCatering = isCatering;
+            }
         }
     }
 
     public class FakeSettle : ISettle
     {
-        public Member Member { get { return ((FakeSettleViewModel)Global.Ioc<ISettleViewModel>()).Member; } }
+        public Member Member { get { return Global.Ioc<ISettleViewModel>().Member; } }
         public void Show() { }
         public void Close() { }
         public void LoadOrder(SettleOfOrder order) { }

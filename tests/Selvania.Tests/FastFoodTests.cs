@@ -228,11 +228,32 @@ namespace Selvania.Tests
             Inventory.SetInventoryOfReturn(rice, true);
             Assert.Equal(96, Local(1).QuantityOfStock);
 
-            // A sold-out product counts down both its stock and its sold-out quantity.
-            Inventory.SetInventoryOfSettle(Line(2));
-            Assert.Equal(0, Local(2).QuantityOfMinqing);
-            Assert.Equal(99, Local(2).QuantityOfStock);
-            Assert.False(Inventory.CanBuy(2, 1).IsSucc);
+            // A sold-out product settled counts down both its stock and its sold-out quantity, on the till and on the
+            // server: a sync keeps it sold out, and after a return it sells again.
+            var server = TestServer.StartAndLogin();
+            try
+            {
+                server.Store.Product(2)["sv_is_select"] = true;
+                server.Store.Product(2)["sv_select_remaining"] = 1;
+                var order = Counter.Order;
+                order.Products.Add(Line(2));
+                var settle = (SettlementPageController)Global.Ioc<ISettleViewModel>();
+                settle.LoadOrder(order);
+                settle.PaymentCommand.Execute("现金");
+                settle.ChangedPaymentMoneyA(18);
+                Assert.True(((ResultInfo<string>)Call(settle, "Settle", order)).IsSucc);
+                Call(settle, "CompletedOfSettle", order);
+                Assert.Equal(0, Local(2).QuantityOfMinqing);
+                Assert.Equal(99, Local(2).QuantityOfStock);
+                Func<bool> sync = () => new MelveLor.ViewModel.Synchronize.SyncMainController().Synchronize(true, true, null, a => a()).IsSucc;
+                Assert.True(sync());
+                Assert.Equal("不能大于沽清数量：0", Inventory.CanBuy(2, 1).Msg);
+                var stored = server.Store.Orders.Single(o => (string)o["order_running_id"] == order.SerialNo);
+                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, (long)stored["sv_order_list_id"]).IsSucc);
+                Assert.True(sync());
+                Assert.Equal(1, Inventory.CanBuy(2, 1).Data);
+            }
+            finally { server.Stop(); }
         }
 
         [Fact]

@@ -209,7 +209,10 @@ namespace Selvania.Tests
             finally { server.Stop(); }
         }
 
-        /// <summary>The return view (002/007 Bill/Return): a chosen line by a count, then the whole order, once.</summary>
+        /// <summary>
+        /// The return view (002/007 Bill/Return) on a stored-value sale: a chosen line by a count, then each line to the end,
+        /// after which the order is returned whole and a whole return is refused.
+        /// </summary>
         [Fact]
         public void Return_OneLineByCount_ThenTheWholeOrderOnce()
         {
@@ -217,18 +220,33 @@ namespace Selvania.Tests
             try
             {
                 Product rice = Global.Setting.Products[0], tofu = Global.Setting.Products[1];
-                var serial = Settle(0, DateTime.Now, rice, rice, tofu).Data;
-                // 查询 by the serial number, then 退货 on the line of two with the count 1.
+                var member = AddMember("13912340000");
+                Assert.True(MemberService.Recharge(Global.Setting.Token, new sv_memberrechargerecord { member_id = member.OnlineId, sv_mrr_money = 100, sv_mrr_payment = "现金", sv_mrr_date = DateTime.Now }).IsSucc);
+                Func<double> balance = () => MemberService.GetMemberList(Global.Setting.Token, 1, 300, member.Phone, 0, null).Data.Item2.Single().Balance;
+                var serial = Settle("储值卡", member.OnlineId, DateTime.Now, rice, rice, tofu).Data;
+                Assert.Equal(100 - 2 * rice.UnitPriceOfOriginal - tofu.UnitPriceOfOriginal, balance(), 2);
+                // 查询 by the serial number, then 退货 on the line of two with the count 1: its stored value goes back.
                 var order = IntelligentService.GetIntelligentSalesList(Global.Setting.Token, serial: serial).Data.OrderList.Single();
                 var line = order.prlist.Single(q => q.product_num == 2);
                 Assert.True(ProductService.Return(Global.Setting.Token, "test", null, order.sv_order_list_id, line.order_list_id, 1).IsSucc);
                 Func<string> returned = () => string.Join(",", ((JArray)server.Store.Orders.Single(o => (long)o["sv_order_list_id"] == order.sv_order_list_id)["prlist"])
                     .Select(l => (string)l["product_name"] + ":" + ((double?)l["return_num"] ?? 0)));
                 Assert.Equal(rice.Name + ":1," + tofu.Name + ":0", returned());
-                // 整单退货 returns the rest; a second one is refused.
-                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, order.sv_order_list_id).IsSucc);
+                Assert.Equal(100 - rice.UnitPriceOfOriginal - tofu.UnitPriceOfOriginal, balance(), 2);
+                // Each line returned to the end: the order is returned whole, so a whole return is refused.
+                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, order.sv_order_list_id, line.order_list_id, 1).IsSucc);
+                Assert.True(ProductService.Return(Global.Setting.Token, "test", null, order.sv_order_list_id, order.prlist.Single(q => q.product_id == tofu.OnlineId).order_list_id, 1).IsSucc);
                 Assert.Equal(rice.Name + ":2," + tofu.Name + ":1", returned());
-                Assert.False(ProductService.Return(Global.Setting.Token, "test", null, order.sv_order_list_id).IsSucc);
+                var again = ProductService.Return(Global.Setting.Token, "test", null, order.sv_order_list_id);
+                Assert.False(again.IsSucc);
+                Assert.Contains("订单已退货", again.Msg);
+                // The handover counts no sale and lists no payment of 0; the stored value refunded is what the balance got back.
+                var report = new ConnectController().Load();
+                Assert.True(report.IsSucc, report.Msg);
+                Assert.Equal(0, report.Data.CountOfPay);
+                Assert.Empty(report.Data.AmountByPaymentMethod);
+                Assert.Equal(2 * rice.UnitPriceOfOriginal + tofu.UnitPriceOfOriginal, report.Data.AmountByRefund["储值卡"], 2);
+                Assert.Equal(100, balance(), 2);
             }
             finally { server.Stop(); }
         }

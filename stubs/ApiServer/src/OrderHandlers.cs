@@ -203,6 +203,19 @@ namespace ApiServer
             store.Bills.Add(bill);
             AddLines(store, bill, lines);
             order["anti_settled"] = true;
+            // What the order's settle still holds goes back: stock of the unreturned counts, and the member's figures.
+            foreach (var line in (order["prlist"] as JArray ?? new JArray()).OfType<JObject>().Where(l => !IsReturned(l)))
+                foreach (var part in Stock(store, line, Math.Max(Json.Num(line, "product_num") - Json.Num(line, "return_num"), 0)))
+                    Move(part.Item1, part.Item2);
+            var member = store.Member(Json.Long(order, "user_cardno"));
+            if (member != null)
+            {
+                var earned = Json.Long(order, "order_integral");
+                member["sv_mw_availableamount"] = Json.Num(member, "sv_mw_availableamount") + MemberHandlers.StoredValuePaid(order) - ReportHandlers.Refunded(new[] { order }, "储值卡");
+                member["sv_mw_availablepoint"] = Json.Long(member, "sv_mw_availablepoint") - earned + Json.Long(order, "integral");
+                member["sv_mw_sumpoint"] = Json.Long(member, "sv_mw_sumpoint") - earned;
+                member["sv_mw_sumamount"] = Json.Num(member, "sv_mw_sumamount") - Json.Num(order, "order_receivable");
+            }
 
             var table = store.Table(Json.Long(bill, "sv_table_id"));
             if (table != null) table["sv_table_using_state"] = 2;
@@ -311,7 +324,7 @@ namespace ApiServer
                     foreach (var part in Stock(store, line, Math.Max(Json.Num(line, "product_num"), 0)))
                     {
                         Unbox(store, part.Item1, part.Item2);
-                        part.Item1["sv_p_storage"] = Json.Num(part.Item1, "sv_p_storage") - part.Item2;
+                        Move(part.Item1, -part.Item2);
                     }
             }
             var coupon = store.Coupons.FirstOrDefault(c => Json.Long(c, "sv_record_id") == Json.Long(body, "sv_record_id") && Json.Long(c, "sv_record_id") != 0);
@@ -398,10 +411,20 @@ namespace ApiServer
         /// </summary>
         private static IEnumerable<Tuple<JObject, double>> Stock(Store store, JObject line, double num)
         {
+            var own = store.Product(Json.Long(line, "product_id"));
+            // A package line sent without its parts sells those of the package's own product row.
+            var combination = Combination(line).Any() || own == null ? Combination(line) : Combination(own);
             var parts = Json.Long(line, "sv_product_type") == 2
-                ? Combination(line).Select(p => Tuple.Create(store.Product(Json.Long(p, "product_list_id")), Json.Num(p, "product_number") * num))
-                : new[] { Tuple.Create(store.Product(Json.Long(line, "product_id")), num) };
+                ? combination.Select(p => Tuple.Create(store.Product(Json.Long(p, "product_list_id")), Json.Num(p, "product_number") * num))
+                : new[] { Tuple.Create(own, num) };
             return parts.Where(p => p.Item1 != null).ToList();
+        }
+
+        /// <summary>Moves a product's stock by delta, and its sold-out count (sv_select_remaining) with it when sv_is_select is set.</summary>
+        private static void Move(JObject product, double delta)
+        {
+            product["sv_p_storage"] = Json.Num(product, "sv_p_storage") + delta;
+            if (Json.Bool(product, "sv_is_select")) product["sv_select_remaining"] = Json.Num(product, "sv_select_remaining") + delta;
         }
 
         private static bool IsReturned(JObject line)
@@ -625,7 +648,7 @@ namespace ApiServer
             return Reply.Ok(true);
         }
 
-        /// <summary>returensales_new: return a line (return_type 0) or the whole order (1); stock and stored value go back.</summary>
+        /// <summary>returensales_new: return a line (return_type 0) or the whole order (1); stock and the refunded stored value go back.</summary>
         private static Reply Return(Store store, JObject body)
         {
             var order = store.Orders.FirstOrDefault(o => Json.Long(o, "sv_order_list_id") == Json.Long(body, "order_id"));
@@ -634,6 +657,7 @@ namespace ApiServer
             var whole = Json.Long(body, "return_type") == 1;
             var targets = whole ? lines.Where(l => !IsReturned(l)).ToList() : lines.Where(l => Json.Long(l, "id") == Json.Long(body, "order_product_id")).ToList();
             if (targets.Count == 0) return Reply.Fail(whole ? "订单已退货" : "商品不存在");
+            var storedValueRefunded = ReportHandlers.Refunded(new[] { order }, "储值卡");
             foreach (var line in targets)
             {
                 var count = Json.Num(line, "product_num") - Json.Num(line, "return_num");
@@ -644,15 +668,13 @@ namespace ApiServer
                 line["return_remark"] = Json.Str(body, "return_remark");
                 if (Json.Num(line, "return_num") >= Json.Num(line, "product_num") - 0.0001) line["return_type"] = 1;
                 foreach (var part in Stock(store, line, num))
-                    part.Item1["sv_p_storage"] = Json.Num(part.Item1, "sv_p_storage") + part.Item2;
+                    Move(part.Item1, part.Item2);
             }
-            if (whole)
-            {
-                order["order_state"] = 1;
-                var member = store.Member(Json.Long(order, "user_cardno"));
-                if (member != null)
-                    member["sv_mw_availableamount"] = Json.Num(member, "sv_mw_availableamount") + MemberHandlers.StoredValuePaid(order);
-            }
+            // Returned whole, or once no line is left unreturned, the order is no sale; the stored value of what this return refunds goes back.
+            if (whole || lines.All(IsReturned)) order["order_state"] = 1;
+            var member = store.Member(Json.Long(order, "user_cardno"));
+            if (member != null)
+                member["sv_mw_availableamount"] = Json.Num(member, "sv_mw_availableamount") + ReportHandlers.Refunded(new[] { order }, "储值卡") - storedValueRefunded;
             return Reply.Ok(true);
         }
 

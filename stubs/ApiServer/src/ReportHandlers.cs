@@ -63,7 +63,7 @@ namespace ApiServer
         }
 
         /// <summary>The returned part of the orders that is refunded by that payment: off each order's first payment, the rest off its second.</summary>
-        private static double Refunded(IEnumerable<JObject> orders, string payment)
+        internal static double Refunded(IEnumerable<JObject> orders, string payment)
         {
             return orders.Sum(o =>
             {
@@ -96,7 +96,7 @@ namespace ApiServer
                 { "aliPay1", Paid(orders, "支付宝") },
                 { "viptotal", recharges.Sum(r => Json.Num(r, "sv_mrr_money")) },
                 { "TopUpCustormPayment", new JArray(recharges.GroupBy(r => Json.Str(r, "sv_mrr_payment")).Select(g => new JObject { { "Payment", g.Key }, { "Amount", g.Sum(r => Json.Num(r, "sv_mrr_money")) } })) },
-                { "FreeSalesCustormPayment", new JArray(payments.Select(p => new JObject { { "Payment", p }, { "Amount", Paid(orders, p) } })) },
+                { "FreeSalesCustormPayment", new JArray(payments.Select(p => new JObject { { "Payment", p }, { "Amount", Paid(orders, p) } }).Where(r => Json.Num(r, "Amount") != 0)) },
                 { "BulkguestRefund_list", new JArray(refunds) },
                 { "bulkguestrefund_Total", refunds.Sum(r => Json.Num(r, "Amount")) }
             });
