@@ -44,8 +44,12 @@ namespace Selvania.Catering.Utils
 
         private void OnConnected()
         {
-            // Handlers are added on every connect event, so a reconnect adds the same handlers
-            // again unless the client replaces them.
+            // Handlers run on every connect event, so any left from an earlier connection are
+            // removed before they are added again.
+            socket.Off("common_alluser");
+            socket.Off("common_by_android_refresh_Switch");
+            socket.Off("lanralor_Catering_PcOrPhone_Switch");
+            socket.Off("lanralor_refresh_desk_Switch");
             socket.On("common_alluser", Register);
             socket.On("common_by_android_refresh_Switch", OnTakeawayOrderReceived);
             socket.On("lanralor_Catering_PcOrPhone_Switch", OnScanCode);
