@@ -198,7 +198,7 @@ namespace Selvania.Common
                 // values left out.
                 JObject jobject = new JObject { { "uid", log.UserId }, { "msg", JsonConvert.SerializeObject(log, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }) } };
                 var str = new HttpHelper().HttpPost<bool>(url, JsonConvert.SerializeObject(jobject));
-                if (!str.IsSucc && !str.Data)
+                if (!str.IsSucc || !str.Data)
                 {
                     resultInfo.Msg = str.Msg ?? "上传失败";
                     return resultInfo;
