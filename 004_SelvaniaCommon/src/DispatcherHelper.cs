@@ -65,7 +65,10 @@ namespace Selvania.Common
         public static bool RemoveRunInBackground(string name)
         {
             int hash = name.GetHashCode();
-            return delayQueue.Remove(hash);
+            lock (delayQueue)
+            {
+                return delayQueue.Remove(hash);
+            }
         }
 
         /// <summary>
