@@ -66,7 +66,8 @@ namespace Selvania.Common
                     using (var s = new MemoryStream())
                     {
                         encode.Save(s);
-                        bitmaps.Add(new Bitmap(s));
+                        using (var tmp = new Bitmap(s))
+                            bitmaps.Add(new Bitmap(tmp));
                     }
                 }
                 ri.Data = bitmaps;
