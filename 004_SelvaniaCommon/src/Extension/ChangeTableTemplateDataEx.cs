@@ -57,7 +57,7 @@ namespace Selvania.Common.Extension
             if (string.IsNullOrEmpty(data.Title))
                 ((JArray)jobj["Blocks"])[_Main]["IsHide"] = true;
             else
-                replaceKVP.Add("{Title}", data.Title);
+                replaceKVP.Add("{Title}", JsonEx.EscapeJson(data.Title));
 
             if (!data.ChangedTime.HasValue || data.ChangedTime.Value == DateTime.MinValue)
                 ((JArray)jobj["Blocks"])[_Main_Date]["IsHide"] = true;
@@ -73,18 +73,18 @@ namespace Selvania.Common.Extension
                 if (string.IsNullOrEmpty(data.OriginalTableName))
                     ((JArray)((JArray)jobj["Blocks"])[_Main_OriginToTarget]["Blocks"])[1]["IsHide"] = true;
                 else
-                    replaceKVP.Add("{OriginalTableName}", data.OriginalTableName);
+                    replaceKVP.Add("{OriginalTableName}", JsonEx.EscapeJson(data.OriginalTableName));
 
                 if (string.IsNullOrEmpty(data.TargetTableName))
                     ((JArray)((JArray)jobj["Blocks"])[_Main_OriginToTarget]["Blocks"])[2]["IsHide"] = true;
                 else
-                    replaceKVP.Add("{TargetTableName}", data.TargetTableName);
+                    replaceKVP.Add("{TargetTableName}", JsonEx.EscapeJson(data.TargetTableName));
             }
 
             if (string.IsNullOrEmpty(data.Note))
                 ((JArray)jobj["Blocks"])[_Main_Note]["IsHide"] = true;
             else
-                replaceKVP.Add("{Note}", data.Note);
+                replaceKVP.Add("{Note}", JsonEx.EscapeJson(data.Note));
 
             // Defaults are dropped when serialising, then every {Key} placeholder is filled from
             // replaceKVP before the JSON is read back as a page.

@@ -35,5 +35,14 @@ namespace Selvania.Common.Extension{
             if (result == null || result.Type == JTokenType.Null) return defaultValue;
             return result.ToObject<bool>();
         }
+        /// <summary>
+        /// Escapes text for use inside a JSON string literal, without the quotes, so that it can
+        /// fill a "{Key}" placeholder in a template's JSON text. Null stays null.
+        /// </summary>
+        internal static string EscapeJson(string value) {
+            if (value == null) return null;
+            var quoted = JsonConvert.ToString(value);
+            return quoted.Substring(1, quoted.Length - 2);
+        }
     }
 }
