@@ -67,7 +67,7 @@ namespace Selvania.Common.Extension
             if (string.IsNullOrEmpty(data.Title))
                 ((JArray)jobj["Blocks"])[_Main_Title]["IsHide"] = true;
             else
-                replaceKVP.Add("{Title}", data.Title);
+                replaceKVP.Add("{Title}", JsonEx.EscapeJson(data.Title));
 
             #endregion
 
@@ -91,12 +91,12 @@ namespace Selvania.Common.Extension
                 if (string.IsNullOrEmpty(data.Cashier))
                     ((JArray)((JArray)jobj["Blocks"])[_ShiftBaseInfo]["Blocks"])[_BaseInfo_Cashier]["IsHide"] = true;
                 else
-                    replaceKVP.Add("{Cashier}", data.Cashier);
+                    replaceKVP.Add("{Cashier}", JsonEx.EscapeJson(data.Cashier));
 
                 if (string.IsNullOrEmpty(data.ShopName))
                     ((JArray)((JArray)jobj["Blocks"])[_ShiftBaseInfo]["Blocks"])[_BaseInfo_ShopName]["IsHide"] = true;
                 else
-                    replaceKVP.Add("{ShopName}", data.ShopName);
+                    replaceKVP.Add("{ShopName}", JsonEx.EscapeJson(data.ShopName));
 
                 // A zero amount or count is treated as missing and its line is hidden rather than
                 // printed as zero.
@@ -134,7 +134,7 @@ namespace Selvania.Common.Extension
                 {
                     var kvp = new Dictionary<string, string>();
 
-                    kvp.Add("{Name}", KVP.Key);
+                    kvp.Add("{Name}", JsonEx.EscapeJson(KVP.Key));
                     kvp.Add("{Total}", "￥" + KVP.Value.ToString("0.##"));
 
                     string s = RegexHelper.Replace(sItem, kvp, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
@@ -161,7 +161,7 @@ namespace Selvania.Common.Extension
                 foreach (var KVP in data.AmountByCoupon)
                 {
                     var kvp = new Dictionary<string, string>();
-                    kvp.Add("{Name}", KVP.Key);
+                    kvp.Add("{Name}", JsonEx.EscapeJson(KVP.Key));
                     kvp.Add("{Total}", "￥" + KVP.Value.ToString("0.##"));
 
                     string s = RegexHelper.Replace(sItem, kvp, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
@@ -190,7 +190,7 @@ namespace Selvania.Common.Extension
                 {
                     var kvp = new Dictionary<string, string>();
 
-                    kvp.Add("{Name}", KVP.Key);
+                    kvp.Add("{Name}", JsonEx.EscapeJson(KVP.Key));
                     string count = null;
 
                     // A zero count leaves the count text empty, so no "x0" is printed.
@@ -226,7 +226,7 @@ namespace Selvania.Common.Extension
                 foreach (var KVP in data.AmountByRefund)
                 {
                     var kvp = new Dictionary<string, string>();
-                    kvp.Add("{Name}", KVP.Key);
+                    kvp.Add("{Name}", JsonEx.EscapeJson(KVP.Key));
                     kvp.Add("{Total}", "￥" + KVP.Value.ToString("0.##"));
 
                     string s = RegexHelper.Replace(sItem, kvp, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
@@ -259,7 +259,7 @@ namespace Selvania.Common.Extension
                 foreach (var category in data.CategoryList)
                 {
                     var kvp = new Dictionary<string, string>();
-                    kvp.Add("{Name}", category.Name);
+                    kvp.Add("{Name}", JsonEx.EscapeJson(category.Name));
                     kvp.Add("{TotalPrice}", "￥" + category.TotalPrice.ToString("0.##"));
 
                     string s = RegexHelper.Replace(s_categoryItem, kvp, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
@@ -268,7 +268,7 @@ namespace Selvania.Common.Extension
                     foreach (var goods in category.GoodsList)
                     {
                         kvp = new Dictionary<string, string>();
-                        kvp.Add("{Name}", goods.Name);
+                        kvp.Add("{Name}", JsonEx.EscapeJson(goods.Name));
                         kvp.Add("{Count}", "x" + goods.Count.ToString("0.##"));
                         kvp.Add("{Total}", "￥" + goods.TotalPrice.ToString("0.##"));
 
