@@ -53,7 +53,9 @@ namespace Selvania.Common.Extension{
                     pageEncoder.Frames.Add(BitmapFrame.Create(rtb));
                     using (var pageStream = new MemoryStream()) {
                         pageEncoder.Save(pageStream);
-                        bitmaps.Add(new Bitmap(pageStream));
+                        using (var loaded = new Bitmap(pageStream)) {
+                            bitmaps.Add(new Bitmap(loaded));
+                        }
                     }
                 }
                 result.Data = bitmaps;
