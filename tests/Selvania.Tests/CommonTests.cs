@@ -168,10 +168,9 @@ namespace Selvania.Tests
             order.AmountOfPaid = 178;
             order.WipeZero = 2;
 
-            // factor = (178 + 2) / 200 = 0.9 gives 90 and 90; the lines are then squared with the paid 178,
-            // so the first sold line takes the -2.
+            // factor = (178 + 2) / 200 = 0.9 gives 90 and 90, which add up to the paid 178 plus the wiped 2.
             var data = order.ToDataOfSettle(true);
-            Assert.Equal(new[] { 88.0, 90.0, 0.0, 30.0 }, data.prlist.Select(q => q.product_total));
+            Assert.Equal(new[] { 90.0, 90.0, 0.0, 30.0 }, data.prlist.Select(q => q.product_total));
             Assert.Equal(178, data.order_receivable, 6);
             Assert.Equal(2, data.free_change, 6);
             Assert.Equal("u1", data.user_id);

@@ -64,7 +64,10 @@ namespace Selvania.Tests
         [Fact]
         public void GuestSlip_FromSettledOrder_WithTheBillTemplateAsSaved()
         {
-            var data = SettledOrder().ToPrinterTemplateDataFromOrderList(new Shop { Phone = "123" });
+            var order = SettledOrder();
+            // A line flagged member-priced whose product has no member price prints at its own price.
+            order.Products[1].IsMemberPrice = true;
+            var data = order.ToPrinterTemplateDataFromOrderList(new Shop { Phone = "123" });
             Assert.Equal("Test Shop", data.ShopName);
             Assert.Equal(new[] { "Rice", "Tea" }, data.GoodsList.Select(q => q.Name).ToArray());
             Assert.Equal(40, data.GoodsList[0].TotalPrice, 6);

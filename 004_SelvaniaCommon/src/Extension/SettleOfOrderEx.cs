@@ -287,10 +287,11 @@ namespace Selvania.Common.Extension
                     stringBuilder3.Append(')');
                     stringBuilder2.Append(stringBuilder3);
                 }
-                // This branch is taken when the line is flagged as member-priced, or when the
-                // order has a member (by id or by card number) and the product has a non-zero
-                // member price. Such lines count toward num, not toward the discounted sum.
-                if (settleOfProduct.IsMemberPrice || ((order.MemberId != 0 || !string.IsNullOrEmpty(order.MemberCardNo)) && product.UnitPriceOfMember != null && product.UnitPriceOfMember.Value != 0))
+                // This branch is taken when the line is flagged as member-priced and the product
+                // has a member price set, or when the order has a member (by id or by card number)
+                // and the product has a non-zero member price. Such lines count toward num, not
+                // toward the discounted sum.
+                if ((settleOfProduct.IsMemberPrice && product.UnitPriceOfMember != null) || ((order.MemberId != 0 || !string.IsNullOrEmpty(order.MemberCardNo)) && product.UnitPriceOfMember != null && product.UnitPriceOfMember.Value != 0))
                 {
                     stringBuilder2.Append("(会员价￥" + product.UnitPriceOfMember.Value.ToString("0.##") + ")");
                     // The coupon is the difference from the member price on the base price only.
@@ -538,8 +539,8 @@ namespace Selvania.Common.Extension
                     stringBuilder2.Append(stringBuilder3);
                 }
                 // Member-price branch, identical to the receipt with list: it covers a flagged
-                // line, or a member order with a non-zero member price.
-                if (settleOfProduct.IsMemberPrice || ((order.MemberId != 0 || !string.IsNullOrEmpty(order.MemberCardNo)) && product.UnitPriceOfMember != null && product.UnitPriceOfMember.Value != 0))
+                // line with a member price set, or a member order with a non-zero member price.
+                if ((settleOfProduct.IsMemberPrice && product.UnitPriceOfMember != null) || ((order.MemberId != 0 || !string.IsNullOrEmpty(order.MemberCardNo)) && product.UnitPriceOfMember != null && product.UnitPriceOfMember.Value != 0))
                 {
  stringBuilder2.Append("(会员价￥" + product.UnitPriceOfMember.Value.ToString("0.##") + ")");
                     goodsInfo.Coupon = (settleOfProduct.OriginalPriceOfProduct - product.UnitPriceOfMember.Value) * settleOfProduct.QuantityOfBuy;
@@ -1091,12 +1092,13 @@ namespace Selvania.Common.Extension
                 if (orderProducts.Count == 0)
                     return order2;
 
-                // Scaled line totals are compared at two decimals against the paid amount. Any
+                // Scaled line totals are compared at two decimals against the paid amount plus the
+                // wiped zero. Any
                 // rounding remainder is added to the first line whose rounded total is positive,
                 // or to the first line if none is. Example: 33.33 + 33.33 + 33.33 = 99.99 against
                 // a paid 100.00 adds 0.01 to the first line.
                 double sumOrderProduct = orderProducts.Sum((order_product q) => Math.Round(q.product_total, 2));
-                double paidIn = Math.Round(order2.order_receivable, 2);
+                double paidIn = Math.Round(order2.order_receivable + order.WipeZero, 2);
                 if (sumOrderProduct != paidIn)
                 {
                     order_product p = orderProducts.FirstOrDefault((order_product q) => Math.Round(q.product_total, 2) > 0) ?? orderProducts[0];
