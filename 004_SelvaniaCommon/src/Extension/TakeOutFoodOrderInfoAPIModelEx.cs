@@ -132,7 +132,7 @@ namespace Selvania.Common.Extension
         public static List<KeyValuePair<LabelTemplateData, int>> ToLabelTemplateData(this TakeOutFoodOrderInfoAPIModel order)
         {
             // Each pair is one label and the number of copies to print of it. Unlike the receipt
-            // method, a null order or null detail is not handled here.
+            // method, a null order is not handled here.
             List<KeyValuePair<LabelTemplateData, int>> labels = new List<KeyValuePair<LabelTemplateData, int>>();
 
             // Sources other than 2 and 3 leave this null, so the shop name prints with empty
@@ -147,6 +147,9 @@ namespace Selvania.Common.Extension
                     orderSource = "饿了么";
                     break;
             }
+
+            if (string.IsNullOrEmpty(order.detail))
+                return labels;
 
             List<MeiTuanOrderProductModel> orderProducts = JsonConvert.DeserializeObject<List<MeiTuanOrderProductModel>>(order.detail);
 
