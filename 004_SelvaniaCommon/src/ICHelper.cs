@@ -66,9 +66,10 @@ namespace Selvania.Common
                         if (st == 0)
                         {
                             //密码校验
-                            if (CheckCardPwd("ffffff") || CheckCardPwd(pwd))
+                            bool isDefaultPwd = CheckCardPwd("ffffff");
+                            if (isDefaultPwd || CheckCardPwd(pwd))
                             {
-                                result = SetPwd("ffffff", pwd);
+                                result = SetPwd(isDefaultPwd ? "ffffff" : pwd, pwd);
                                 if (result.Success)
                                 {
                                     //不足32位，后面补0
@@ -169,6 +170,7 @@ namespace Selvania.Common
                                     byte cnt = 0;
                                     IC4442.rsct_4442(icdev, out cnt);
                                     result.Message = String.Format("密码校验失败，请确认是否空白卡或其他卡！{0}", cnt.ToString());
+                                    result.Success = false;
                                 }
                             }
                             else
@@ -469,7 +471,7 @@ namespace Selvania.Common
             byte[] key = new byte[3];
             byte[] dataout = new byte[6];
             dataout = Encoding.ASCII.GetBytes(newpwd);
-            IC.asc_hex(dataout, key, 32);
+            IC.asc_hex(dataout, key, 6);
 
             //校验就密码
             bool b = CheckCardPwd(oldpwd);
