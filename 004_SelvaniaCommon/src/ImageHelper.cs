@@ -35,6 +35,7 @@ namespace Selvania.Common
             using (MemoryStream stream = new MemoryStream())
             {
                 image.Save(stream, ImageFormat.Png);
+                stream.Position = 0;
                 bitmap.StreamSource = stream;
                 bitmap.EndInit();
                 bitmap.Freeze();
@@ -302,8 +303,8 @@ namespace Selvania.Common
         /// <returns></returns>
         public static BitmapImage LoadImageFromResource(Uri uri)
         {
-            // Only relative URIs are loaded; any absolute URI returns null.
-            if (uri.IsAbsoluteUri)
+            // Relative and pack URIs are loaded; any other absolute URI returns null.
+            if (uri.IsAbsoluteUri && !string.Equals(uri.Scheme, "pack", StringComparison.OrdinalIgnoreCase))
                 return null;
             var streamInfo = System.Windows.Application.GetResourceStream(uri);
             if (streamInfo == null)
@@ -464,13 +465,11 @@ namespace Selvania.Common
         public static Image Base64ToImage(string base64)
         {
             byte[] imgBytes = Convert.FromBase64String(base64);
-            using (var stream = new MemoryStream(imgBytes))
-            {
-                // GDI+ needs the source stream kept open for the bitmap's life, so using this
-                // image after the stream is disposed here may fail.
-                var image = new Bitmap(stream);
-                return image;
-            }
+            // GDI+ needs the source stream kept open for the bitmap's life, so the stream is not
+            // disposed here.
+            var stream = new MemoryStream(imgBytes);
+            var image = new Bitmap(stream);
+            return image;
         }
 
         /// <summary>
