@@ -136,6 +136,7 @@ namespace Selvania.Common
                 { "user_id", category.UserId },
                 { "producttype_id", category.TypeId },
                 { "sv_pt_name", category.TypeName },
+                { "sv_psc_parentid", category.ParentId },
                 { "sv_sort", category.Sort },
                 { "sv_enabled", category.IsEnabled }
             };
@@ -588,7 +589,7 @@ namespace Selvania.Common
                 { "sv_printer_id", printer.OnlineId },
                 { "user_id", printer.UserId },
                 { "sv_creation_date", printer.CreatedDate },
-                { "ModifyDate", printer.ModifyDate },
+                { "sv_modification_date", printer.ModifyDate },
                 { "sv_enabled", printer.IsEnabled },
                 { "sv_remark", printer.Remarks },
                 { "sv_is_active", printer.IsDeleted },
