@@ -12,7 +12,7 @@ namespace Selvania.Common
         {
             try
             {
-                return (T)Convert.ChangeType(obj, typeof(T));
+                return (T)Convert.ChangeType(obj, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
             catch  
             {
@@ -39,7 +39,7 @@ namespace Selvania.Common
                 var targetPropinfo = targetType.GetProperty(sp.Name);
                 // Only properties with the same name and exactly the same type are copied; others
                 // are skipped without an error.
-                if (targetPropinfo == null || targetPropinfo.PropertyType != sp.PropertyType)
+                if (targetPropinfo == null || targetPropinfo.PropertyType != sp.PropertyType || !targetPropinfo.CanWrite)
                     continue;
                 targetPropinfo.SetValue(target, value, null);
             }
