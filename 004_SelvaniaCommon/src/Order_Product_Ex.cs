@@ -23,12 +23,16 @@ namespace Selvania.Common
             Product product = ((sv_product) order_product).ToProduct();
             if (!string.IsNullOrEmpty(order_product.KitchenPrinter))
             {
-                // Only the first printer in the array is used; an empty array or invalid JSON
-                // throws here.
-                token = JArray.Parse(order_product.KitchenPrinter)[0];
-                product.PrinterId = JsonEx.GetValue<long>(token, "sv_printer_id");
-                product.PrinterIp = JsonEx.GetValue<string>(token, "sv_printer_ip");
-                product.PrinterPort = JsonEx.GetValue<string>(token, "sv_printer_port");
+                // Only the first printer in the array is used; an empty array leaves the printer
+                // unset, and invalid JSON throws here.
+                JArray printers = JArray.Parse(order_product.KitchenPrinter);
+                if (printers.Count > 0)
+                {
+                    token = printers[0];
+                    product.PrinterId = JsonEx.GetValue<long>(token, "sv_printer_id");
+                    product.PrinterIp = JsonEx.GetValue<string>(token, "sv_printer_ip");
+                    product.PrinterPort = JsonEx.GetValue<string>(token, "sv_printer_port");
+                }
             }
             if (string.IsNullOrEmpty(product.Name))
             {
