@@ -231,7 +231,7 @@ namespace Selvania.Common
                     var replaceGoodsData = new Dictionary<string, string>();
 
                     // 商品名
-                    replaceGoodsData.Add("{GoodsName}", goods.Name);
+                    replaceGoodsData.Add("{GoodsName}", EscapeJson(goods.Name));
                     // A zero or negative count adds no quantity entry. Count-priced goods print as
                     // "x" plus the count, so 2 gives "x2". Other goods print as weight: 0.5 gives
                     // "0.5kg" and 1.2345 gives "1.235kg", because "k" and "g" are literal
@@ -407,7 +407,7 @@ namespace Selvania.Common
             });
             // Substitution happens on text, not on JObjects. Goods rows were filled earlier with
             // their own dictionary, so only page-level keys remain to be matched here.
-            jsonStr = RegexHelper.Replace(jsonStr2, replaceData, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            jsonStr = RegexHelper.Replace(jsonStr2, EscapeJson(replaceData), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 
             #endregion
 
@@ -551,7 +551,7 @@ namespace Selvania.Common
                     var replaceGoodsData = new Dictionary<string, string>();
 
                     // 商品名
-                    replaceGoodsData.Add("{GoodsName}", goods.Name);
+                    replaceGoodsData.Add("{GoodsName}", EscapeJson(goods.Name));
                     if (goods.Count > 0)
                     {
                         // 商品数量
@@ -713,7 +713,7 @@ namespace Selvania.Common
                 DefaultValueHandling = DefaultValueHandling.Ignore,
             });
             // Page-level placeholders are filled after all hide flags are set.
-            jsonStr = RegexHelper.Replace(jsonStr2, replaceData, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            jsonStr = RegexHelper.Replace(jsonStr2, EscapeJson(replaceData), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 
             #endregion
 
@@ -851,7 +851,7 @@ namespace Selvania.Common
                     var replaceGoodsData = new Dictionary<string, string>();
 
                     // 商品名
-                    replaceGoodsData.Add("{GoodsName}", goods.Name);
+                    replaceGoodsData.Add("{GoodsName}", EscapeJson(goods.Name));
                     if (goods.Count > 0)
                     {
                         // 商品数量
@@ -925,7 +925,7 @@ namespace Selvania.Common
             jsonStr = RegexHelper.Replace(JsonConvert.SerializeObject(jsonObj, new JsonSerializerSettings()
             {
                 DefaultValueHandling = DefaultValueHandling.Ignore,
-            }), replaceData, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            }), EscapeJson(replaceData), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 
             #endregion
 
@@ -1063,7 +1063,7 @@ namespace Selvania.Common
                     var replaceGoodsData = new Dictionary<string, string>();
 
                     // 商品名
-                    replaceGoodsData.Add("{GoodsName}", goods.Name);
+                    replaceGoodsData.Add("{GoodsName}", EscapeJson(goods.Name));
                     if (goods.Count > 0)
                     {
                         // 商品数量
@@ -1211,7 +1211,7 @@ namespace Selvania.Common
             {
                 DefaultValueHandling = DefaultValueHandling.Ignore,
             });
-            jsonStr = RegexHelper.Replace(jsonStr2, replaceData, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            jsonStr = RegexHelper.Replace(jsonStr2, EscapeJson(replaceData), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 
             #endregion
 
@@ -1326,7 +1326,7 @@ namespace Selvania.Common
                     var replaceGoodsData = new Dictionary<string, string>();
 
                     // 商品名
-                    replaceGoodsData.Add("{GoodsName}", goods.Name);
+                    replaceGoodsData.Add("{GoodsName}", EscapeJson(goods.Name));
                     if (goods.Count > 0)
                     {
                         // 商品数量
@@ -1435,7 +1435,7 @@ namespace Selvania.Common
             {
                 DefaultValueHandling = DefaultValueHandling.Ignore,
             });
-            jsonStr = RegexHelper.Replace(jsonStr2, replaceData, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            jsonStr = RegexHelper.Replace(jsonStr2, EscapeJson(replaceData), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 
             #endregion
 
@@ -1548,7 +1548,7 @@ namespace Selvania.Common
                     var replaceGoodsData = new Dictionary<string, string>();
 
                     // 商品名
-                    replaceGoodsData.Add("{GoodsName}", goods.Name);
+                    replaceGoodsData.Add("{GoodsName}", EscapeJson(goods.Name));
                     if (goods.Count > 0)
                     {
                         // 商品数量
@@ -1658,7 +1658,7 @@ namespace Selvania.Common
             {
                 DefaultValueHandling = DefaultValueHandling.Ignore,
             });
-            jsonStr = RegexHelper.Replace(jsonStr2, replaceData, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            jsonStr = RegexHelper.Replace(jsonStr2, EscapeJson(replaceData), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 
             #endregion
 
@@ -1709,7 +1709,7 @@ namespace Selvania.Common
 
             #region 标题头
             if (string.IsNullOrEmpty(printerData.Title))
-                jsonObj["Blocks"][1]["IsHide"] = true;
+                jsonObj["Blocks"][0]["IsHide"] = true;
             else
                 replaceData.Add("{Title}", printerData.Title);
             #endregion
@@ -1766,7 +1766,7 @@ namespace Selvania.Common
                     var replaceGoodsData = new Dictionary<string, string>();
 
                     // 商品名
-                    replaceGoodsData.Add("{GoodsName}", goods.Name);
+                    replaceGoodsData.Add("{GoodsName}", EscapeJson(goods.Name));
                     if (goods.Count > 0)
                     {
                         // 商品数量
@@ -1815,12 +1815,25 @@ namespace Selvania.Common
                 DefaultValueHandling = DefaultValueHandling.Ignore,
             });
             // Page-level placeholders are filled only after every hide flag has been set.
-            jsonStr = RegexHelper.Replace(jsonStr2, replaceData, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            jsonStr = RegexHelper.Replace(jsonStr2, EscapeJson(replaceData), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 
             #endregion
 
             // Returns the kitchen page, which is shared by all six kitchen-style receipt types.
             return JsonConvert.DeserializeObject<PageInfo>(jsonStr);
+        }
+
+        private static string EscapeJson(string value)
+        {
+            if (value == null)
+                return null;
+            var quoted = JsonConvert.ToString(value);
+            return quoted.Substring(1, quoted.Length - 2);
+        }
+
+        private static Dictionary<string, string> EscapeJson(Dictionary<string, string> data)
+        {
+            return data.ToDictionary(p => p.Key, p => EscapeJson(p.Value));
         }
     }
 }
