@@ -418,7 +418,7 @@ namespace Selvania.Common
                 // The nested ExecuteScalar and ExecuteReader calls take the same lock again, which
                 // works because Monitor is reentrant.
                 Monitor.Enter(locker);
-                recordOut = Convert.ToInt32(ExecuteScalar("select count(*) from " + tableName));
+                recordOut = Convert.ToInt32(ExecuteScalar("select count(*) from " + tableName + " where " + strWhere));
                 string sql = @"select {0} from {1} where {2} order by {3} limit {4} offset {5} ";
                 var currentStart = (currentIndex - 1) * pageSize;
                 var strSql = string.Format(sql, strColumns, tableName, strWhere, strOrder, pageSize.ToString(), currentStart.ToString());
