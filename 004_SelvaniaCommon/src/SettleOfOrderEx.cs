@@ -254,11 +254,12 @@ namespace Selvania.Common
                     sbTaste.Append(')');
                     sb.Append(sbTaste);
                 }
-                // && binds tighter than ||, so IsMemberPrice alone is enough to enter this branch.
+                // && binds tighter than ||, so IsMemberPrice with a set member price is enough to
+                // enter this branch.
                 // Otherwise the branch needs both a member (by id or card number) and a nonzero
                 // member price. When taken, the member price replaces the unit price and the
                 // subtotal.
-                if (so.IsMemberPrice == true || (order.MemberId != 0 || string.IsNullOrEmpty(order.MemberCardNo) == false) && p.UnitPriceOfMember.HasValue && p.UnitPriceOfMember.Value != 0)
+                if (so.IsMemberPrice == true && p.UnitPriceOfMember.HasValue || (order.MemberId != 0 || string.IsNullOrEmpty(order.MemberCardNo) == false) && p.UnitPriceOfMember.HasValue && p.UnitPriceOfMember.Value != 0)
                 {
                     sb.Append("(会员价￥" + p.UnitPriceOfMember.Value.ToString("0.##") + ")");
                     goodsInfo.Coupon = (p.UnitPriceOfOriginal - p.UnitPriceOfMember.Value) * so.QuantityOfBuy;
@@ -487,7 +488,7 @@ namespace Selvania.Common
                     sb.Append(sbTaste);
                 }
 
-                if (so.IsMemberPrice == true || (order.MemberId != 0 || string.IsNullOrEmpty(order.MemberCardNo) == false) && p.UnitPriceOfMember.HasValue && p.UnitPriceOfMember.Value != 0)
+                if (so.IsMemberPrice == true && p.UnitPriceOfMember.HasValue || (order.MemberId != 0 || string.IsNullOrEmpty(order.MemberCardNo) == false) && p.UnitPriceOfMember.HasValue && p.UnitPriceOfMember.Value != 0)
                 {
                     sb.Append("(会员价￥" + p.UnitPriceOfMember.Value.ToString("0.##") + ")");
                     goodsInfo.Coupon = (p.UnitPriceOfOriginal - p.UnitPriceOfMember.Value) * so.QuantityOfBuy;
