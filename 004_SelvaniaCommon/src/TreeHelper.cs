@@ -109,8 +109,8 @@ namespace Selvania.Common
                 FrameworkElement _child = VisualTreeHelper.GetChild(root, i) as FrameworkElement;
                 if (_child == null) { continue; }
                 T t = _child as T;
-                if (t == null) return FindChildByType<T>(_child);
-                return t;
+                if (t == null) t = FindChildByType<T>(_child);
+                if (t != null) return t;
             }
             return null;
         }
