@@ -68,7 +68,7 @@ namespace Selvania.Common
                             {
 
                                 byte[] snr = new byte[16];//清空原扇区数据
-                                URFCommon.a_hex(System.Text.Encoding.ASCII.GetBytes(""), snr, 32);
+                                URFCommon.a_hex(System.Text.Encoding.ASCII.GetBytes(new string('0', 32)), snr, 32);
                                 st = URF.rf_write(icdev, sec * 4, snr);
 
 
@@ -232,7 +232,8 @@ namespace Selvania.Common
                                 controlBits = System.Text.Encoding.ASCII.GetBytes("FFFFFFFFFFFF");//控制位
                                 URFCommon.a_hex(controlBits, keyB, 12);
 
-                                st = URF.rf_changeb3(icdev, sec, keyA, 0, 0, 0, 1, 0x69, keyB);
+                                if (st == 0)
+                                    st = URF.rf_changeb3(icdev, sec, keyA, 0, 0, 0, 1, 0x69, keyB);
                                 if (st == 0)
                                 {
                                     _result.Success = true;
@@ -334,7 +335,7 @@ namespace Selvania.Common
                                     //第一个读卡扇区
                                     st = URFCommon.rf_beep(icdev, 10);
                                     URFCommon.hex_a(snr, hexSnr, 16);
-                                    string cardID = System.Text.Encoding.Default.GetString(hexSnr);
+                                    string cardID = System.Text.Encoding.Default.GetString(hexSnr).TrimEnd('\0');
                                     if (!string.IsNullOrEmpty(cardID))
                                     {
                                         _result.Success = true;
