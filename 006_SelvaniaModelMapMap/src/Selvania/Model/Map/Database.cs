@@ -48,7 +48,8 @@ namespace Selvania.Model.Map
         public void Dispose()
         {
             dbContext.Dispose();
-            Monitor.Pulse(locker);
+            if (Monitor.IsEntered(locker))
+                Monitor.Exit(locker);
         }
 
         public IQueryable<T> Set<T>() where T : class, new()
