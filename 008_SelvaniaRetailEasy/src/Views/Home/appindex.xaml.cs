@@ -86,6 +86,7 @@ namespace Selvania.Retail.Easy.Views.Home
             ani.Completed += (obj, e) =>
             {
                 dock_main.Margin = new Thickness(ani.To.Value, 0, 0, 0);
+                translate_dock.BeginAnimation(TranslateTransform.XProperty, null);
                 translate_dock.SetCurrentValue(TranslateTransform.XProperty, 0.0);
             };
             translate_dock.BeginAnimation(TranslateTransform.XProperty, ani);
