@@ -46,7 +46,7 @@ namespace MelveLor.View.Controls
             this.InitializeComponent();
             // Slide widths are fixed to the canvas size when built, so becoming visible or
             // resizing rebuilds them.
-            canvas.IsVisibleChanged += (obj, e) => { if ((bool)e.NewValue) Init(); };
+            canvas.IsVisibleChanged += (obj, e) => { if ((bool)e.NewValue) Init(); else Stop(); };
             canvas.SizeChanged += (obj, e) => { Init(); };
 
             ani = new DoubleAnimation() {
@@ -59,6 +59,7 @@ namespace MelveLor.View.Controls
             // cyclically. With 3 images, index goes 1, 2, 0, 1.
             ani.Completed += (obj, e) =>
             {
+                boxs[index].BeginAnimation(Canvas.LeftProperty, null);
                 for (int i = 0; i < boxs.Count; i++)
                 {
                     if (i != index)
@@ -131,7 +132,10 @@ namespace MelveLor.View.Controls
             timer?.Stop();
             // Guards the empty list and the single-slide case, where index 1 is past the end.
             if (index < boxs.Count)
+            {
                 boxs[index].SetCurrentValue(Canvas.LeftProperty, Canvas.GetLeft(boxs[index]));
+                boxs[index].BeginAnimation(Canvas.LeftProperty, null);
+            }
         }
     }
 }
