@@ -78,10 +78,10 @@ namespace MelveLor.View.Member
                     var tmp = GetPrintData(o);
                     list.Add(new OrderDisplay { Order = o, PrinterTemplateData = tmp });
                 }
-                // The end flag is true only when the rows kept here equal Data.RowCount.
+                // The end flag is true when the first page already covers Data.RowCount.
                 resultInfo.Data = new Tuple<int, bool>(
                     list.Count,
-                    list.Count == orderListResult.Data.RowCount
+                    PageSize >= orderListResult.Data.RowCount
                     );
                 resultInfo.IsSucc = true;
                 return new Tuple<bool, ResultInfo<Tuple<int, bool>>>(token.IsCancellationRequested,
@@ -100,7 +100,10 @@ namespace MelveLor.View.Member
                         PromptHelper.Show(a.Msg);
                     }
                     else
+                    {
                         this.Controller.RecordsOfShopping = new ObservableCollection<OrderDisplay>(b);
+                        this.nextPageIndex = 2;
+                    }
                 }, resultInfo, list);
             }
         }
@@ -133,7 +136,7 @@ namespace MelveLor.View.Member
                 }
                 resultInfo.Data = new Tuple<int, bool>(
                     list.Count,
-                    list.Count == orderListResult.Data.RowCount
+                    (long)this.PageIndexOfNext * PageSize >= orderListResult.Data.RowCount
                     );
                 resultInfo.IsSucc = true;
                 return new Tuple<bool, ResultInfo<Tuple<int, bool>>>(token.IsCancellationRequested,
@@ -150,10 +153,13 @@ namespace MelveLor.View.Member
                         PromptHelper.Show(a.Msg);
                     }
                     else
+                    {
                         foreach (var o in b)
                         {
                             this.Controller.RecordsOfShopping.Add(o);
                         }
+                        this.nextPageIndex++;
+                    }
                 }, resultInfo, list);
             }
         }
@@ -164,10 +170,12 @@ namespace MelveLor.View.Member
         {
             get
             {
-                // For example, 100 shown rows with PageSize 100 give ceil(101 / 100) = 2.
-                return (int)Math.Ceiling((this.Controller.RecordsOfShopping.Count + 1) / (double)this.PageSize);
+                // Counts fetched pages, so skipped orders do not affect the next index.
+                return this.nextPageIndex;
             }
         }
+
+        private int nextPageIndex = 1;
         #endregion
         #endregion
 
