@@ -143,14 +143,14 @@ namespace MelveLor.View.Order
 
             // Item1 is this page's orders and Item2 is the total count.
             ResultInfo<Tuple<List<SettleOfOrder>, int>> data = Selvania.DAL.OrderService.GetCateringOnlineOrderPageListByUserId(
-                Global.Setting.Token, Status, pageIndex, pageSize);
+                Global.Setting.Token, Status, 1, pageSize);
 
             if (!data.IsSucc)
                 result.Msg = data.Msg;
             else
             {
                 //data item1:当前加载数 item2:是否加载完成
-                result.Data = new Tuple<int, bool>(data.Data.Item1.Count, (pageIndex * pageSize >= data.Data.Item2));
+                result.Data = new Tuple<int, bool>(data.Data.Item1.Count, (pageSize >= data.Data.Item2));
                 result.IsSucc = true;
             }
 
