@@ -30,8 +30,7 @@ namespace MelveLor.View.Synchronize
                 var result = PrintService.GetPrinterAssociated(Global.Setting.Token);
                 if (!result.IsSucc) return;
 
-                DispatcherHelper.BeginInvoke(a => { UpdateGlobal(a, true); }, result.Data);
-                UpdateDatabase(result.Data,true);
+                DispatcherHelper.BeginInvoke(a => { UpdateGlobal(a, true); UpdateDatabase(a, true); }, result.Data);
             });
             return null;
         }
