@@ -31,10 +31,9 @@ namespace MelveLor.View.Synchronize
                 var result = SyncFunc();
                 if (!result.IsSucc) return;
 
-                // BeginInvoke only queues the in-memory merge, so the database write on this
-                // worker can run before or alongside it.
-                DispatcherHelper.BeginInvoke(a => { UpdateGlobal(a, true); }, result.Data);
-                UpdateDatabase(result.Data,true);
+                // BeginInvoke queues the in-memory merge; the database write follows it in the
+                // same callback so it sees the merged list.
+                DispatcherHelper.BeginInvoke(a => { UpdateGlobal(a, true); UpdateDatabase(a, true); }, result.Data);
             }, ThreadHelper.DefaultLock);
             return null;
         }
