@@ -38,6 +38,9 @@ namespace Selvania.Tests
         {
             TestDb.Reset();
             var server = StartServer();
+            // Both member levels give a category discount, as the back office saves it.
+            foreach (var level in server.Store.UserConfig["memberlevel"])
+                level["sv_discount_config"] = "[{\"Discountedvalue\":\"8.5\",\"bigDiscounted\":{\"0\":\"1\"}}]";
             try
             {
                 // Wrong password: the server refuses with its code 10001, shown by its LoginEnum name.
@@ -77,6 +80,7 @@ namespace Selvania.Tests
                 Assert.Null(Global.Setting.Token);
                 Assert.Equal("10001", Global.Setting.User.UserId);
                 Assert.NotNull(Global.Setting.User.Shop);
+                Assert.Equal(new long[] { 1, 2 }, Global.Setting.CategoryDiscounts.Select(q => q.MemberLevelId));
 
                 // Offline sync reads the local copies.
                 Global.Setting.Products = new List<Product>();

@@ -170,10 +170,7 @@ namespace MelveLor.View.Synchronize
                     config.MemberGroups = Newtonsoft.Json.JsonConvert.DeserializeObject<List<sv_membergroup>>(config.MemberGroupsJson);
                     config.MemberTags = Newtonsoft.Json.JsonConvert.DeserializeObject<List<MemberTag>>(config.MemberTagsJson);
 
-                    foreach (var level in config.MemberLevels)
-                    {
-                        Global.Setting.CategoryDiscounts = level.ToCategoryDiscounts();
-                    }
+                    Global.Setting.CategoryDiscounts = config.MemberLevels.SelectMany(level => level.ToCategoryDiscounts()).ToList();
 
                     // When UnitsJson is null or empty, or is not a non-empty array,
                     // Global.Setting.Units keeps its previous value.
