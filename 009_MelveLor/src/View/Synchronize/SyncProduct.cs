@@ -49,8 +49,7 @@ namespace MelveLor.View.Synchronize
                 var result = SyncFunc();
                 if (!result.IsSucc) return;
 
-                DispatcherHelper.BeginInvoke(a => { UpdateGlobal(a, true); }, result.Data);
-                UpdateDatabase(result.Data, true);
+                DispatcherHelper.BeginInvoke(a => { UpdateGlobal(a, true); UpdateDatabase(a, true); }, result.Data);
             }, ThreadHelper.DefaultLock);
             return null;
         }

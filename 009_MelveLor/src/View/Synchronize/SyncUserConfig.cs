@@ -65,10 +65,8 @@ namespace MelveLor.View.Synchronize
                     DispatcherHelper.BeginInvoke((user) =>
                     {
                         UpdateGlobal(user, canDelete: true);
+                        UpdateDatabase(user, canDelete: true);
                     }, result.Data, DispatcherPriority.Normal);//读取用户数据，注意这里需要调成相对优先级，防止被下面的界面刷新代码卡死
-                    // Runs on the worker thread without waiting for the dispatcher callback above,
-                    // so both may use result.Data at the same time.
-                    UpdateDatabase(result.Data, canDelete: true);
                 }, ThreadHelper.DefaultLock);
             }
 
