@@ -38,6 +38,9 @@ namespace Selvania.Retail.Utils
 
         private void OnConnected()
         {
+            // 每次连接都会进入这里，先移除上次连接时订阅的事件，避免重连后重复处理
+            socket.Off("common_alluser");
+            socket.Off("common_by_android_refresh_Switch");
             socket.On("common_alluser", Register);
             socket.On("common_by_android_refresh_Switch", OnTakeawayOrderReceived);
         }
