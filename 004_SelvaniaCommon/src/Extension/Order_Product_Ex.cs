@@ -24,12 +24,16 @@ namespace Selvania.Common.Extension
             //打印机、标签信息
             if (!string.IsNullOrEmpty(order_product.KitchenPrinter))
             {
-                // Only the first printer entry in the JSON array is used; an empty array throws
-                // here.
-                JToken t = JArray.Parse(order_product.KitchenPrinter)[0];
-                product.PrinterId = t.GetValue<long>("sv_printer_id");
-                product.PrinterIp = t.GetValue<string>("sv_printer_ip");
-                product.PrinterPort = t.GetValue<string>("sv_printer_port");
+                // Only the first printer entry in the JSON array is used; an empty array leaves
+                // the printer unset.
+                JArray printers = JArray.Parse(order_product.KitchenPrinter);
+                if (printers.Count > 0)
+                {
+                    JToken t = printers[0];
+                    product.PrinterId = t.GetValue<long>("sv_printer_id");
+                    product.PrinterIp = t.GetValue<string>("sv_printer_ip");
+                    product.PrinterPort = t.GetValue<string>("sv_printer_port");
+                }
             }
             if (string.IsNullOrEmpty(product.Name))
                 product.Name = order_product.product_name;
