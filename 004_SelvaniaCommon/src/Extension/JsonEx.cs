@@ -44,5 +44,11 @@ namespace Selvania.Common.Extension{
             var quoted = JsonConvert.ToString(value);
             return quoted.Substring(1, quoted.Length - 2);
         }
+        /// <summary>
+        /// A copy of a placeholder map with every value escaped by EscapeJson.
+        /// </summary>
+        internal static Dictionary<string, string> EscapeJson(Dictionary<string, string> map) {
+            return map.ToDictionary(p => p.Key, p => EscapeJson(p.Value));
+        }
     }
 }

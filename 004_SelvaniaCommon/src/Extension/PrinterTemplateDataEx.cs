@@ -240,7 +240,7 @@ namespace Selvania.Common.Extension
                     // Row placeholders are filled here with this item's own values before the row
                     // joins the document. The final pass therefore cannot overwrite them with
                     // order-level values of the same name.
-                    string model1 = RegexHelper.Replace(goodsModel, d, TemplateKeyPattern);
+                    string model1 = RegexHelper.Replace(goodsModel, JsonEx.EscapeJson(d), TemplateKeyPattern);
                     goodsList.Add(JObject.Parse(model1));
 
                     if (!item.ShowCoupon) continue;
@@ -249,7 +249,7 @@ namespace Selvania.Common.Extension
                     // them per item here keeps the item's own figures in its discount row.
                     d1.Add("{OriginalPrice}", item.OriginalPrice.ToString("f2"));
                     d1.Add("{Coupon}", item.Coupon.ToString("f2"));
-                    string model2 = RegexHelper.Replace(goodsModelForHaveCoupon, d1, TemplateKeyPattern);
+                    string model2 = RegexHelper.Replace(goodsModelForHaveCoupon, JsonEx.EscapeJson(d1), TemplateKeyPattern);
                     goodsList.Add(JObject.Parse(model2));
                 }
             }
@@ -280,7 +280,7 @@ namespace Selvania.Common.Extension
                     {
                         var d = new Dictionary<string, string>();
                         d.Add("{Tips}", item);
-                        string model1 = RegexHelper.Replace(tipsModel, d, TemplateKeyPattern);
+                        string model1 = RegexHelper.Replace(tipsModel, JsonEx.EscapeJson(d), TemplateKeyPattern);
                         tipsList.Add(JObject.Parse(model1));
                     }
                 }
@@ -387,7 +387,7 @@ namespace Selvania.Common.Extension
                 new JsonSerializerSettings()
                 {
                     DefaultValueHandling = DefaultValueHandling.Ignore
-                }), dic, TemplateKeyPattern);
+                }), JsonEx.EscapeJson(dic), TemplateKeyPattern);
             // The result must match PageInfo's shape. A layout with extra or renamed fields may
             // lose them here.
             return JsonConvert.DeserializeObject<PageInfo>(text);
@@ -519,14 +519,14 @@ namespace Selvania.Common.Extension
                     if (!item.IsChild)
                         d.Add("{GoodsTotalPrice}", item.TotalPrice.ToString("f2"));
 
-                    string model1 = RegexHelper.Replace(goodsModel, d, TemplateKeyPattern);
+                    string model1 = RegexHelper.Replace(goodsModel, JsonEx.EscapeJson(d), TemplateKeyPattern);
                     goodsList.Add(JObject.Parse(model1));
 
                     if (!item.ShowCoupon) continue;
                     var d1 = new Dictionary<string, string>();
                     d1.Add("{OriginalPrice}", item.OriginalPrice.ToString("f2"));
                     d1.Add("{Coupon}", item.Coupon.ToString("f2"));
-                    string model2 = RegexHelper.Replace(goodsModelForHaveCoupon, d1, TemplateKeyPattern);
+                    string model2 = RegexHelper.Replace(goodsModelForHaveCoupon, JsonEx.EscapeJson(d1), TemplateKeyPattern);
                     goodsList.Add(JObject.Parse(model2));
                 }
             }
@@ -555,7 +555,7 @@ namespace Selvania.Common.Extension
                     {
                         var d = new Dictionary<string, string>();
                         d.Add("{Tips}", item);
-                        string model1 = RegexHelper.Replace(tipsModel, d, TemplateKeyPattern);
+                        string model1 = RegexHelper.Replace(tipsModel, JsonEx.EscapeJson(d), TemplateKeyPattern);
                         tipsList.Add(JObject.Parse(model1));
                     }
                 }
@@ -658,7 +658,7 @@ namespace Selvania.Common.Extension
                 new JsonSerializerSettings()
                 {
                     DefaultValueHandling = DefaultValueHandling.Ignore
-                }), dic, TemplateKeyPattern);
+                }), JsonEx.EscapeJson(dic), TemplateKeyPattern);
             return JsonConvert.DeserializeObject<PageInfo>(text);;
         }
         #endregion
@@ -790,7 +790,7 @@ namespace Selvania.Common.Extension
                     // Unlike the bill, child items also get a total price here.
                     d.Add("{GoodsTotalPrice}", item.TotalPrice.ToString("f2"));
 
-                    string model1 = RegexHelper.Replace(goodsModel, d, TemplateKeyPattern);
+                    string model1 = RegexHelper.Replace(goodsModel, JsonEx.EscapeJson(d), TemplateKeyPattern);
                     goodsList.Add(JObject.Parse(model1));
                 }
             }
@@ -815,7 +815,7 @@ namespace Selvania.Common.Extension
                 new JsonSerializerSettings()
                 {
                     DefaultValueHandling = DefaultValueHandling.Ignore
-                }), dic, TemplateKeyPattern);
+                }), JsonEx.EscapeJson(dic), TemplateKeyPattern);
             PageInfo t = JsonConvert.DeserializeObject<PageInfo>(text);
             return t;
         }
@@ -942,7 +942,7 @@ namespace Selvania.Common.Extension
                     d.Add("{GoodsUnitPrice}", item.UnitPrice.ToString("0.##"));
                     d.Add("{GoodsTotalPrice}", item.TotalPrice.ToString("0.##"));
 
-                    string model1 = RegexHelper.Replace(goodsModel, d, TemplateKeyPattern);
+                    string model1 = RegexHelper.Replace(goodsModel, JsonEx.EscapeJson(d), TemplateKeyPattern);
                     goodsList.Add(JObject.Parse(model1));
                 }
             }
@@ -1036,7 +1036,7 @@ namespace Selvania.Common.Extension
                 new JsonSerializerSettings()
                 {
                     DefaultValueHandling = DefaultValueHandling.Ignore
-                }), dic, TemplateKeyPattern);
+                }), JsonEx.EscapeJson(dic), TemplateKeyPattern);
             var t = JsonConvert.DeserializeObject<PageInfo>(text);
             return t;
         }
@@ -1147,7 +1147,7 @@ namespace Selvania.Common.Extension
                     d.Add("{GoodsUnitPrice}", item.UnitPrice.ToString("0.##"));
                     d.Add("{GoodsTotalPrice}", item.TotalPrice.ToString("0.##"));
 
-                    string model1 = RegexHelper.Replace(goodsModel, d, TemplateKeyPattern);
+                    string model1 = RegexHelper.Replace(goodsModel, JsonEx.EscapeJson(d), TemplateKeyPattern);
                     goodsList.Add(JObject.Parse(model1));
                 }
             }
@@ -1217,7 +1217,7 @@ namespace Selvania.Common.Extension
                 new JsonSerializerSettings()
                 {
                     DefaultValueHandling = DefaultValueHandling.Ignore
-                }), dic, TemplateKeyPattern);
+                }), JsonEx.EscapeJson(dic), TemplateKeyPattern);
             var t = JsonConvert.DeserializeObject<PageInfo>(text);
             return t;
         }
@@ -1327,7 +1327,7 @@ namespace Selvania.Common.Extension
                     d.Add("{GoodsUnitPrice}", item.UnitPrice.ToString("0.##"));
                     d.Add("{GoodsTotalPrice}", item.TotalPrice.ToString("0.##"));
 
-                    string model1 = RegexHelper.Replace(goodsModel, d, TemplateKeyPattern);
+                    string model1 = RegexHelper.Replace(goodsModel, JsonEx.EscapeJson(d), TemplateKeyPattern);
                     goodsList.Add(JObject.Parse(model1));
                 }
             }
@@ -1398,7 +1398,7 @@ namespace Selvania.Common.Extension
                 new JsonSerializerSettings()
                 {
                     DefaultValueHandling = DefaultValueHandling.Ignore
-                }), dic, TemplateKeyPattern);
+                }), JsonEx.EscapeJson(dic), TemplateKeyPattern);
             var t = JsonConvert.DeserializeObject<PageInfo>(text);
             return t;
         }
@@ -1441,9 +1441,7 @@ namespace Selvania.Common.Extension
             #endregion
 
             #region 打印块定义
-            // The title and the order-info block are both given index 1, so both sections act on
-            // the same block of this layout.
-            int titleBlockIndex = 1;
+            int titleBlockIndex = 0;
             int extendInfoBlockIndex = 1;
             int goodsBlockIndex = 2;
             int noteBlockIndex = 3;
@@ -1505,7 +1503,7 @@ namespace Selvania.Common.Extension
                     // Kitchen rows carry only the name and count, with no price placeholders.
                     d.Add("{GoodsCount}", item.Count.ToString("0.###"));
 
-                    string model1 = RegexHelper.Replace(goodsModel, d, TemplateKeyPattern);
+                    string model1 = RegexHelper.Replace(goodsModel, JsonEx.EscapeJson(d), TemplateKeyPattern);
                     goodsList.Add(JObject.Parse(model1));
                 }
             }
@@ -1532,7 +1530,7 @@ namespace Selvania.Common.Extension
                 new JsonSerializerSettings()
                 {
                     DefaultValueHandling = DefaultValueHandling.Ignore
-                }), dic, TemplateKeyPattern);
+                }), JsonEx.EscapeJson(dic), TemplateKeyPattern);
             PageInfo t = JsonConvert.DeserializeObject<PageInfo>(text);
             return t;
         }
