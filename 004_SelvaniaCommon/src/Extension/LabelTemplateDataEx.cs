@@ -124,7 +124,7 @@ namespace Selvania.Common.Extension
 			// form {Name}, made of CJK characters, letters, digits or underscores, are then
 			// replaced from dict, and the result is deserialized into the page layout. Values are
 			// added to dict at most once per key, because Dictionary.Add throws on a duplicate.
-			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), dict, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), JsonEx.EscapeJson(dict), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 			var ser = JsonConvert.DeserializeObject<PageInfoOfLabel>(json);
 			return ser;
 		}
@@ -188,7 +188,7 @@ namespace Selvania.Common.Extension
 				blocks["OrderNo"]["IsHide"] = true;
 			else
 				dict.Add("{OrderNo}", num);
-			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), dict, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), JsonEx.EscapeJson(dict), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 			var ser = JsonConvert.DeserializeObject<PageInfoOfLabel>(json);
 			return ser;
 		}
@@ -243,7 +243,7 @@ namespace Selvania.Common.Extension
 				blocks["Specs"]["IsHide"] = true;
 			else
 				dict.Add("{Specs}", printerData.Specs);
-			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), dict, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), JsonEx.EscapeJson(dict), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 			var ser = JsonConvert.DeserializeObject<PageInfoOfLabel>(json);
 			return ser;
 		}
@@ -295,7 +295,7 @@ namespace Selvania.Common.Extension
 				blocks["Specs"]["IsHide"] = true;
 			else
 				dict.Add("{Specs}", printerData.Specs);
-			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), dict, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), JsonEx.EscapeJson(dict), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 			var ser = JsonConvert.DeserializeObject<PageInfoOfLabel>(json);
 			return ser;
 		}
@@ -347,7 +347,7 @@ namespace Selvania.Common.Extension
 				blocks["Specs"]["IsHide"] = true;
 			else
 				dict.Add("{Specs}", printerData.Specs);
-			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), dict, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), JsonEx.EscapeJson(dict), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 			var ser = JsonConvert.DeserializeObject<PageInfoOfLabel>(json);
 			return ser;
 		}
@@ -399,7 +399,7 @@ namespace Selvania.Common.Extension
 				blocks["Specs"]["IsHide"] = true;
 			else
 				dict.Add("{Specs}", printerData.Specs);
-			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), dict, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), JsonEx.EscapeJson(dict), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 			var ser = JsonConvert.DeserializeObject<PageInfoOfLabel>(json);
 			return ser;
 		}

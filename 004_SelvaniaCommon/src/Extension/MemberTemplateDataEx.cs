@@ -109,7 +109,7 @@ namespace Selvania.Common.Extension
 				else
 					dict.Add("{Note}", data.Note);
 			}
-			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), dict, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+			var json = RegexHelper.Replace(JsonConvert.SerializeObject(jObject, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore }), JsonEx.EscapeJson(dict), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
 			var ser = JsonConvert.DeserializeObject<PageInfo>(json);
 			return ser;
 		}
