@@ -358,6 +358,22 @@ namespace Selvania.Tests
             finally { server.Stop(); }
         }
 
+        /// <summary>NewCategoryController's save: a second-level category is kept under its first-level one.</summary>
+        [Fact]
+        public void NewCategory_SecondLevel_SavedUnderItsParent()
+        {
+            var server = Login();
+            try
+            {
+                var drinks = Global.Setting.ProductCategories.Single(q => q.Name == "饮品");
+                var saved = new NewCategoryController { Depth = 2, ParentId = drinks.OnlineId }.Save("奶茶");
+                Assert.True(saved.IsSucc, saved.Msg);
+                Assert.Equal(drinks.OnlineId, saved.Data.ParentId);
+                Assert.Contains(saved.Data, Global.Setting.ProductCategories);
+            }
+            finally { server.Stop(); }
+        }
+
         [Fact]
         public void NoticeRecords_EndDateIncludesThatDay_AndAChangeReloads()
         {

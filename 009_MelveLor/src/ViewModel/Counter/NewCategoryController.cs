@@ -63,7 +63,6 @@ namespace MelveLor.ViewModel.Counter
             var parentId = Depth == 2 ? (int)ParentId : 0;
             var category = new ProductCategory { Name = name, ParentId = parentId, IsEnabled = true, UserId = Global.Setting.User.UserId };
             var json = ModelConvertHelper.SerializeProductCategory(category);
-            if (parentId != 0) json["sv_psc_parentid"] = parentId;
             var saved = ProductService.SaveCategory(Global.Setting.Token, json.ToString());
             if (!saved.IsSucc)
             {
