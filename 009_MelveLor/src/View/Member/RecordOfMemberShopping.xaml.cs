@@ -136,7 +136,7 @@ namespace MelveLor.View.Member
                 }
                 resultInfo.Data = new Tuple<int, bool>(
                     list.Count,
-                    (long)this.PageIndexOfNext * PageSize >= orderListResult.Data.RowCount
+                    this.PageIndexOfNext * PageSize >= orderListResult.Data.RowCount
                     );
                 resultInfo.IsSucc = true;
                 return new Tuple<bool, ResultInfo<Tuple<int, bool>>>(token.IsCancellationRequested,
