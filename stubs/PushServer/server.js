@@ -1,4 +1,4 @@
-// Stand-in for the shop push server that the till's AppSocket (002 Utils/AppSocket.cs) connects to
+// Stand-in for the shop push server that the till's AppSocket (Selvania.Catering/src/Utils/AppSocket.cs) connects to
 // through Socket.IO (config `socketIP`, e.g. http://127.0.0.1:3000). It replaces the cloud push
 // service, which is not part of this repository. Socket.IO 2.x speaks the protocol of the till's
 // client library (SocketIoClientDotNet 1.0.5).

@@ -244,7 +244,7 @@ namespace Selvania.Tests
         {
             var settle = FastFoodOrder(2);
             var order = settle.Order;
-            // 挂单 as 003 CounterCartController does it: placed, then stock taken for the new lines.
+            // 挂单 as Selvania.Catering.FastFood CounterCartController does it: placed, then stock taken for the new lines.
             order.SerialNo = ProductService.GetSerialNo(Global.Setting.Token).Data;
             var placed = ProductService.PlaceOrder(Global.Setting.Token, order);
             Assert.True(placed.IsSucc, placed.Msg);
@@ -313,7 +313,7 @@ namespace Selvania.Tests
         {
             // CounterCart's DataContext is its CounterCartController, whose SettleViewModel is the ISettleViewModel.
             var settle = FastFoodOrder(2);
-            var path = BindingOf("003_SelvaniaCateringFastFoodViewMode/src/Views/Counter/CounterCart.xaml", "金额");
+            var path = BindingOf("Selvania.Catering.FastFood/src/Views/Counter/CounterCart.xaml", "金额");
             Assert.StartsWith("SettleViewModel.", path);
             Assert.Equal(24.0, Read(settle, path.Substring("SettleViewModel.".Length)));
         }
@@ -332,7 +332,7 @@ namespace Selvania.Tests
                 MemberService.GetCouponListByMemberIdOrCouponCode(Global.Setting.Token, member.OnlineId).Data.Single(c => c.sv_coupon_use_conditions == 30));
             settle.ChangedPaymentMoneyA(50);
 
-            const string xaml = "009_MelveLor/src/View/Home/SecondaryScreenLeft.xaml";
+            const string xaml = "MelveLor/src/View/Home/SecondaryScreenLeft.xaml";
             Assert.Equal(33.4, (double)Read(display, BindingOf(xaml, "应收")), 6);
             Assert.Equal(16.6, (double)Read(display, BindingOf(xaml, "找零")), 6);
             // The price column shows the line's price (the member's).
@@ -394,14 +394,14 @@ namespace Selvania.Tests
         public void Reset() { Global.Ioc<ISettleViewModel>().Reset(); }
     }
 
-    /// <summary>The easy-retail counter as the 008 CounterPage drives it: the 008 CounterPageController without the screen.</summary>
+    /// <summary>The easy-retail counter as the Selvania.Retail.Easy CounterPage drives it: the Selvania.Retail.Easy CounterPageController without the screen.</summary>
     public class EasyCounter : ICounter
     {
         static readonly Type ControllerType = Assembly.Load("Selvania.Retail.Easy").GetType("Selvania.Retail.Easy.ViewModels.Counter.CounterPageController", true);
         readonly object controller = Activator.CreateInstance(ControllerType, true);
 
         public SettleOfOrder Order { get { return (SettleOfOrder)ControllerType.GetProperty("Order").GetValue(controller); } }
-        /// <summary>What the 008 CounterPage binds (its 应收 reads Order.AmountOfPaid).</summary>
+        /// <summary>What the Selvania.Retail.Easy CounterPage binds (its 应收 reads Order.AmountOfPaid).</summary>
         public System.ComponentModel.INotifyPropertyChanged View { get { return (System.ComponentModel.INotifyPropertyChanged)controller; } }
         public CateringTable Table { get { return null; } }
         public void LoadOrder(SettleOfOrder order = null) { Reset(); ControllerType.GetMethod("LoadOrder").Invoke(controller, new object[] { order }); }

@@ -364,7 +364,7 @@ namespace Selvania.Tests
                 if (!string.IsNullOrEmpty(hotKey.ModifierKeys))
                     Assert.All(hotKey.ModifierKeys.Split('+'), m => Assert.True(Enum.TryParse(m == "Ctrl" ? "Control" : m, out ModifierKeys _), hotKey.Name));
             }
-            // The counter screens (009 settlement, 008 counter page) find single-character keys by Key first.
+            // The counter screens (MelveLor settlement, Selvania.Retail.Easy counter page) find single-character keys by Key first.
             var chars = list.Where(q => string.IsNullOrEmpty(q.ModifierKeys) && q.Key.Length == 1).Select(q => q.Key).ToList();
             Assert.Equal(chars.Count, chars.Distinct().Count());
             // Both screens' handled names are present.

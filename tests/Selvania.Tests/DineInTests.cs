@@ -16,8 +16,8 @@ using Xunit;
 namespace Selvania.Tests
 {
     /// <summary>
-    /// The dine-in (table service) job of 002 as the program joins it in dine-in mode (Setting.IsDinner), against
-    /// the API stand-in: the 002 CounterPageController, FoodsOfExistedController, TableManagerController and
+    /// The dine-in (table service) job of Selvania.Catering as the program joins it in dine-in mode (Setting.IsDinner), against
+    /// the API stand-in: the Selvania.Catering CounterPageController, FoodsOfExistedController, TableManagerController and
     /// SettlementPageController run as they are. CounterCartController is a ViewModelBase of the CounterCart view
     /// (a WPF type), and TableManager/TablePicker are views, so their steps are followed through the code: the DAL
     /// calls they make, with the arguments they pass (file:line in each comment).
@@ -113,7 +113,7 @@ namespace Selvania.Tests
         }
 
         /// <summary>
-        /// TableManager.OpenTable (002 Views/Counter/TableManager.xaml.cs): a free table is opened with the guest
+        /// TableManager.OpenTable (Selvania.Catering Views/Counter/TableManager.xaml.cs): a free table is opened with the guest
         /// count (OpenTableConfirm), a table in use gets its bill back; then CounterPage.LoadTable.
         /// </summary>
         static CateringTable OpenFromFloor(long id, int people = 2)
@@ -337,7 +337,7 @@ namespace Selvania.Tests
         }
     }
 
-    /// <summary>The dine-in counter as 002 CounterPage drives it: its CounterPageController without the screen.</summary>
+    /// <summary>The dine-in counter as Selvania.Catering CounterPage drives it: its CounterPageController without the screen.</summary>
     public class DiCounter : ICounter
     {
         static readonly Type ControllerType = typeof(SettlementPageController).Assembly.GetType("Selvania.Catering.ViewModels.Counter.CounterPageController", true);
@@ -349,12 +349,12 @@ namespace Selvania.Tests
 
         public void LoadTable(CateringTable table) { ControllerType.GetMethod("LoadTable").Invoke(controller, new object[] { table }); }
 
-        /// <summary>As 002 CounterPage: orders come only through a table.</summary>
+        /// <summary>As Selvania.Catering CounterPage: orders come only through a table.</summary>
         public void LoadOrder(SettleOfOrder order = null) { }
 
         public void Reset() { ControllerType.GetMethod("Reset").Invoke(controller, null); }
 
-        /// <summary>As 002 CounterPage.</summary>
+        /// <summary>As Selvania.Catering CounterPage.</summary>
         public void Settled() { }
     }
 

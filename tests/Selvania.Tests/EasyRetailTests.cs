@@ -12,7 +12,7 @@ using Xunit;
 namespace Selvania.Tests
 {
     /// <summary>
-    /// 008 easy retail counter: the pay rules of CounterPageController and a settled sale, run without WPF.
+    /// Selvania.Retail.Easy easy retail counter: the pay rules of CounterPageController and a settled sale, run without WPF.
     /// The controllers are internal and PayExecute opens the EasyPay view (a UserControl), so the test builds the
     /// controller by reflection and runs the Verify check that PayExecute hands to EasyPay: the program's own closure;
     /// the sale follows EasyPay's Confirmed to the settlement on the API stand-in.

@@ -19,8 +19,8 @@ using Xunit;
 namespace Selvania.Tests
 {
     /// <summary>
-    /// The fast-food order job of 002/003 as the program joins it (FastFoodModule), against the API stand-in
-    /// (stubs/ApiServer, in-process): the 003 controllers and the Catering InventoryManager and
+    /// The fast-food order job of Selvania.Catering/Selvania.Catering.FastFood as the program joins it (FastFoodModule), against the API stand-in
+    /// (stubs/ApiServer, in-process): the Selvania.Catering.FastFood controllers and the Catering InventoryManager and
     /// SettlementPageController run as they are; where the code goes through a WPF screen (the counter page,
     /// the cart view, PromptHelper, DispatcherHelper) the test follows the code's steps instead, because Mono
     /// has no PresentationFramework.
@@ -108,7 +108,7 @@ namespace Selvania.Tests
             return product;
         }
 
-        /// <summary>A 003 controller (internal) with its Product set.</summary>
+        /// <summary>A Selvania.Catering.FastFood controller (internal) with its Product set.</summary>
         static object Controller(string name, SettleOfProduct product)
         {
             var type = FastFood.GetType("Selvania.Catering.FastFood.ViewModels.Counter." + name, true);
@@ -326,7 +326,7 @@ namespace Selvania.Tests
                 // The juice is now held twice (alone and in the package): stock 2 allows no more.
                 Assert.False(Inventory.CanBuy(juice, 1).IsSucc);
 
-                // 挂单 as 003 CounterCartController.ConfirmedOfPlaceOrder does it (its loading dialog and thread are WPF).
+                // 挂单 as Selvania.Catering.FastFood CounterCartController.ConfirmedOfPlaceOrder does it (its loading dialog and thread are WPF).
                 order.ShopName = Global.Setting.User.Shop.Name;
                 var serial = ProductService.GetSerialNo(Global.Setting.Token);
                 Assert.True(serial.IsSucc, serial.Msg);
@@ -459,7 +459,7 @@ namespace Selvania.Tests
         }
     }
 
-    /// <summary>The counter as the fast-food CounterPage drives it: the 003 CounterPageController without the screen.</summary>
+    /// <summary>The counter as the fast-food CounterPage drives it: the Selvania.Catering.FastFood CounterPageController without the screen.</summary>
     public class FfCounter : ICounter
     {
         static readonly Type ControllerType = Assembly.Load("Selvania.Catering.FastFood").GetType("Selvania.Catering.FastFood.ViewModels.Counter.CounterPageController", true);

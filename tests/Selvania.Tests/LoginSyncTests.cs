@@ -14,7 +14,7 @@ using Xunit;
 namespace Selvania.Tests
 {
     /// <summary>
-    /// The login and sync jobs of 009 as AppLoginController and SyncMainController run them, against the API
+    /// The login and sync jobs of MelveLor as AppLoginController and SyncMainController run them, against the API
     /// stand-in (stubs/ApiServer, in-process) and the test database; plus the lock-screen check and the
     /// dialog rules.
     /// </summary>

@@ -24,7 +24,7 @@ using Xunit;
 namespace Selvania.Tests
 {
     /// <summary>
-    /// The pages of 009 (members, orders, bills and handover, "more") through the code they call, on the
+    /// The pages of MelveLor (members, orders, bills and handover, "more") through the code they call, on the
     /// API stand-in and the test database. Paths that open a view or post to the UI dispatcher (a WPF
     /// Application) are followed to the same DAL calls in their order.
     /// </summary>
@@ -210,7 +210,7 @@ namespace Selvania.Tests
         }
 
         /// <summary>
-        /// The return view (002/007 Bill/Return) on a stored-value sale: a chosen line by a count, then each line to the end,
+        /// The return view (Selvania.Catering/Selvania.Retail Bill/Return) on a stored-value sale: a chosen line by a count, then each line to the end,
         /// after which the order is returned whole and a whole return is refused.
         /// </summary>
         [Fact]
@@ -251,7 +251,7 @@ namespace Selvania.Tests
             finally { server.Stop(); }
         }
 
-        /// <summary>The product editor (002/007 ProductEditor): a new first-level category clears the second, which is picked again under it.</summary>
+        /// <summary>The product editor (Selvania.Catering/Selvania.Retail ProductEditor): a new first-level category clears the second, which is picked again under it.</summary>
         [Fact]
         public void ProductEditor_FirstCategoryChanged_SecondPickedUnderIt()
         {
@@ -557,7 +557,7 @@ namespace Selvania.Tests
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "Selvania.sln"))) dir = dir.Parent;
-            Func<string, System.Xml.Linq.XElement[]> buttons = name => System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "009_MelveLor/src/View/More", name))
+            Func<string, System.Xml.Linq.XElement[]> buttons = name => System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "MelveLor/src/View/More", name))
                 .Descendants().Where(q => q.Name.LocalName == "Button").ToArray();
             // GuestDisplaySettingController.TestOfGuestDisplay handles the kinds 1-4.
             Assert.Equal(new[] { "1", "2", "3", "4" }, buttons("SystemManagement/SystemManagementMain.xaml")
@@ -565,7 +565,7 @@ namespace Selvania.Tests
             // Each kind sends the amount typed for it: the tab's boxes bind GuestDisplaySettingController's four amounts.
             var amounts = new[] { "UnitPriceOfGuestDisplay", "TotalOfGuestDisplay", "ReceiptOfGuestDisplay", "ChangeOfGuestDisplay" };
             Assert.All(amounts, a => Assert.NotNull(Melvelor.GetType("MelveLor.ViewModel.More.SystemManagement.GuestDisplaySettingController", true).GetProperty(a)));
-            Assert.Subset(new HashSet<string>(System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "009_MelveLor/src/View/More/SystemManagement/SystemManagementMain.xaml"))
+            Assert.Subset(new HashSet<string>(System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "MelveLor/src/View/More/SystemManagement/SystemManagementMain.xaml"))
                 .Descendants().Where(q => q.Name.LocalName == "TextBox").Select(q => ((string)q.Attribute("Text")).Replace("{Binding ", "").TrimEnd('}'))), new HashSet<string>(amounts));
             // 正餐/快餐 only where the industry is catering.
             var mode = buttons("ShopInfo.xaml").First(q => (string)q.Attribute("Command") == "{Binding ModeCommand}").Parent;

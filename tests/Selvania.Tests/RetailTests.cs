@@ -17,8 +17,8 @@ using RetailSettlement = Selvania.Retail.ViewModels.Counter.SettlementPageContro
 namespace Selvania.Tests
 {
     /// <summary>
-    /// The retail sale of 007 as RetailModule joins it, against the API stand-in (stubs/ApiServer, in-process):
-    /// the 007 CounterPageController, FoodsOfNewController, InventoryManager and SettlementPageController run as
+    /// The retail sale of Selvania.Retail as RetailModule joins it, against the API stand-in (stubs/ApiServer, in-process):
+    /// the Selvania.Retail CounterPageController, FoodsOfNewController, InventoryManager and SettlementPageController run as
     /// they are. The counter page and the cart (CounterCart, and CounterCartController whose base type is built
     /// over that UserControl) are WPF types that Mono cannot load, so where the code goes through them the test
     /// follows their steps (CounterPage.Search/SelectProduct/PrevAddProduct, CounterCartController.AddQuickProduct
@@ -147,7 +147,7 @@ namespace Selvania.Tests
                 Assert.Equal(2, water.QuantityOfBuy);
                 Assert.Equal(4, water.TotalOfSales, 6);
 
-                // + on the line through the 007 FoodsOfNewController, within the stock of 10.
+                // + on the line through the Selvania.Retail FoodsOfNewController, within the stock of 10.
                 var line = Activator.CreateInstance(Retail.GetType("Selvania.Retail.ViewModels.Counter.FoodsOfNewController", true), true);
                 line.GetType().GetProperty("Product").SetValue(line, water);
                 ((ICommand)line.GetType().GetProperty("AddCommand").GetValue(line)).Execute(null);
@@ -297,7 +297,7 @@ namespace Selvania.Tests
         }
     }
 
-    /// <summary>The counter as the 007 CounterPage drives it: the 007 CounterPageController without the screen.</summary>
+    /// <summary>The counter as the Selvania.Retail CounterPage drives it: the Selvania.Retail CounterPageController without the screen.</summary>
     public class RtCounter : ICounter
     {
         static readonly Type ControllerType = Assembly.Load("Selvania.Retail").GetType("Selvania.Retail.ViewModels.Counter.CounterPageController", true);
@@ -319,7 +319,7 @@ namespace Selvania.Tests
             ControllerType.GetMethod("Reset").Invoke(controller, null);
         }
 
-        /// <summary>As 007 CounterPage.Settled: a new order.</summary>
+        /// <summary>As Selvania.Retail CounterPage.Settled: a new order.</summary>
         public void Settled()
         {
             SettledCount++;

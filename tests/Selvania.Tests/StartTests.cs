@@ -195,7 +195,7 @@ namespace Selvania.Tests
             var dir = new DirectoryInfo(Dir);
             while (!File.Exists(Path.Combine(dir.FullName, "Selvania.sln"))) dir = dir.Parent;
             System.Xml.Linq.XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
-            var dock = System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "009_MelveLor/src/View/Login/AppMain.xaml"))
+            var dock = System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "MelveLor/src/View/Login/AppMain.xaml"))
                 .Descendants().Single(e => (string)e.Attribute(x + "Name") == "dock").Elements().ToList();
             Func<string, int> painted = name =>
             {

@@ -1,4 +1,4 @@
-// Stand-in for the BarcodeLib library: only what 004 ImageHelper.CreateBarcodePicture calls
+// Stand-in for the BarcodeLib library: only what Selvania.Common ImageHelper.CreateBarcodePicture calls
 // (new Barcode(), Encode(TYPE.CODE128, text), Dispose). The symbol is drawn by ZXing.Net.
 using System;
 using System.Drawing;

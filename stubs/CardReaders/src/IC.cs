@@ -1,5 +1,5 @@
 // Stand-in for the IC / IC4442 wrappers of the 4442 contact-card reader's native driver, as called
-// by 004 ICHelper (which names them without a using, so they sit in the global namespace). It
+// by Selvania.Common ICHelper (which names them without a using, so they sit in the global namespace). It
 // answers as a machine with no reader attached: ic_init and auto_init return no device handle
 // (ICHelper treats icdev <= 0 as "打开串口失败！"), and every call that needs the device returns an
 // error code (non-zero). lib_ver and the hex/ASCII conversions need no device and do their work.

@@ -1,5 +1,5 @@
 // Stand-in for the URF_o_base_ wrapper of the MIFARE RF card reader's native driver, as called by
-// 004 URFHelper. It answers as a machine with no reader attached: rf_init returns no device handle
+// Selvania.Common URFHelper. It answers as a machine with no reader attached: rf_init returns no device handle
 // (URFHelper treats icdev <= 0 as "设备连接失败"), and every call that needs the device returns an
 // error code (non-zero). The hex/ASCII conversions need no device and do their work.
 using System;

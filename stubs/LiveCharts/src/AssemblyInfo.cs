@@ -1,4 +1,4 @@
-// Stand-in for LiveCharts / LiveCharts.Wpf, written from its one caller (009 View/Controls/ProgressRound):
+// Stand-in for LiveCharts / LiveCharts.Wpf, written from its one caller (MelveLor View/Controls/ProgressRound):
 // ChartValues<ObservableValue>, ObservableValue, PieChart (InnerRadius), Chart.DisableAnimations, and the
 // PieSeries / SeriesCollection a pie needs to show those values.
 using System.Reflection;

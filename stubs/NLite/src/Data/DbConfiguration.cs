@@ -1,6 +1,6 @@
 // Stand-in for the NLite ORM: replaces the NLite assembly (NLite.Data, NLite.Data.Mapping,
-// NLite.Data.Mapping.Fluent) that 006 Selvania.Model.Map uses to map its entities onto the local
-// SQLite file. Own code, written from the callers in 006: fluent ClassMap<T> maps, a configuration
+// NLite.Data.Mapping.Fluent) that Selvania.Model.Map uses to map its entities onto the local
+// SQLite file. Own code, written from the callers in Selvania.Model.Map: fluent ClassMap<T> maps, a configuration
 // read from the application's connection strings, and a data context over System.Data.SQLite whose
 // Set<T>() reads the table into objects and answers LINQ over them in memory, while Insert, Update
 // and Delete run SQL with parameters.

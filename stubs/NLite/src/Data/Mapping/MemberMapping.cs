@@ -1,5 +1,5 @@
-// Stand-in for the NLite ORM (replaces the NLite assembly that 006 Selvania.Model.Map maps with).
-// Written from the callers in 006; see DbConfiguration.cs.
+// Stand-in for the NLite ORM (replaces the NLite assembly that Selvania.Model.Map maps with).
+// Written from the callers in Selvania.Model.Map; see DbConfiguration.cs.
 namespace NLite.Data.Mapping
 {
     using System;

@@ -46,7 +46,7 @@ namespace MelveLor
         }
 
         /// <summary>
-        /// 简易零售：简易收银台与其首页控制器（首页 RetailModule 已绑定 008 的 AppIndex）
+        /// 简易零售：简易收银台与其首页控制器（首页 RetailModule 已绑定 Selvania.Retail.Easy 的 AppIndex）
         /// </summary>
         private static void BindEasy(StandardKernel kernel)
         {

@@ -207,7 +207,7 @@ namespace Selvania.Catering.FastFood.Views.Home
         private void OnFirstLoaded()
         {
             // Ordering (点餐) opens first; the home controller turns it into ICounter.LoadOrder,
-            // which selects 点餐 (003 CounterPageController).
+            // which selects 点餐 (Selvania.Catering.FastFood CounterPageController).
             controller.DisplayCommand.Execute("点餐");
             //初始化头像
             GetUserHeader();

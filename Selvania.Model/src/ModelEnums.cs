@@ -124,7 +124,7 @@ namespace Selvania.Model
         /// </summary>
         public const int WithoutList = 6;
         /// <summary>
-        /// 反结账后已下单（002 桌台购物车按 6 判断）
+        /// 反结账后已下单（Selvania.Catering 桌台购物车按 6 判断）
         /// </summary>
         public const int AntiSettlementPotted = 6;
         /// <summary>
