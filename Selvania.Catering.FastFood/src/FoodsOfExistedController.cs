@@ -230,7 +230,7 @@ namespace Selvania.Catering.FastFood.ViewModels.Counter
 
             var totalPrice = isGift
                 ? 0
-                : Product.UnitPriceOfOriginal*Product.QuantityOfBuy*Product.Discount + Product.TotalOfTaste;
+                : Product.UnitPriceOfOriginal*Product.QuantityOfBuy*Product.Discount + Product.TotalOfTaste + Product.TotalOfAddPrice;
 
             var loading = Global.Ioc<ILoading>();
             loading.Show();
@@ -382,6 +382,7 @@ namespace Selvania.Catering.FastFood.ViewModels.Counter
                         Product.QuantityOfBuy -= val;
                         Product.TotalOfProduct = Product.UnitPriceOfProduct * Product.QuantityOfBuy;
                         Product.TotalOfTaste = Product.UnitPriceOfTaste * Product.QuantityOfBuy;
+                        Product.TotalOfAddPrice = Product.UnitPriceOfAddPrice * Product.QuantityOfBuy;
 
                         copy.QuantityOfBuy = val;
                         copy.DiscountOfMember = copy.DiscountOfProduct = 1;
@@ -443,6 +444,7 @@ namespace Selvania.Catering.FastFood.ViewModels.Counter
                         Product.QuantityOfBuy -= val;
                         Product.TotalOfProduct = Product.UnitPriceOfProduct * Product.QuantityOfBuy;
                         Product.TotalOfTaste = Product.UnitPriceOfTaste * Product.QuantityOfBuy;
+                        Product.TotalOfAddPrice = Product.UnitPriceOfAddPrice * Product.QuantityOfBuy;
 
                         copy.QuantityOfBuy = val;
                         copy.TotalOfProduct = copy.UnitPriceOfProduct*copy.QuantityOfBuy;

@@ -237,16 +237,18 @@ namespace Selvania.Model
         public List<Taste> Tastes { get { return this.tastes; } set { this.Set(ref this.tastes, value, q => q.Tastes); } }
 
         private double totalOfAddPrice;
-        public double TotalOfAddPrice { get { return this.totalOfAddPrice; } set { this.Set(ref this.totalOfAddPrice, value, q => q.TotalOfAddPrice); } }
+        public double TotalOfAddPrice { get { return this.totalOfAddPrice; } set { if (this.Set(ref this.totalOfAddPrice, value, q => q.TotalOfAddPrice)) this.OnPropertyChanged("TotalOfSales"); } }
 
         private double totalOfProduct;
-        public double TotalOfProduct { get { return this.totalOfProduct; } set { this.Set(ref this.totalOfProduct, value, q => q.TotalOfProduct); } }
+        public double TotalOfProduct { get { return this.totalOfProduct; } set { if (this.Set(ref this.totalOfProduct, value, q => q.TotalOfProduct)) this.OnPropertyChanged("TotalOfSales"); } }
 
-        private double totalOfSales;
-        public double TotalOfSales { get { return this.totalOfSales; } set { this.Set(ref this.totalOfSales, value, q => q.TotalOfSales); } }
+        /// <summary>
+        /// 销售金额：商品金额 + 口味金额 + 加价金额
+        /// </summary>
+        public double TotalOfSales { get { return this.TotalOfProduct + this.TotalOfTaste + this.TotalOfAddPrice; } }
 
         private double totalOfTaste;
-        public double TotalOfTaste { get { return this.totalOfTaste; } set { this.Set(ref this.totalOfTaste, value, q => q.TotalOfTaste); } }
+        public double TotalOfTaste { get { return this.totalOfTaste; } set { if (this.Set(ref this.totalOfTaste, value, q => q.TotalOfTaste)) this.OnPropertyChanged("TotalOfSales"); } }
 
         private int typeOfServiceFee;
         public int TypeOfServiceFee { get { return this.typeOfServiceFee; } set { this.Set(ref this.typeOfServiceFee, value, q => q.TypeOfServiceFee); } }

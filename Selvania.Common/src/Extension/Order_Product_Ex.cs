@@ -196,12 +196,12 @@ namespace Selvania.Common.Extension
             // zero discount rate here divides by zero.
             q.UnitPriceOfOriginal = q.UnitPriceOfProduct / q.DiscountOfProduct / q.DiscountOfMember;
 
-            // Gift lines keep their totals unset, so nothing is charged for them.
+            // Gift lines keep their product and taste totals unset; only a set meal's add-price
+            // above is still charged for them.
             if (!q.IsGift)
             {
                 q.TotalOfTaste = unitPriceOfTaste * q.QuantityOfBuy;
                 q.TotalOfProduct = q.UnitPriceOfProduct * q.QuantityOfBuy;
-                q.TotalOfSales = q.TotalOfProduct + q.TotalOfTaste + q.TotalOfAddPrice;
             }
             // Order time comes from the order date, then the creation date; when both are unset
             // the existing value stays.

@@ -65,7 +65,6 @@ namespace Selvania.Common.Extension
             product.TotalOfProduct = product.IsGift ? 0 : product.UnitPriceOfProduct * product.QuantityOfBuy;
             product.TotalOfTaste = product.UnitPriceOfTaste * product.QuantityOfBuy;
             product.TotalOfAddPrice = product.UnitPriceOfAddPrice * product.QuantityOfBuy;
-            product.TotalOfSales = product.TotalOfProduct + product.TotalOfTaste + product.TotalOfAddPrice;
         }
 
         /// <summary>

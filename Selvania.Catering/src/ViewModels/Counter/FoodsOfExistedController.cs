@@ -154,7 +154,7 @@ namespace Selvania.Catering.ViewModels.Counter
         private void ConfirmOfGift()
         {
             bool is_present = !Product.IsGift;
-            double totalPrice = is_present ? 0 : Product.UnitPriceOfOriginal * Product.QuantityOfBuy * Product.Discount + Product.TotalOfTaste;
+            double totalPrice = is_present ? 0 : Product.UnitPriceOfOriginal * Product.QuantityOfBuy * Product.Discount + Product.TotalOfTaste + Product.TotalOfAddPrice;
             ILoading loading = Global.Ioc<ILoading>();
             loading.Show();
 
@@ -307,6 +307,7 @@ namespace Selvania.Catering.ViewModels.Counter
                         Product.QuantityOfBuy = Product.QuantityOfBuy - val;
                         Product.TotalOfProduct = Product.UnitPriceOfProduct * Product.QuantityOfBuy;
                         Product.TotalOfTaste = Product.UnitPriceOfTaste * Product.QuantityOfBuy;//退菜，重新计算该菜品所有口味金额
+                        Product.TotalOfAddPrice = Product.UnitPriceOfAddPrice * Product.QuantityOfBuy;//退菜，重新计算该菜品所有加价金额
 
                         returnProduct.QuantityOfBuy = val;
                         double discount = returnProduct.DiscountOfMember =  returnProduct.DiscountOfProduct = 1d;
@@ -361,6 +362,7 @@ namespace Selvania.Catering.ViewModels.Counter
                         Product.QuantityOfBuy = Product.QuantityOfBuy - val;
                         Product.TotalOfProduct = Product.UnitPriceOfProduct * Product.QuantityOfBuy;
                         Product.TotalOfTaste = Product.UnitPriceOfTaste * Product.QuantityOfBuy;//退菜，重新计算该菜品所有口味金额
+                        Product.TotalOfAddPrice = Product.UnitPriceOfAddPrice * Product.QuantityOfBuy;//退菜，重新计算该菜品所有加价金额
 
                         product.QuantityOfBuy = val;
                         product.TotalOfProduct = product.UnitPriceOfProduct * product.QuantityOfBuy;
