@@ -233,7 +233,7 @@ namespace Selvania.Catering.FastFood.ViewModels.Counter
         }
         private void UpdateProducts()
         {
-            this.Products.Clear();
+            this.ClearProducts();
             foreach (SettleOfProduct product in this.Order.Products)
             {
                 AddProduct(product);

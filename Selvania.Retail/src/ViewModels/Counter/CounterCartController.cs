@@ -284,7 +284,7 @@ namespace Selvania.Retail.ViewModels.Counter
         /// </summary>
         private void UpdateProducts()
         {
-            Products.Clear();
+            ClearProducts();
             foreach (var product in Order.Products)
             {
                 AddProduct(product);
