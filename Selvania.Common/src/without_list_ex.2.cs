@@ -206,15 +206,15 @@ namespace Selvania.Common
                     goodsInfos.Add(gi);
                     combination_total += gi.UnitPrice;
                 }
+                // The dish's own unit price is reduced by the set-meal parts and tastes of one
+                // copy, so the printed lines add back up to the dish. For example, unit price 30
+                // with 4 of taste and 2 copies: the dish line shows 30 - 4 = 26, and the tastes
+                // add 8 to the order price.
+                returnGoodInfo.UnitPrice -= combination_total;
                 // Part and taste prices are per copy, so they are scaled by the copy count: a
                 // count of 1 for whole-dish pricing, or otherwise the count truncated to int.
                 combination_total *= returnGoodCount;
                 allOrder_price += combination_total;
-                // The dish's own unit price is reduced by the set-meal parts and tastes already
-                // charged per copy, so the printed lines add back up to the dish. For example,
-                // unit price 30 with 4 of taste and 2 copies: the tastes add 8 to the order price,
-                // and the dish line shows 30 - 8 = 22.
-                returnGoodInfo.UnitPrice -= combination_total;
             }
             result.GoodsList = goodsInfos;
             result.GoodsTatolCount = goods_count;
