@@ -341,8 +341,8 @@ namespace MelveLor.ViewModel.Member
                 }
                 this.MemberLevel = Global.Setting.User.UserConfig.MemberLevels.FirstOrDefault(q => q.memberlevel_id == Member.MemberLevelId) ?? new sv_memberlevel();
                 this.MemberGroup = Global.Setting.User.UserConfig.MemberGroups.FirstOrDefault(q => q.membergroup_id == Member.MemberGroupId) ?? new sv_membergroup();
-                if (Member.EmployeeId.HasValue) Employee = Global.Setting.Employees.FirstOrDefault(q => q.OnlineId == Member.EmployeeId && !q.IsDeleted) ?? new Employee();
-                if (Member.ReferrerId.HasValue) Referrer = Global.Setting.Members.FirstOrDefault(q => q.OnlineId == Member.ReferrerId) ?? new Model.Member();
+                if (Member.EmployeeId.HasValue) Employee = Global.Setting.Employees.FirstOrDefault(q => q.OnlineId == Member.EmployeeId && !q.IsDeleted) ?? new Employee { OnlineId = Member.EmployeeId.Value };
+                if (Member.ReferrerId.HasValue) Referrer = Global.Setting.Members.FirstOrDefault(q => q.OnlineId == Member.ReferrerId) ?? new Model.Member { OnlineId = Member.ReferrerId.Value, Name = Member.ReferrerName };
             }
         }
         /// <summary>
