@@ -360,8 +360,15 @@ namespace MelveLor.ViewModel.More.SystemManagement
                         {
                             PromptHelper.Show(result.Msg, 1000);
                         }
-                        else 
+                        else
+                        {
+                            // Saved: what is shown is what is stored now, so a second save uploads nothing
+                            // again, and a reset after it clears the stored images.
+                            files = new List<string>();
+                            isClear = false;
+                            hasImages = ImagesOfSecondScreen.Count > 0;
                             PromptHelper.Show("", 1000);
+                        }
                     });
                 }
             });
