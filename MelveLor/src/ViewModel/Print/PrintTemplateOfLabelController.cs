@@ -233,6 +233,7 @@ namespace MelveLor.ViewModel.Print
         private void ConfirmOfCustom(string text)
         {
             int count = PageInfo.Blocks.Keys.Where(q => q.StartsWith("Custom")).Count();
+            while (PageInfo.Blocks.ContainsKey("Custom" + (count + 1).ToString())) count++;
             BlockInfoOfLabel block = new BlockInfoOfLabel()
             {
                 Text = text
