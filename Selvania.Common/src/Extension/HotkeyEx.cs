@@ -6,7 +6,8 @@ using System.Windows.Input;
 namespace Selvania.Common.Extension{
     public static class HotKeyEx {
         /// <summary>
-        /// Fails with a message and no Data if the key or any modifier name does not parse.
+        /// Fails with a message and no Data if the key or any modifier name does not parse, or the
+        /// two make no valid key gesture.
         /// </summary>
         public static ResultInfo<KeyBinding> ToKeyBinding(this HotKey hotKey, ICommand command, object commandParameter = null) {
             var result = new ResultInfo<KeyBinding>();
@@ -34,7 +35,13 @@ namespace Selvania.Common.Extension{
                 }
             }
        
-            result.Data = new KeyBinding(command, realKey, realModifierKeys) { CommandParameter = commandParameter };
+            // A letter or digit key with no modifier is no valid key gesture.
+            try {
+                result.Data = new KeyBinding(command, realKey, realModifierKeys) { CommandParameter = commandParameter };
+            } catch (NotSupportedException) {
+                result.Msg = "组合键不支持";
+                return result;
+            }
             result.IsSucc = true;
             return result;
         }
