@@ -46,6 +46,16 @@ namespace Selvania.Tests
                 db.Delete(db.Set<Product>().First());
                 Assert.Empty(db.Set<Product>().ToList());
             }
+
+            // One open instance at a time: another thread's waits until this one is disposed.
+            var first = new Database();
+            var opened = new System.Threading.ManualResetEventSlim();
+            var other = new System.Threading.Thread(() => { using (new Database()) opened.Set(); });
+            other.Start();
+            Assert.False(opened.Wait(300));
+            first.Dispose();
+            Assert.True(opened.Wait(5000));
+            other.Join();
         }
     }
 }

@@ -11,7 +11,8 @@ namespace Selvania.Model.Map
 
     /// <summary>
     /// Each instance owns one data context, created in the constructor and released in Dispose, so
-    /// use it in a using block.
+    /// use it in a using block. One lock serves all instances: a thread waits in the constructor
+    /// until an instance open on another thread is disposed.
     /// </summary>
     public sealed class Database : IDisposable
     {
@@ -37,7 +38,7 @@ namespace Selvania.Model.Map
                 }
             }
         }
-        private object locker = new object();
+        private static object locker = new object();
         IDbContext dbContext;
         public Database()
         {
