@@ -142,7 +142,7 @@ namespace Selvania.Common
             {
                 DefaultValueHandling = DefaultValueHandling.Ignore
             });
-            text = RegexHelper.Replace(text, defdic, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            text = RegexHelper.Replace(text, Extension.JsonEx.EscapeJson(defdic), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
             PageInfoOfLabel task = JsonConvert.DeserializeObject<PageInfoOfLabel>(text);
             return task;
         }
@@ -243,7 +243,7 @@ namespace Selvania.Common
             {
                 DefaultValueHandling = DefaultValueHandling.Ignore
             });
-            text = RegexHelper.Replace(text, defdic, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            text = RegexHelper.Replace(text, Extension.JsonEx.EscapeJson(defdic), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
             PageInfoOfLabel task = JsonConvert.DeserializeObject<PageInfoOfLabel>(text);
             return task;
         }
@@ -308,7 +308,7 @@ namespace Selvania.Common
             {
                 DefaultValueHandling = DefaultValueHandling.Ignore
             });
-            text = RegexHelper.Replace(text, defdic, @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
+            text = RegexHelper.Replace(text, Extension.JsonEx.EscapeJson(defdic), @"\{[\u4e00-\u9fa5_a-zA-Z0-9]+\}");
             PageInfoOfLabel task = JsonConvert.DeserializeObject<PageInfoOfLabel>(text);
             return task;
         }
