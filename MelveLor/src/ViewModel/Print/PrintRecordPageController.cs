@@ -141,7 +141,7 @@ namespace MelveLor.ViewModel.Print
                     // On cancel nothing is deleted. The finally block still closes the loading
                     // overlay and shows no message.
                     if (loading.IsCanceled) return;
-                    result = SQLiteHelper.ExecuteNonQuery("DELETE FROM PrintRecord;", CommandType.Text, new SQLiteParameter[0]);
+                    result = SQLiteHelper.ExecuteNonQuery("DELETE FROM PrintRecord WHERE UserId = @UserId;", CommandType.Text, new SQLiteParameter("@UserId", Global.Setting.User.UserId));
                 }
                 finally
                 {

@@ -246,7 +246,7 @@ namespace MelveLor.ViewModel.More.Update
             loading.Show();
             ThreadHelper.CreateThread(() =>
             {
-                var result = SQLiteHelper.ExecuteNonQuery("DELETE FROM DownloadRecord;", CommandType.Text);
+                var result = SQLiteHelper.ExecuteNonQuery("DELETE FROM DownloadRecord WHERE UserId = @UserId;", CommandType.Text, new SQLiteParameter("@UserId", Global.Setting.User.UserId));
                 DispatcherHelper.Invoke(a =>
                 {
                     loading.Close();
